@@ -317,6 +317,13 @@ public class Game : MonoBehaviour
         dlgBox.Show(onResult);
     }
 
+    public void ShowMessage_InsufficientCost(ResourceSet cost, string msg)
+    {
+        // Asks to get more; yes gives the hint that points to where the resource is earned.
+        var resource = GetResource(cost.ResourceId);
+        ShowConfirm("Insufficient " + cost.ResourceName, msg, yes => { if (yes) Coordinator.NotifyResourceRequired(cost.ResourceId); }, resource != null ? resource.Icon : null);
+    }
+
     public void SetWorld(World world)
     {
         if (ActiveWorld == world)
@@ -737,7 +744,7 @@ public class Game : MonoBehaviour
                 return "market://details?id=" + Singleton<Scene>.Instance.AppId;
             case ResourceSet.PaymentTypes.MoreGames:
                 return "M_https://play.google.com/store/apps/dev?id=DEVELOPER_ID";
-            case ResourceSet.PaymentTypes.AlveLin:
+            case ResourceSet.PaymentTypes.SharkJump:
                 return "http://studio.example/";
         }
         return null;

@@ -380,7 +380,7 @@ public class UITowerFloor : UIBehaviour {
 
         var costProp = Meta.Cost_Room();
         var spawnCount = Number.Max(Number.One, GetSpawnCount(costProp, Meta.Cost_RoomInc()));
-        bool didSpawn = Meta.Spawn(spawnCount, invokeEvent: true);
+        bool didSpawn = Meta.Spawn(spawnCount, showHint: true);
 
         BTN_Spawn.BTN_Invoke.NotifyUse(didSpawn);
         Tower.NotifyHideBonuses();

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Runs the game as the phone's player would: builds the scene, runs frames at a fixed step, and
+/// takes a player's actions (taps on buttons, time passing, background and foreground, quit).
+/// </summary>
+public class GameRunner
+{
+	/// <summary>Game time per frame, in seconds.</summary>
+	public const float Step = 1f / 30f;
+
+	public SceneBuilder.SceneRefs Refs { get; private set; }
+
+	/// <summary>Wall clock when the scene was built (the game reads DateTime.UtcNow for saves and idle time).</summary>
+	DateTime startClock;
+
+	public Game Game { get { return Refs != null ? Refs.Game : null; } }
+
+	/// <summary>Builds the scene afresh and runs its first frame.</summary>
+	public void Start()
+	{
+		EngineLoop.Reset();
+		startClock = DateTime.UtcNow;
+		Refs = SceneBuilder.Build();
+		Frame();
+	}
+
+	/// <summary>One frame; a scene load asked for during it (Reset progress) builds the scene again.</summary>
+	public void Frame()
+	{
+		EngineLoop.RunFrame(Step);
+		if (EngineLoop.PendingSceneLoad != null)
+		{
+			Debug.Log("Loading scene " + EngineLoop.PendingSceneLoad);
+			Start();
+		}
+	}
+
+	/// <summary>Lets game time pass: frames of Step seconds until seconds have gone by.</summary>
+	public void Wait(float seconds)
+	{
+		int frames = Mathf.Max(0, Mathf.RoundToInt(seconds / Step));
+		for (int i = 0; i < frames; i++)
+			Frame();
+	}
+
+	/// <summary>The app goes to the background (focus lost, then paused), as on a phone.</summary>
+	public void Background()
+	{
+		EngineLoop.SendApplicationFocus(false);
+		EngineLoop.SendApplicationPause(true);
+	}
+
+	/// <summary>The app comes back (resumed, then focused) and runs a frame.</summary>
+	public void Foreground()
+	{
+		EngineLoop.SendApplicationPause(false);
+		EngineLoop.SendApplicationFocus(true);
+		Frame();
+	}
+
+	/// <summary>
+	/// Quitting on a phone: the app is paused (and saves), then it quits. Frames run faster than the
+	/// wall clock here, so the clock first catches up with the game time played (at most 6 s): the
+	/// pause-time save skips a game saved less than 5 s of wall-clock time ago.
+	/// </summary>
+	public void Quit()
+	{
+		double lag = Time.unscaledTime - (DateTime.UtcNow - startClock).TotalSeconds;
+		if (lag > 0)
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Math.Min(lag, 6)));
+		Background();
+		EngineLoop.SendApplicationQuit();
+	}
+
+	/// <summary>
+	/// What a button bound to target.method does when tapped: finds the scene object (by name or
+	/// path), the component on it with that public method, and calls it with the argument converted
+	/// to the parameter type (number, bool, text, enum, or the component of a named object).
+	/// Returns the method's result; a frame runs afterwards as the tap's frame ends.
+	/// </summary>
+	public object Press(string objectPathOrName, string method, string arg = null)
+	{
+		var go = Find(objectPathOrName);
+		if (go == null)
+			throw new ArgumentException("No object named " + objectPathOrName);
+
+		foreach (var comp in go.GetComponents<Component>())
+		{
+			if (comp == null)
+				continue;
+			var candidates = comp.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+				.Where(m => m.Name == method)
+				.OrderBy(m => m.GetParameters().Length);
+			foreach (var m in candidates)
+			{
+				object[] args;
+				if (!TryBind(m, arg, out args))
+					continue;
+				object result;
+				try
+				{
+					result = m.Invoke(comp, args);
+				}
+				catch (TargetInvocationException ex)
+				{
+					// A tap's exception is logged and the frame goes on, as in Unity.
+					Debug.LogException(ex.InnerException ?? ex);
+					result = null;
+				}
+				Frame();
+				return result;
+			}
+		}
+		throw new ArgumentException("No component on " + objectPathOrName + " has a public method " + method
+			+ (arg != null ? "(" + arg + ")" : "()"));
+	}
+
+	bool TryBind(MethodInfo m, string arg, out object[] args)
+	{
+		var ps = m.GetParameters();
+		args = new object[ps.Length];
+		int given = arg != null ? 1 : 0;
+		if (ps.Length < given)
+			return false;
+		for (int i = 0; i < ps.Length; i++)
+		{
+			if (i < given)
+			{
+				object value;
+				if (!TryConvert(arg, ps[i].ParameterType, out value))
+					return false;
+				args[i] = value;
+			}
+			else if (ps[i].HasDefaultValue)
+				args[i] = ps[i].DefaultValue;
+			else
+				return false;
+		}
+		return true;
+	}
+
+	bool TryConvert(string text, Type type, out object value)
+	{
+		value = null;
+		try
+		{
+			if (type == typeof(string))
+				value = text;
+			else if (type == typeof(bool))
+				value = text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase) || text.Equals("on", StringComparison.OrdinalIgnoreCase);
+			else if (type.IsEnum)
+				value = Enum.Parse(type, text, true);
+			else if (type == typeof(int) || type == typeof(float) || type == typeof(double) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
+				value = Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
+			else if (typeof(Component).IsAssignableFrom(type))
+			{
+				var go = Find(text);
+				value = go != null ? go.GetComponent(type) : null;
+				return value != null;
+			}
+			else if (type == typeof(GameObject))
+			{
+				value = Find(text);
+				return value != null;
+			}
+			else
+				return false;
+			return true;
+		}
+		catch (FormatException)
+		{
+			return false;
+		}
+		catch (OverflowException)
+		{
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// The texts the screen shows under an object (the whole scene when empty): every active,
+	/// enabled Text with something in it, one per line, in hierarchy order.
+	/// </summary>
+	public string Print(string objectPath = null)
+	{
+		var roots = new List<GameObject>();
+		if (string.IsNullOrEmpty(objectPath))
+			roots.AddRange(EngineLoop.GetRootObjects());
+		else
+		{
+			var go = Find(objectPath);
+			if (go == null)
+				throw new ArgumentException("No object named " + objectPath);
+			roots.Add(go);
+		}
+		var b = new StringBuilder();
+		foreach (var root in roots)
+		{
+			if (!root.activeInHierarchy)
+				continue;
+			foreach (var text in root.GetComponentsInChildren<Text>())
+			{
+				if (!text.enabled || string.IsNullOrEmpty(text.text))
+					continue;
+				b.Append(text.text).Append('\n');
+			}
+		}
+		return b.ToString();
+	}
+
+	/// <summary>
+	/// A scene object by path ("Canvas/UIGame/TowerUI"; its first part may be any object's name)
+	/// or by name; among several matches an active one is preferred, then the first in hierarchy order.
+	/// </summary>
+	public static GameObject Find(string pathOrName)
+	{
+		if (string.IsNullOrEmpty(pathOrName))
+			return null;
+		var parts = pathOrName.Split(new[] { '/' }, 2);
+		var matches = new List<GameObject>();
+		foreach (var root in EngineLoop.GetRootObjects())
+			Collect(root.transform, parts[0], matches);
+		GameObject fallback = null;
+		foreach (var m in matches)
+		{
+			var go = m;
+			if (parts.Length > 1)
+			{
+				var t = m.transform.Find(parts[1]);
+				if (t == null)
+					continue;
+				go = t.gameObject;
+			}
+			if (go.activeInHierarchy)
+				return go;
+			if (fallback == null)
+				fallback = go;
+		}
+		return fallback;
+	}
+
+	static void Collect(Transform t, string name, List<GameObject> into)
+	{
+		if (t.name == name)
+			into.Add(t.gameObject);
+		for (int i = 0; i < t.childCount; i++)
+			Collect(t.GetChild(i), name, into);
+	}
+}

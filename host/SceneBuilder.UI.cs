@@ -1,0 +1,573 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The UI: the canvas with its main manager, UIGame with the world pages and tab strip, the
+/// overlays, dialogs, menu and settings. Texts that show values use {Key} placeholders.
+/// </summary>
+public static partial class SceneBuilder
+{
+	static void BuildUI(SceneRefs refs)
+	{
+		var game = refs.Game;
+		var canvas = Make<Canvas>("Canvas", (Transform)null);
+		refs.Canvas = canvas.gameObject;
+		refs.Scene.Canvas = canvas;
+		canvas.worldCamera = refs.Scene.CameraManager.UICamera;
+		var scaler = canvas.gameObject.AddComponent<CanvasScaler>();
+		scaler.referenceResolution = new Vector2(1080, 1920);
+		var main = canvas.gameObject.AddComponent<GUIManagerST>();
+		main.Scaler = scaler;
+
+		var ui = BuildUIGame(canvas.transform, game);
+		refs.UIGame = ui;
+		game.GameUI = ui;
+		ui.UICamera = refs.Scene.CameraManager.UICamera;
+		main.Entry = ui;
+
+		main.MenuUI = BuildMenu(canvas.transform);
+		BuildSettings(canvas.transform);
+		BuildOverlays(canvas.transform, ui);
+		BuildDialogs(canvas.transform, refs);
+		main.DialogManager = BuildDialogManager(canvas.transform, game.Coordinator);
+	}
+
+	/// <summary>Cross references between the scene's parts, set once everything exists.</summary>
+	static void WireScene(SceneRefs refs)
+	{
+		var game = refs.Game;
+		var ui = refs.UIGame;
+		refs.Scene.AdvertManager.WorldPages = new UIWorld[] { ui.TowerUI, ui.HatcheryUI, ui.FoodUI, ui.EnergyUI };
+		refs.Scene.PurchaseManager.Technologies = new Technology[] { game.Technology };
+		game.Coordinator.DialogBoxManager = game.DialogBoxes.Manager;
+	}
+
+	#region UIGame
+
+	static UIGame BuildUIGame(Transform canvas, Game game)
+	{
+		var ui = Make<UIGame>("UIGame", canvas);
+		ui.DynamicText = ui.gameObject.AddComponent<DynamicTextSet>();
+
+		// Top bar: the five resources (UIGame sets these keys) and the frog and energy summaries.
+		var top = Obj("TopBar", ui).transform;
+		Label(top, "Coins", "{CoinsName}: {Coins}");
+		Label(top, "Eggs", "{EggsName}: {Eggs}");
+		Label(top, "Food", "{FoodName}: {Food}");
+		Label(top, "Energy", "{EnergyName}: {Energy} ({EnergyD})");
+		Label(top, "Insight", "{PrestigeActiveName}: {PrestigeActive}");
+		Label(top, "Frog", "Frog level {EggL}, evolution {EggE}");
+
+		// Resource slots that follow the active world.
+		var slots = Obj("Resources", ui).transform;
+		ui.Resources = new[] { ResourceSlot(slots, "Resource1"), ResourceSlot(slots, "Resource2") };
+
+		// World pages under their tab manager; the tab buttons sit in a strip outside the pages.
+		var worlds = Make<GUITabManager>("Worlds", ui);
+		worlds.Siblings = new GUIManager[0];
+		worlds.ComponentEnable = new GUITabManager.ComponentEnableData[0];
+		ui.SubManager = worlds;
+		var tabBar = Obj("TabBar", ui).transform;
+
+		ui.TowerUI = BuildTowerUI(worlds.transform, game);
+		ui.HatcheryUI = BuildHatcheryUI(worlds.transform, game);
+		ui.FoodUI = BuildFoodUI(worlds.transform, game);
+		ui.PrestigeUI = BuildPrestigeUI(worlds.transform, game);
+		ui.EnergyUI = BuildEnergyUI(worlds.transform, game);
+		ui.AchievementsUI = BuildAchievementsUI(worlds.transform, game);
+		ui.TowerUI.Button = MakeButton("TowerTab", tabBar, "Tower");
+		ui.HatcheryUI.Button = MakeButton("HatcheryTab", tabBar, "Hatchery");
+		ui.FoodUI.Button = MakeButton("MissionsTab", tabBar, "Missions");
+		ui.PrestigeUI.Button = MakeButton("PrestigeTab", tabBar, "Prestige");
+		ui.EnergyUI.Button = MakeButton("EnergyTab", tabBar, "Energy");
+		ui.AchievementsUI.Button = MakeButton("AchievementsTab", tabBar, "Achievements");
+		worlds.Tabs = new UITab[] { ui.TowerUI, ui.HatcheryUI, ui.FoodUI, ui.PrestigeUI, ui.EnergyUI, ui.AchievementsUI };
+		worlds.Entry = ui.TowerUI;
+
+		ui.InfoBarUI = Make<UIInfoBar>("InfoBar", ui);
+		ui.InfoBarUI.TXT_Title = Make<Text>("Title", ui.InfoBarUI);
+		ui.InfoBarUI.TXT_Text = Make<Text>("Text", ui.InfoBarUI);
+
+		var bar = Make<UIAchieveBar>("AchievementBar", ui, false);
+		bar.DynamicText = bar.gameObject.AddComponent<DynamicTextSet>();
+		Label(bar, "Text", "Achievement: {Title} - {Description}");
+		bar.StarPrefab = Make<Image>("Star", bar);
+		ui.AchievementBarUI = bar;
+
+		ui.ResourceZoomerUI = Make<UIResourceZoomer>("ResourceZoomer", ui);
+		ui.ClearItems = new UIGame.ClearItem[0];
+		return ui;
+	}
+
+	static UIResource ResourceSlot(Transform parent, string name)
+	{
+		var r = Make<UIResource>(name, parent);
+		r.gameObject.AddComponent<CanvasGroup>();
+		r.DynamicText = r.gameObject.AddComponent<DynamicTextSet>();
+		r.Icon = Make<Image>("Icon", r);
+		Label(r, "Text", "{RTitle} {RAmount}");
+		return r;
+	}
+
+	/// <summary>A world page (inactive unless it is the first one shown) with its offer panel.</summary>
+	static T World<T>(string name, Transform parent, bool active) where T : UIWorld
+	{
+		var page = Make<T>(name, parent, active);
+		page.ClearDisable = new Graphic[0];
+		page.DialogPivot = (RectTransform)Obj("DialogPivot", page).transform;
+		page.ResourceDisplay = (RectTransform)Obj("ResourceDisplay", page).transform;
+		page.Title = Label(page, "Title", name);
+		return page;
+	}
+
+	static UIOffer Offer(Component page)
+	{
+		return Make<UIOffer>("PANEL_Offer", page);
+	}
+
+	static IncomeDisplay IncomePrefab(Component parent, string name, string prefix)
+	{
+		var d = Make<IncomeDisplay>(name, parent, false);
+		d.TextPivot = Obj("Pivot", d).transform;
+		d.TextMesh = Make<Text>("Text", d.TextPivot);
+		d.Prefix = prefix;
+		return d;
+	}
+
+	#endregion
+
+	#region Tower
+
+	static UIWSlimeTower2 BuildTowerUI(Transform parent, Game game)
+	{
+		var tower = World<UIWSlimeTower2>("TowerUI", parent, true);
+		tower.DynamicText = tower.gameObject.AddComponent<DynamicTextSet>();
+		Label(tower, "Title", "Hotel");
+
+		tower.Scroll_Tower = MakeScroll("Scroll_Tower", tower);
+		var content = tower.Scroll_Tower.content;
+
+		// Top to bottom: tutorial buffer, stars, scaffolding, the floor template, floor 0.
+		var buffer = Make<UITTutBuffer>("TutBuffer", content);
+		buffer.LayoutElement = buffer.gameObject.AddComponent<LayoutElement>();
+		game.Coordinator.TutBuffer = buffer;
+
+		tower.Stars = BuildStars(content);
+		tower.Scaffolding = BuildScaffolding(content);
+
+		tower.TowerSlicePrefab = BuildFloor(content, "Floor", false, true);
+		var floor0 = BuildFloor(content, "Floor0", true, false);
+		tower.Floors = new List<UITowerFloor> { floor0 };
+
+		tower.PANEL_Offer = Offer(tower);
+		tower.Offer_DoubleRent = Item(game, "AdRent");
+		tower.Shop_DoubleRent = Item(game, "DoubleRent");
+		tower.ShopItems = new[] { Item(game, "DoubleRent"), Item(game, "RentRush"), Item(game, "Like"), Item(game, "Follow"), Item(game, "Rate") };
+		tower.BTN_Shop = MakeButton("BTN_Shop", tower, "Shop");
+
+		tower.CoinIncome = IncomePrefab(tower, "CoinIncome", "+");
+		tower.SpawnDisplay = IncomePrefab(tower, "SpawnDisplay", "+");
+
+		var pool = Make<SliceAnimPool>("SliceAnimPool", tower);
+		var door = Make<SliceAnimation>("DoorOpen", pool, false);
+		door.Animator = door.gameObject.AddComponent<Animator>();
+		pool.DoorOpen = door;
+		tower.SliceAnimPool = pool;
+
+		tower.BonusPrefab = BuildFloorBonuses(tower);
+
+		var tech = Make<GUISubManager>("Upgrades", tower);
+		BuildTechTab(tech.transform, game);
+		return tower;
+	}
+
+	static UITStars BuildStars(Transform parent)
+	{
+		var stars = Make<UITStars>("Stars", parent);
+		stars.StarPrefab = Make<Image>("Star", stars);
+		stars.StarStates = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
+		var social = Make<UISocialBar>("SocialBar", stars);
+		social.ReviewItemPrefab = Make<Text>("Review", social);
+		social.Asset = new TextAsset(
+			"Dreadful. The slime got everywhere.\n\n" +
+			"Not great, but the rooms were cheap.\n\n" +
+			"A decent hotel for a slime.\n\n" +
+			"Lovely rooms, friendly frogs.\n\n" +
+			"The best hotel in the galaxy!\n");
+		stars.SocialBar = social;
+		return stars;
+	}
+
+	static UIScaffolding BuildScaffolding(Transform parent)
+	{
+		var s = Make<UIScaffolding>("Scaffolding", parent);
+		s.DynamicText = s.gameObject.AddComponent<DynamicTextSet>();
+		s.Contents = (RectTransform)Obj("Contents", s).transform;
+		Label(s.Contents, "Text", "Build the {Name} floor for {SpawnCost}");
+		s.BTN_Build = Make<UIActionButton>("BTN_Build", s.Contents);
+		s.Animatables = new RectTransform[0];
+		return s;
+	}
+
+	/// <summary>A tower floor: the scene's floor 0, or the inactive template the tower clones.</summary>
+	static UITowerFloor BuildFloor(Transform parent, string name, bool active, bool template)
+	{
+		var f = Make<UITowerFloor>(name, parent, active);
+		f.DynamicText = f.gameObject.AddComponent<DynamicTextSet>();
+		if (template)
+		{
+			Label(f, "Info", "Floor {FloorId} {Name}: {Count} room{Cs}, rent {FIncome}/min");
+			var spawn = Make<UIActionButton>("BTN_Spawn", f);
+			Label(spawn, "Caption", "Add {Mul} room{Ms} for {UCostM}");
+			f.BTN_Spawn = new UITowerFloor.Button { BTN_Invoke = spawn };
+		}
+		else
+			Label(f, "Info", "Lobby: tap for {Name}");
+		f.Water = Make<Water>("Water", f);
+		f.Slime = Make<UITSlime>("Slime", f);
+		f.Slime.Image = f.Slime.gameObject.AddComponent<Image>();
+		f.BonusAreas = new[] { (RectTransform)Obj("BonusArea1", f).transform, (RectTransform)Obj("BonusArea2", f).transform };
+		f.ColorGraphics = new Graphic[0];
+		f.BuildBtnGraphics = new Graphic[0];
+		return f;
+	}
+
+	static UITFloorBonuses BuildFloorBonuses(Component parent)
+	{
+		var b = Make<UITFloorBonuses>("FloorBonuses", parent, false);
+		b.DynamicText = b.gameObject.AddComponent<DynamicTextSet>();
+		Label(b, "Selected", "{SDescription} {SEffect} {SCost}");
+		var item = Make<UITBonusItem>("BonusItem", b, false);
+		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
+		Label(item, "Text", "{Name}: {Description}");
+		b.ItemPrefab = item;
+		b.SelectedBG = new Graphic[0];
+		b.SelectedItems = new RectTransform[0];
+		return b;
+	}
+
+	/// <summary>The technology tab (a UITTech in its own sub-manager) listing the mask-1 upgrades.</summary>
+	static UITTech BuildTechTab(Transform parent, Game game)
+	{
+		var tab = Make<UITTech>("TAB_Tech", parent, false);
+		tab.DynamicText = tab.gameObject.AddComponent<DynamicTextSet>();
+		Label(tab, "Selected", "{ItemName} {ItemDescription} {ItemCost}");
+		tab.AutoRefreshListMask = 1;
+		var item = Make<UITechItem>("TechItem", tab, false);
+		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
+		Label(item, "Text", "{Name} (level {Level}): {Description} - {CostOrMAX}");
+		item.TRANS_States = new UITechItem.TransformStates[0];
+		item.SpriteStates = new UITechItem.SpriteStateData[0];
+		tab.ItemPrefab = item;
+		return tab;
+	}
+
+	#endregion
+
+	#region Hatchery
+
+	static UIWLarvae BuildHatcheryUI(Transform parent, Game game)
+	{
+		var h = World<UIWLarvae>("HatcheryUI", parent, false);
+		h.DynamicText = h.gameObject.AddComponent<DynamicTextSet>();
+		Label(h, "Level", "Frog {LevelCue}: {LevelPercOrM} ({LevelCost} {LevelCur}), evolution {EvoId} {EvoP}");
+		Label(h, "Production", "Builds {ProdC} rooms/{ProdT}");
+
+		var employees = new List<UIEmployee>();
+		for (int i = 0; i < 3; i++)
+		{
+			var e = Make<UIEmployee>("Employee" + (i + 1), h);
+			e.DynamicText = e.gameObject.AddComponent<DynamicTextSet>();
+			e.BTN_Hire = MakeButton("BTN_Hire", e, "Hire helper {Id} for {Cost}");
+			e.RT_Hired = (RectTransform)Obj("RT_Hired", e).transform;
+			Label(e.RT_Hired, "Text", "Helper {Id} hired");
+			employees.Add(e);
+		}
+		h.Employees = employees.ToArray();
+
+		h.PANEL_Offer = Offer(h);
+		h.Offer_BuffetTech = Item(game, "AdFrog");
+		h.IncomeDisplay = IncomePrefab(h, "IncomeDisplay", "+");
+		h.ANIM_WorkerQueue = Curve();
+		h.ANIM_WorkerOut = Curve(0, 1);
+
+		var frog = Make<FrogAnim>("Frog", h);
+		frog.Animator = frog.gameObject.AddComponent<Animator>();
+		var levels = new List<FrogAnim.FrogLevel>();
+		for (int i = 0; i < 3; i++)
+			levels.Add(new FrogAnim.FrogLevel { Transforms = new Transform[] { Obj("Evo" + (i + 1), frog).transform }, Colour = new Color(0f, 1f, 0f) });
+		frog.FrogLevels = levels.ToArray();
+		frog.FrogMaterials = new Material[0];
+		h.FrogAnim = frog;
+		h.FrogLevels = frog.FrogLevels;
+
+		h.WorkerResources = new[] { BlankSprite() };
+		var worker = Make<UILWorker>("Worker", h);
+		worker.Resource = Make<Image>("Resource", worker);
+		worker.Animator = worker.gameObject.AddComponent<Animator>();
+		h.WorkerPrefab = worker;
+		h.ChargePrefab = Make<Image>("Charge", Obj("Charges", h));
+		// A production icon's parent's parent is the mask NotifySpawn measures against.
+		h.ProductionPrefab = Make<Image>("Production", Obj("Queue", Obj("ProductionMask", h)));
+		return h;
+	}
+
+	#endregion
+
+	#region Missions
+
+	static UIWInsightPen BuildFoodUI(Transform parent, Game game)
+	{
+		var f = World<UIWInsightPen>("FoodUI", parent, false);
+		f.DynamicText = f.gameObject.AddComponent<DynamicTextSet>();
+		Label(f, "History", "Missions bring {HistoryIncome} food/min");
+		f.PANEL_Offer = Offer(f);
+		f.Offer_JourneyTech = Item(game, "AdJourney");
+		f.StagesScroll = MakeScroll("StagesScroll", f);
+		f.RT_Drill = (RectTransform)Obj("RT_Drill", f).transform;
+		f.BTN_Drill = Make<UIActionButton>("BTN_Drill", f.RT_Drill);
+		Label(f.RT_Drill, "Text", "{DrillCue} the drill: {DrillCost}");
+
+		var stages = new List<UIInsightStage>();
+		foreach (var name in new[] { "Forest", "Swamp", "Cave" })
+			stages.Add(StagePrefab(f.StagesScroll.content, name));
+		f.StagePrefabs = stages.ToArray();
+
+		var tabs = Make<GUITabManagerGat>("MissionTabs", f);
+		var tab = Make<UITabGather>("MissionTab", tabs, false);
+		tab.DynamicText = tab.gameObject.AddComponent<DynamicTextSet>();
+		tab.Panel_Title = (RectTransform)Obj("Panel_Title", tab).transform;
+		tab.Panel_Content = (RectTransform)Obj("Panel_Content", tab).transform;
+		Label(tab.Panel_Title, "Text", "{Rank} {Name}");
+		Label(tab.Panel_Content, "Text", "{Reward} food in {Duration} for {Cost}");
+		tab.Colorables = new Graphic[0];
+		tabs.TabPrefab = tab;
+		f.TabManager = tabs;
+		return f;
+	}
+
+	static UIInsightStage StagePrefab(Transform parent, string name)
+	{
+		var s = Make<UIInsightStage>(name, parent, false);
+		s.DynamicText = s.gameObject.AddComponent<DynamicTextSet>();
+		s.Panel_Content = (RectTransform)Obj("Panel_Content", s).transform;
+		Label(s.Panel_Content, "Text", "{Name}: {WName} x{Production}, {TotalFood} food, {Timer} left");
+		s.WorkerName = "Gatherer";
+		s.Resources = new[] { BlankSprite() };
+		s.Props = new RectTransform[0];
+		var worker = Make<UIIWorker>("Worker", s);
+		s.WorkerPrefab = worker;
+		s.DiscoveryPrefab = Make<UIIDiscovery>("Discovery", s);
+		return s;
+	}
+
+	#endregion
+
+	#region Prestige
+
+	static UIWPrestige BuildPrestigeUI(Transform parent, Game game)
+	{
+		var p = World<UIWPrestige>("PrestigeUI", parent, false);
+		p.DynamicText = p.gameObject.AddComponent<DynamicTextSet>();
+		Label(p, "Fuel", "Fuel {FuelPerc}% ({FuelCur} of {FuelReq}), {RDigits} digits");
+		Label(p, "Bonus", "Unspent insight: +{BonusRentP}% rent");
+		Label(p, "Upgrade", "Next upgrade: {UpgradeCost} {UpgradeCostCur}");
+		p.ShopItems = new[] { Item(game, "InsightPack") };
+
+		var planet = Make<UIPlanet>("Planet", p);
+		planet.DynamicText = planet.gameObject.AddComponent<DynamicTextSet>();
+		Label(planet, "Name", "{Name}");
+		p.PlanetPrefab = planet;
+
+		var up = Make<UIPrestigeUpgrade>("Upgrade", p);
+		up.DynamicText = up.gameObject.AddComponent<DynamicTextSet>();
+		Label(up, "Text", "{Name}: {Description} ({Effect}) - {Cost} {CostCur}");
+		p.Upgrades = up;
+
+		var sub = Make<GUISubManager>("PrestigeTabs", p);
+		p.SubManager = sub;
+		p.Tab_Active = Make<UITab>("Tab_Active", sub, false);
+		p.Tab_Upgrades = Make<UITab>("Tab_Upgrades", sub, false);
+		p.Ship = Make<UIPShip>("Ship", p);
+		return p;
+	}
+
+	#endregion
+
+	#region Energy
+
+	static UIWEnergy BuildEnergyUI(Transform parent, Game game)
+	{
+		var e = World<UIWEnergy>("EnergyUI", parent, false);
+		e.DynamicText = e.gameObject.AddComponent<DynamicTextSet>();
+		Label(e, "Energy", "Energy {EnergyCur} / {EnergyCap} ({EnergyPerc}%), +{EnergyGen}/min");
+		Label(e, "Hydra", "Hydra level {Level}: {LevelPerc}% of {LevelCost} {LevelCur}, {LevelTimer}");
+		Label(e, "Drill", "Drill: {Timer}");
+		e.SLD_Energy = new[] { MakeSlider("SLD_Energy", e) };
+		e.PANEL_Offer = Offer(e);
+		e.Offer_EnergySml = Item(game, "AdEnergy");
+		e.Offer_EnergyLrg = Item(game, "AdEnergyBig");
+		e.ShopItems = new[] { Item(game, "EnergySmall"), Item(game, "EnergyLarge") };
+		e.HydraTextures = new[] { BlankTexture() };
+
+		var heads = new List<HydraAnim>();
+		for (int i = 0; i < 3; i++)
+		{
+			var head = Obj("Head" + (i + 1), e, false);
+			head.AddComponent<Animator>();
+			heads.Add(head.AddComponent<HydraAnim>());
+		}
+		e.HydraHeads = heads.ToArray();
+
+		var abilities = Obj("Abilities", e).transform;
+		e.Abilities = new[] {
+			Ability(abilities, "Coins", "Rush", "Coins"),
+			Ability(abilities, "Eggs", "Feed", "Eggs"),
+			Ability(abilities, "Food", "Double", "Food"),
+			Ability(abilities, "CloneE", "Clone", "Eggs"),
+			Ability(abilities, "CloneG", "Clone", "Gatherers"),
+			Ability(abilities, "Warp", "Warp", "Hours"),
+		};
+		var upgrades = Obj("EnergyUpgrades", e).transform;
+		e.Upgrades = new[] {
+			Ability(upgrades, "Cap", "Upgrade", "Capacity"),
+			Ability(upgrades, "Gen", "Upgrade", "Generation"),
+			Ability(upgrades, "Abil", "Upgrade", "Abilities"),
+		};
+
+		var sub = Make<GUISubManager>("EnergyTabs", e);
+		e.SubManager = sub;
+		e.TAB_Energy = Make<UITEnergy>("TAB_Energy", sub, false);
+		e.TAB_Drill = Make<UITEnergySub>("TAB_Drill", sub, false);
+		return e;
+	}
+
+	/// <summary>An energy ability or upgrade button; its name selects what it does.</summary>
+	static UIAbilityItem Ability(Transform parent, string name, string cue, string what)
+	{
+		var a = Make<UIAbilityItem>(name, parent);
+		a.DynamicText = a.gameObject.AddComponent<DynamicTextSet>();
+		Label(a, "Text", "{Name}: {Cue} +{Amount} {AmountCur} for {Cost} {CostCur}");
+		a.Meta.Name = name;
+		a.Meta.Cue = cue;
+		a.Meta.AmountCur = what;
+		return a;
+	}
+
+	#endregion
+
+	#region Achievements
+
+	static UIAchievements BuildAchievementsUI(Transform parent, Game game)
+	{
+		var a = World<UIAchievements>("AchievementsUI", parent, false);
+		a.DynamicText = a.gameObject.AddComponent<DynamicTextSet>();
+		Label(a, "Count", "Achievements {AchieveCount} / {AchieveTotal}, rent bonus {AchieveBonus}");
+		Label(a, "Level", "{LevelCue}: {LevelCost} {LevelCostCur}");
+		var item = Make<UIAchievementItem>("Achievement", a, false);
+		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
+		Label(item, "Text", "{Title}: {Description} ({Points})");
+		a.AchievementPrefab = item;
+		return a;
+	}
+
+	#endregion
+
+	#region Menu, settings, overlays, dialogs
+
+	static UIMenu BuildMenu(Transform canvas)
+	{
+		var m = Make<UIMenu>("Menu", canvas, false);
+		m.Buttons = new RectTransform[0];
+		m.RT_Clouds = new UICloud[0];
+		m.RateReviewUI = Make<UIRateReview>("RateReview", m);
+		m.RateReviewUI.BtnPivX = Curve();
+		m.RateReviewUI.BtnRotX = Curve();
+		m.RateReviewUI.StarRot = Curve();
+		return m;
+	}
+
+	static UISettings BuildSettings(Transform canvas)
+	{
+		return Make<UISettings>("SettingsUI", canvas, false);
+	}
+
+	static void BuildOverlays(Transform canvas, UIGame ui)
+	{
+		var overlays = Make<GUIOverlayManager>("Overlays", canvas);
+		ui.Overlay_NewSlime2 = Make<UIONewSlime2>("Overlay_NewSlime2", overlays, false);
+		ui.Overlay_NewSlime2.Sound_Stages = new AudioSourceRandomizer[0];
+		ui.Overlay_EvoFrog = Make<UIOEvoFrog>("Overlay_EvoFrog", overlays, false);
+		ui.Overlay_EvoFrog.Items = new RectTransform[0];
+		ui.Overlay_NewStar = Make<UIONewStar>("Overlay_NewStar", overlays, false);
+		ui.Overlay_TimeWarp = Make<UIOTimeWarp>("Overlay_TimeWarp", overlays, false);
+	}
+
+	static void BuildDialogs(Transform canvas, SceneRefs refs)
+	{
+		var game = refs.Game;
+		var ui = refs.UIGame;
+		var dlgs = Make<DialogBoxManager>("Dialogs", canvas);
+		game.DialogBoxes = new Game.DialogBoxPrefabs {
+			DLG_GenericMessage = Message<DLG_MessageBox>("DLG_GenericMessage", dlgs),
+			DLG_GenericMessageImg = Message<DLG_MessageBox>("DLG_GenericMessageImg", dlgs),
+			DLG_GenericAction = Message<DLG_ActionBox>("DLG_GenericAction", dlgs),
+			DLG_GenericConfirm = Message<DLG_Confirm>("DLG_GenericConfirm", dlgs),
+			DLG_GenericConfirmImg = Message<DLG_Confirm>("DLG_GenericConfirmImg", dlgs),
+			DLG_Prestige = Message<DLG_Confirm>("DLG_Prestige", dlgs),
+			DLG_IdleIncome = IdleIncome(dlgs),
+			DLG_Drill = Make<DLG_Drill>("DLG_Drill", dlgs, false),
+			Manager = dlgs,
+		};
+		Label(game.DialogBoxes.DLG_Drill, "Text", "Start the drill? It digs for energy.");
+
+		var slimeopedia = Message<DLG_Slimeopedia>("DLG_Slimeopedia", dlgs);
+		slimeopedia.DynamicText = slimeopedia.gameObject.AddComponent<DynamicTextSet>();
+		Label(slimeopedia, "Info", "{Name}: {Description} {Count} rooms, {PIncome}");
+		ui.TowerUI.DLG_Slimeopedia = slimeopedia;
+
+		ui.DLG_Offer = OfferDialog("DLG_Offer", dlgs);
+		ui.DLG_Shop = OfferDialog("DLG_Shop", dlgs);
+
+		var cloud = Make<DLG_CloudConflict>("DLG_CloudConflict", dlgs, false);
+		refs.Scene.Persistence.DLG_CloudConflict = cloud;
+
+		var stats = Make<DLG_Stats>("DLG_Stats", dlgs, false);
+		stats.DynamicText = stats.gameObject.AddComponent<DynamicTextSet>();
+		Label(stats, "Text", "Run {PCount}, fastest prestige {PFastest}, best insight {BPrestige}, tower {MaxTower}, taps {CoinTaps}/{SpawnTaps}, play time {AGameTime}");
+	}
+
+	static T Message<T>(string name, Component parent) where T : DLG_MessageBox
+	{
+		var d = Make<T>(name, parent, false);
+		d.Content = (RectTransform)Obj("Content", d).transform;
+		d.TXT_Title = Make<Text>("Title", d.Content);
+		d.TXT_Text = Make<Text>("Text", d.Content);
+		d.TXT_OkButton = Make<Text>("OK", d.Content);
+		return d;
+	}
+
+	static DLG_IdleIncome IdleIncome(Component parent)
+	{
+		var d = Make<DLG_IdleIncome>("DLG_IdleIncome", parent, false);
+		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
+		Label(d, "Text", "While you were away you earned {Amount}");
+		return d;
+	}
+
+	static DLG_Offer OfferDialog(string name, Component parent)
+	{
+		var d = Make<DLG_Offer>(name, parent, false);
+		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
+		Label(d, "Text", "{Title}: {Description} {Amnt} {AmntT} - {CostStr} {Timer}");
+		d.GlowRays = new Image[0];
+		var item = Make<DLG_UIItem>("Item", d, false);
+		item.TXT_Name = Make<Text>("Name", item);
+		item.TXT_Cost = Make<Text>("Cost", item);
+		d.ItemPrefab = item;
+		return d;
+	}
+
+	#endregion
+}

@@ -1,0 +1,395 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Builds the game's scene in code, as Unity would load it: the objects the scripts reference,
+/// their serialized fields wired, prefabs kept as inactive objects, then the lifecycle woken.
+/// </summary>
+public static partial class SceneBuilder
+{
+	/// <summary>What the scene holds at the top; Build returns it.</summary>
+	public class SceneRefs
+	{
+		public Scene Scene;
+		public Game Game;
+		public GPGames GPGames;
+		public UIGame UIGame;
+		public GameObject Canvas;
+	}
+
+	static Sprite blankSprite;
+	static Texture2D blankTexture;
+	static AudioClip blankClip;
+	static readonly Assembly gameAssembly = typeof(Game).Assembly;
+
+	/// <summary>
+	/// Builds the whole scene between EngineLoop.BeginSceneLoad and EndSceneLoad: Scene first
+	/// (its Awake initialises Game while Game's object is inactive), then the game, then the UI.
+	/// </summary>
+	public static SceneRefs Build()
+	{
+		EngineLoop.BeginSceneLoad();
+		blankTexture = null;
+		blankSprite = null;
+		blankClip = null;
+
+		var refs = new SceneRefs();
+		BuildScene(refs);
+		BuildGPGames(refs);
+		BuildGame(refs);
+		BuildUI(refs);
+		WireScene(refs);
+
+		// What Unity's serializer guarantees (no null arrays, strings or serializable classes)
+		// and the UI leaves every field points at.
+		foreach (var root in EngineLoop.GetRootObjects())
+			CompleteHierarchy(root);
+
+		EngineLoop.EndSceneLoad();
+		return refs;
+	}
+
+	#region Object helpers
+
+	/// <summary>A new GameObject under parent (none for a root), active or not.</summary>
+	public static GameObject Obj(string name, Transform parent = null, bool active = true)
+	{
+		var go = new GameObject(name);
+		if (parent != null)
+			go.transform.SetParent(parent, false);
+		if (!active)
+			go.SetActive(false);
+		return go;
+	}
+
+	public static GameObject Obj(string name, Component parent, bool active = true)
+	{
+		return Obj(name, parent != null ? parent.transform : null, active);
+	}
+
+	public static GameObject Obj(string name, GameObject parent, bool active = true)
+	{
+		return Obj(name, parent != null ? parent.transform : null, active);
+	}
+
+	/// <summary>A new GameObject carrying one component T.</summary>
+	public static T Make<T>(string name, Transform parent, bool active = true) where T : Component
+	{
+		return Obj(name, parent, active).AddComponent<T>();
+	}
+
+	public static T Make<T>(string name, Component parent, bool active = true) where T : Component
+	{
+		return Make<T>(name, parent != null ? parent.transform : null, active);
+	}
+
+	public static T Make<T>(string name, GameObject parent, bool active = true) where T : Component
+	{
+		return Make<T>(name, parent != null ? parent.transform : null, active);
+	}
+
+	/// <summary>A text element showing text (which may hold {Key} placeholders).</summary>
+	public static Text Label(Component parent, string name, string text)
+	{
+		var t = Make<Text>(name, parent);
+		t.text = text;
+		return t;
+	}
+
+	/// <summary>Sets a field, public or private, declared on the object's type or a base.</summary>
+	public static void Set(object target, string field, object value)
+	{
+		var f = FindField(target.GetType(), field);
+		if (f == null)
+			throw new MissingFieldException(target.GetType().Name, field);
+		f.SetValue(target, value);
+	}
+
+	public static object Get(object target, string field)
+	{
+		var f = FindField(target.GetType(), field);
+		if (f == null)
+			throw new MissingFieldException(target.GetType().Name, field);
+		return f.GetValue(target);
+	}
+
+	static FieldInfo FindField(Type type, string name)
+	{
+		for (var t = type; t != null; t = t.BaseType)
+		{
+			var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null)
+				return f;
+		}
+		return null;
+	}
+
+	public static Texture2D BlankTexture()
+	{
+		if (blankTexture == null)
+			blankTexture = new Texture2D(4, 4);
+		return blankTexture;
+	}
+
+	/// <summary>The placeholder for art: a blank 4x4 sprite.</summary>
+	public static Sprite BlankSprite()
+	{
+		if (blankSprite == null)
+		{
+			blankSprite = Sprite.Create(BlankTexture(), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+			blankSprite.name = "Blank";
+		}
+		return blankSprite;
+	}
+
+	/// <summary>The placeholder for sound: a silent one-sample clip.</summary>
+	public static AudioClip BlankClip()
+	{
+		if (blankClip == null)
+			blankClip = AudioClip.Create("Blank", 1, 1, 44100, false);
+		return blankClip;
+	}
+
+	public static AnimationCurve Curve(float from = 0, float to = 1)
+	{
+		return new AnimationCurve(new Keyframe(0, from), new Keyframe(1, to));
+	}
+
+	/// <summary>A sound: an AudioSourceRandomizer with one source playing a blank clip.</summary>
+	public static AudioSourceRandomizer Sound(string name, Component parent)
+	{
+		var r = Make<AudioSourceRandomizer>(name, parent);
+		var src = r.gameObject.AddComponent<AudioSource>();
+		src.clip = BlankClip();
+		return r;
+	}
+
+	#endregion
+
+	#region Completing the hierarchy
+
+	/// <summary>
+	/// Walks every object under root (active or not) and, for each of the game's components, fills
+	/// what Unity's serializer fills (empty arrays, lists and strings, serializable classes) and
+	/// gives each still-empty UI leaf field an element of its own, as the scene's designer did.
+	/// </summary>
+	static void CompleteHierarchy(GameObject root)
+	{
+		var comps = root.GetComponents<Component>();
+		foreach (var c in comps)
+		{
+			if (c == null || c.GetType().Assembly != gameAssembly)
+				continue;
+			FillDefaults(c, c.GetType(), 0);
+			WireLeaves(c, c, c.GetType(), 0);
+		}
+		// Children, including the ones just added.
+		for (int i = 0; i < root.transform.childCount; i++)
+			CompleteHierarchy(root.transform.GetChild(i).gameObject);
+	}
+
+	static bool IsSerialized(FieldInfo f)
+	{
+		if (f.IsStatic || f.IsInitOnly || f.IsLiteral)
+			return false;
+		if (f.IsDefined(typeof(NonSerializedAttribute), false))
+			return false;
+		return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+	}
+
+	static IEnumerable<FieldInfo> SerializedFields(Type type)
+	{
+		var list = new List<FieldInfo>();
+		for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+		{
+			if (t.Assembly != gameAssembly)
+				break;
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (IsSerialized(f))
+					list.Add(f);
+		}
+		return list;
+	}
+
+	static bool IsGameSerializable(Type t)
+	{
+		return t.Assembly == gameAssembly && !typeof(Object).IsAssignableFrom(t)
+			&& t.IsDefined(typeof(SerializableAttribute), false) && !t.IsEnum && !t.IsPrimitive
+			&& !t.IsGenericType;
+	}
+
+	static bool CanCreate(Type t)
+	{
+		// A layout snapshot is taken by the code itself when it is missing.
+		if (t.Name == "RectTransformInfo")
+			return false;
+		return !t.IsAbstract && (t.IsValueType || t.GetConstructor(Type.EmptyTypes) != null);
+	}
+
+	/// <summary>Unity's serializer never leaves a serialized array, list, string or serializable class null.</summary>
+	static object FillDefaults(object obj, Type type, int depth)
+	{
+		if (depth > 7)
+			return obj;
+		foreach (var f in SerializedFields(type))
+		{
+			var ft = f.FieldType;
+			var val = f.GetValue(obj);
+			if (ft == typeof(string))
+			{
+				if (val == null)
+					f.SetValue(obj, string.Empty);
+			}
+			else if (ft.IsArray && ft.GetArrayRank() == 1)
+			{
+				var elem = ft.GetElementType();
+				if (val == null)
+					f.SetValue(obj, Array.CreateInstance(elem, 0));
+				else if (IsGameSerializable(elem))
+				{
+					var arr = (Array)val;
+					for (int i = 0; i < arr.Length; i++)
+					{
+						var e = arr.GetValue(i);
+						if (e == null && CanCreate(elem))
+							e = Activator.CreateInstance(elem);
+						if (e != null)
+							arr.SetValue(FillDefaults(e, elem, depth + 1), i);
+					}
+				}
+			}
+			else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				if (val == null)
+					f.SetValue(obj, Activator.CreateInstance(ft));
+			}
+			else if (ft == typeof(AnimationCurve) || ft == typeof(Gradient))
+			{
+				if (val == null)
+					f.SetValue(obj, Activator.CreateInstance(ft));
+			}
+			else if (IsGameSerializable(ft))
+			{
+				if (val == null && CanCreate(ft))
+					val = Activator.CreateInstance(ft);
+				if (val != null)
+					f.SetValue(obj, FillDefaults(val, ft, depth + 1));
+			}
+		}
+		return obj;
+	}
+
+	/// <summary>
+	/// Gives each null UI leaf field (a text, image, button, slider, panel, particle system...)
+	/// a child element named after the field. Fields inside serializable structs are included.
+	/// Arrays and references to the game's own parts are left to the explicit wiring.
+	/// </summary>
+	static object WireLeaves(Component owner, object obj, Type type, int depth)
+	{
+		if (depth > 3)
+			return obj;
+		foreach (var f in SerializedFields(type))
+		{
+			var ft = f.FieldType;
+			if (IsGameSerializable(ft) && (ft.IsValueType || f.GetValue(obj) != null))
+			{
+				var val = f.GetValue(obj);
+				if (val != null)
+					f.SetValue(obj, WireLeaves(owner, val, ft, depth + 1));
+				continue;
+			}
+			if (!typeof(Object).IsAssignableFrom(ft))
+				continue;
+			var cur = f.GetValue(obj) as Object;
+			if (cur != null)
+				continue;
+			var leaf = CreateLeaf(ft, f.Name, owner);
+			if (leaf != null)
+				f.SetValue(obj, leaf);
+		}
+		return obj;
+	}
+
+	static readonly HashSet<string> gameLeafTypes = new HashSet<string> {
+		"UIActionButton", "UINotificationIcon", "CoinBounce", "RoundedRectangle", "ColourStack",
+		"PanelAnimation", "ImageSkewed", "DynamicTextSet",
+	};
+
+	/// <summary>The element a designer would have dropped on a UI field of this type, or null.</summary>
+	static Object CreateLeaf(Type ft, string name, Component owner)
+	{
+		if (ft == typeof(Sprite))
+			return BlankSprite();
+		if (ft == typeof(Texture2D) || ft == typeof(Texture))
+			return BlankTexture();
+		if (ft == typeof(AudioClip))
+			return BlankClip();
+		if (ft == typeof(GameObject))
+			return Obj(name, owner);
+		if (ft == typeof(Transform) || ft == typeof(RectTransform))
+			return Obj(name, owner).transform;
+		if (ft == typeof(Text))
+			return Make<Text>(name, owner);
+		if (ft == typeof(Image) || ft == typeof(Graphic) || ft == typeof(MaskableGraphic))
+			return Make<Image>(name, owner);
+		if (ft == typeof(RawImage))
+			return Make<RawImage>(name, owner);
+		if (ft == typeof(Button))
+			return MakeButton(name, owner);
+		if (ft == typeof(Toggle))
+			return Make<Toggle>(name, owner);
+		if (ft == typeof(Slider))
+			return MakeSlider(name, owner);
+		if (ft == typeof(ScrollRect))
+			return MakeScroll(name, owner);
+		if (ft == typeof(CanvasGroup) || ft == typeof(LayoutElement) || ft == typeof(RectMask2D)
+			|| ft == typeof(ParticleSystem) || ft == typeof(Animator) || ft == typeof(AudioSource))
+			return Obj(name, owner).AddComponent(ft);
+		if (ft.Assembly == gameAssembly && gameLeafTypes.Contains(ft.Name))
+		{
+			if (ft.Name == "DynamicTextSet")
+			{
+				// The set belongs to its owner: the texts under the owner are its texts.
+				var existing = owner.GetComponent(ft);
+				return existing != null ? existing : owner.gameObject.AddComponent(ft);
+			}
+			var go = Obj(name, owner);
+			if (ft.Name == "ColourStack")
+				go.AddComponent<Image>();
+			return go.AddComponent(ft);
+		}
+		return null;
+	}
+
+	public static Button MakeButton(string name, Component parent, string caption = null)
+	{
+		var img = Make<Image>(name, parent);
+		var b = img.gameObject.AddComponent<Button>();
+		b.targetGraphic = img;
+		if (caption != null)
+			Label(b, "Caption", caption);
+		return b;
+	}
+
+	public static Slider MakeSlider(string name, Component parent)
+	{
+		var s = Make<Slider>(name, parent);
+		var fill = Make<Image>("Fill", s);
+		s.fillRect = fill.rectTransform;
+		return s;
+	}
+
+	public static ScrollRect MakeScroll(string name, Component parent)
+	{
+		var s = Make<ScrollRect>(name, parent);
+		s.content = (RectTransform)Obj("Content", Obj("Viewport", s)).transform;
+		return s;
+	}
+
+	#endregion
+}

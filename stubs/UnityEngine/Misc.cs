@@ -1,0 +1,47 @@
+// Part of the stand-in for the Unity engine: scene loading, Android interop (no-ops) and the
+// namespaces that src/ only imports.
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        // Asks the host to build the scene again (EngineLoop.PendingSceneLoad).
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            Debug.Log("LoadScene " + sceneBuildIndex);
+            EngineLoop.PendingSceneLoad = sceneBuildIndex;
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    // No Java here: every call does nothing; object results are further placeholders.
+    public class AndroidJavaObject
+    {
+        internal readonly string m_ClassName;
+
+        public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
+
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return Placeholder<T>(); }
+        public T GetStatic<T>(string fieldName) { return Placeholder<T>(); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Placeholder<T>(); }
+
+        static T Placeholder<T>()
+        {
+            if (typeof(T) == typeof(string)) return (T)(object)"";
+            if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(T))) return (T)(object)new AndroidJavaObject(typeof(T).Name);
+            return default(T);
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}
+
+namespace UnityEngine.Assertions { internal class AssertionsNamespace { } }
+namespace UnityEngine.Events { internal class EventsNamespace { } }
+namespace UnityEngine.Rendering { internal class RenderingNamespace { } }
+namespace UnityEngine.Serialization { internal class SerializationNamespace { } }

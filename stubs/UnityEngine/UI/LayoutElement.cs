@@ -1,0 +1,16 @@
+// Part of the stand-in for the Unity engine (UI): layout sizes of one element.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class LayoutElement : UIBehaviour
+    {
+        [SerializeField] float m_PreferredHeight = -1f;
+
+        public virtual float preferredHeight
+        {
+            get { return m_PreferredHeight; }
+            set { m_PreferredHeight = value; }
+        }
+    }
+}
