@@ -19,6 +19,7 @@ public class DLG_ActionBox : DLG_MessageBox
 	public void ShowAction()
 	{
 		Hide();
+		ShowAction(Target);
 	}
 
 	public static void ShowAction(MonoBehaviour Target)

@@ -46,7 +46,7 @@ public struct SimTime
                 case Modes.Game:
                     return Number.One;
                 case Modes.IdleIncome:
-                    return Number.Half;
+                    return Game.Instance.Technology.State.IdleCollectFactor;
                 case Modes.IdleNoInc:
                     return Number.Zero;
             }
@@ -415,8 +415,8 @@ public class Game : MonoBehaviour
             float maxInc = Technology.State.IdleCollectDuration * 60;
 
             // The Slice calls change tc, so after them tc holds nothing and the full-game
-            // SimUpdate below skips the idle span. The first IdleCollectDuration minutes earn half
-            // income and the rest earn nothing.
+            // SimUpdate below skips the idle span. The first IdleCollectDuration minutes earn
+            // IdleCollectFactor of the income and the rest earn nothing.
             var ts = tc.Slice(maxInc, SimTime.Modes.IdleIncome);
             var tns = tc.Slice(float.MaxValue, SimTime.Modes.IdleNoInc);
 

@@ -139,9 +139,9 @@ public class Persistence : MonoBehaviour
 
 		NotifyLoadEnd(loadId);
 
-		if (loadSlot == -1)
+		if (loadSlot == -1 || !game.IsLoaded())
 		{
-			// No saves :(
+			// No saves, or none that could be loaded :(
 			game.NotifyGameFreshStart();
 			game.NotifyGameStart();
 		}

@@ -266,7 +266,7 @@ public class Scene : Singleton<Scene>
 			{
 				items.Add(new NotifItem("DrillFinished", "Drill finished", _quipsDrillF, TimeSpanFromSeconds(Game.Energy.TimeTillDrillEnd)));
 			}
-			if (Game.Energy.IsDrilling)
+			if (!Game.Energy.IsDrilling)
 			{
 				items.Add(new NotifItem("EnergyCap", "Energy Capped", _quipsEnergyC, TimeSpanFromSeconds(Game.Energy.TimeTillFill)));
 			}

@@ -147,7 +147,7 @@ public class Technology : MonoBehaviour
 		string paymentURL = global::Game.GetPaymentURL(levelData.Cost);
 		if (paymentURL != null)
 		{
-			Application.OpenURL(paymentURL);
+			global::Game.InvokeURL(paymentURL);
 			NotifyPurchased(item, intercept);
 			return true;
 		}

@@ -358,7 +358,7 @@ using Random = UnityEngine.Random;
 				}
 			}
 
-			return false;
+			return !meta.IsNone;
 		}
 
 		public override void BGUpdate()

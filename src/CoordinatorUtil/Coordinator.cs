@@ -241,9 +241,9 @@ public class Coordinator : MonoBehaviour
 
     public int GetCounter(int stateId)
     {
-        // dynamicCountStates starts as an empty array and is only cleared, never resized, in this
-        // class, so any index here must already fit its length; an unknown name gives -1 and
-        // throws.
+        // One counter per name in DynamicCounters; an unknown name gives -1 and throws.
+        if (dynamicCountStates.Length != DynamicCounters.Length)
+            dynamicCountStates = new int[DynamicCounters.Length];
         return dynamicCountStates[stateId];
     }
 
