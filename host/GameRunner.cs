@@ -69,14 +69,20 @@ public class GameRunner
 
 	/// <summary>
 	/// Quitting on a phone: the app is paused (and saves), then it quits. Frames run faster than the
-	/// wall clock here, so the clock first catches up with the game time played (at most 6 s): the
-	/// pause-time save skips a game saved less than 5 s of wall-clock time ago.
+	/// wall clock here, and the pause-time save skips an untouched game saved less than 5 s of
+	/// wall-clock time ago; so the clock first catches up with the game time played (at most 6 s).
 	/// </summary>
 	public void Quit()
 	{
-		double lag = Time.unscaledTime - (DateTime.UtcNow - startClock).TotalSeconds;
-		if (lag > 0)
-			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Math.Min(lag, 6)));
+		var persistence = Refs != null && Refs.Scene != null ? Refs.Scene.Persistence : null;
+		if (persistence != null && persistence.ActionsSinceSave == 0)
+		{
+			double lag = Time.unscaledTime - (DateTime.UtcNow - startClock).TotalSeconds;
+			double toSave = 5.1 - persistence.TimeSinceSave.TotalSeconds;
+			double sleep = Math.Min(Math.Min(lag, toSave), 6);
+			if (sleep > 0)
+				System.Threading.Thread.Sleep(TimeSpan.FromSeconds(sleep));
+		}
 		Background();
 		EngineLoop.SendApplicationQuit();
 	}
@@ -219,40 +225,61 @@ public class GameRunner
 
 	/// <summary>
 	/// A scene object by path ("Canvas/UIGame/TowerUI"; its first part may be any object's name)
-	/// or by name; among several matches an active one is preferred, then the first in hierarchy order.
+	/// or by name. A clone answers to its prefab's name too ("Floor" finds "Floor(Clone)").
+	/// Among several matches the first active one is taken, or with "#n" the n-th active one
+	/// ("Floor#2"); an inactive object is found only when no active one matches.
 	/// </summary>
 	public static GameObject Find(string pathOrName)
 	{
 		if (string.IsNullOrEmpty(pathOrName))
 			return null;
+		int index = 1;
+		int hash = pathOrName.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(pathOrName.Substring(hash + 1), out index))
+			pathOrName = pathOrName.Substring(0, hash);
+		else
+			index = 1;
 		var parts = pathOrName.Split(new[] { '/' }, 2);
-		var matches = new List<GameObject>();
-		foreach (var root in EngineLoop.GetRootObjects())
-			Collect(root.transform, parts[0], matches);
-		GameObject fallback = null;
-		foreach (var m in matches)
+		var found = Resolve(parts, false);
+		if (!found.Exists(go => go.activeInHierarchy))
 		{
-			var go = m;
-			if (parts.Length > 1)
-			{
-				var t = m.transform.Find(parts[1]);
-				if (t == null)
-					continue;
-				go = t.gameObject;
-			}
-			if (go.activeInHierarchy)
-				return go;
-			if (fallback == null)
-				fallback = go;
+			var clones = Resolve(parts, true);
+			if (found.Count == 0 || clones.Exists(go => go.activeInHierarchy))
+				found = clones;
 		}
-		return fallback;
+		int seen = 0;
+		foreach (var go in found)
+			if (go.activeInHierarchy && ++seen == index)
+				return go;
+		return index == 1 && found.Count > 0 ? found[0] : null;
 	}
 
-	static void Collect(Transform t, string name, List<GameObject> into)
+	static List<GameObject> Resolve(string[] parts, bool clones)
 	{
-		if (t.name == name)
+		var matches = new List<GameObject>();
+		foreach (var root in EngineLoop.GetRootObjects())
+			Collect(root.transform, parts[0], clones, matches);
+		if (parts.Length == 1)
+			return matches;
+		var result = new List<GameObject>();
+		foreach (var m in matches)
+		{
+			var t = m.transform.Find(parts[1]);
+			if (t != null)
+				result.Add(t.gameObject);
+		}
+		return result;
+	}
+
+	static void Collect(Transform t, string name, bool clones, List<GameObject> into)
+	{
+		var n = t.name;
+		if (clones)
+			while (n.EndsWith("(Clone)"))
+				n = n.Substring(0, n.Length - "(Clone)".Length).TrimEnd();
+		if (n == name)
 			into.Add(t.gameObject);
 		for (int i = 0; i < t.childCount; i++)
-			Collect(t.GetChild(i), name, into);
+			Collect(t.GetChild(i), name, clones, into);
 	}
 }

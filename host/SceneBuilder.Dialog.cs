@@ -111,7 +111,7 @@ public static partial class SceneBuilder
 	/// <summary>The speech bubble templates and the hand, under the canvas.</summary>
 	static DialogManager BuildDialogManager(Transform canvas, Coordinator co)
 	{
-		var dm = Make<DialogManager>("DialogManager", canvas);
+		var dm = Fill(Make<DialogManager>("DialogManager", canvas));
 		var templates = new List<DDialogTemplate>();
 		foreach (var name in new[] { "Speech", "SpeechRight" })
 		{

@@ -108,7 +108,7 @@ public static partial class SceneBuilder
 		game.Achievements = BuildAchievements(game);
 		game.Coordinator = BuildCoordinator(game);
 		game.Action = new Game.ActionData {
-			Tech_IdleCollect = game.Technology.GetComponentInChildrenNamed("IdleCollect"),
+			Tech_IdleCollect = Item(game, "IdleCollect"),
 			IMG_Drill = BlankSprite(),
 		};
 	}
@@ -297,17 +297,13 @@ public static partial class SceneBuilder
 		item.PersistInPlayerPrefs = !consumable;
 	}
 
-	static TechItem GetComponentInChildrenNamed(this Technology tech, string name)
+	/// <summary>The technology item of that name (the scene's references to shop and offer items).</summary>
+	static TechItem Item(Game game, string name)
 	{
-		foreach (var item in tech.GetComponentsInChildren<TechItem>(true))
+		foreach (var item in game.Technology.GetComponentsInChildren<TechItem>(true))
 			if (item.name == name)
 				return item;
 		return null;
-	}
-
-	static TechItem Item(Game game, string name)
-	{
-		return game.Technology.GetComponentInChildrenNamed(name);
 	}
 
 	#endregion

@@ -13,6 +13,7 @@ public static partial class SceneBuilder
 		var game = refs.Game;
 		var canvas = Make<Canvas>("Canvas", (Transform)null);
 		refs.Canvas = canvas.gameObject;
+		((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
 		refs.Scene.Canvas = canvas;
 		canvas.worldCamera = refs.Scene.CameraManager.UICamera;
 		var scaler = canvas.gameObject.AddComponent<CanvasScaler>();
@@ -47,7 +48,7 @@ public static partial class SceneBuilder
 
 	static UIGame BuildUIGame(Transform canvas, Game game)
 	{
-		var ui = Make<UIGame>("UIGame", canvas);
+		var ui = Fill(Make<UIGame>("UIGame", canvas));
 		ui.DynamicText = ui.gameObject.AddComponent<DynamicTextSet>();
 
 		// Top bar: the five resources (UIGame sets these keys) and the frog and energy summaries.
@@ -64,7 +65,7 @@ public static partial class SceneBuilder
 		ui.Resources = new[] { ResourceSlot(slots, "Resource1"), ResourceSlot(slots, "Resource2") };
 
 		// World pages under their tab manager; the tab buttons sit in a strip outside the pages.
-		var worlds = Make<GUITabManager>("Worlds", ui);
+		var worlds = Fill(Make<GUITabManager>("Worlds", ui));
 		worlds.Siblings = new GUIManager[0];
 		worlds.ComponentEnable = new GUITabManager.ComponentEnableData[0];
 		ui.SubManager = worlds;
@@ -111,13 +112,13 @@ public static partial class SceneBuilder
 	}
 
 	/// <summary>A world page (inactive unless it is the first one shown) with its offer panel.</summary>
-	static T World<T>(string name, Transform parent, bool active) where T : UIWorld
+	static T World<T>(string name, string title, Transform parent, bool active) where T : UIWorld
 	{
-		var page = Make<T>(name, parent, active);
+		var page = Fill(Make<T>(name, parent, active));
 		page.ClearDisable = new Graphic[0];
 		page.DialogPivot = (RectTransform)Obj("DialogPivot", page).transform;
 		page.ResourceDisplay = (RectTransform)Obj("ResourceDisplay", page).transform;
-		page.Title = Label(page, "Title", name);
+		page.Title = Label(page, "Title", title);
 		return page;
 	}
 
@@ -141,9 +142,8 @@ public static partial class SceneBuilder
 
 	static UIWSlimeTower2 BuildTowerUI(Transform parent, Game game)
 	{
-		var tower = World<UIWSlimeTower2>("TowerUI", parent, true);
+		var tower = World<UIWSlimeTower2>("TowerUI", "Hotel", parent, true);
 		tower.DynamicText = tower.gameObject.AddComponent<DynamicTextSet>();
-		Label(tower, "Title", "Hotel");
 
 		tower.Scroll_Tower = MakeScroll("Scroll_Tower", tower);
 		var content = tower.Scroll_Tower.content;
@@ -269,9 +269,10 @@ public static partial class SceneBuilder
 
 	static UIWLarvae BuildHatcheryUI(Transform parent, Game game)
 	{
-		var h = World<UIWLarvae>("HatcheryUI", parent, false);
+		var h = World<UIWLarvae>("HatcheryUI", "Hatchery", parent, false);
 		h.DynamicText = h.gameObject.AddComponent<DynamicTextSet>();
-		Label(h, "Level", "Frog {LevelCue}: {LevelPercOrM} ({LevelCost} {LevelCur}), evolution {EvoId} {EvoP}");
+		Label(h, "Level", "Frog {LevelCue}: {LevelPercOrM}, evolution {EvoId} {EvoP}");
+		Label(h, "LevelCost", "Costs {LevelCost} {LevelCur}");
 		Label(h, "Production", "Builds {ProdC} rooms/{ProdT}");
 
 		var employees = new List<UIEmployee>();
@@ -319,7 +320,7 @@ public static partial class SceneBuilder
 
 	static UIWInsightPen BuildFoodUI(Transform parent, Game game)
 	{
-		var f = World<UIWInsightPen>("FoodUI", parent, false);
+		var f = World<UIWInsightPen>("FoodUI", "Missions", parent, false);
 		f.DynamicText = f.gameObject.AddComponent<DynamicTextSet>();
 		Label(f, "History", "Missions bring {HistoryIncome} food/min");
 		f.PANEL_Offer = Offer(f);
@@ -368,7 +369,7 @@ public static partial class SceneBuilder
 
 	static UIWPrestige BuildPrestigeUI(Transform parent, Game game)
 	{
-		var p = World<UIWPrestige>("PrestigeUI", parent, false);
+		var p = World<UIWPrestige>("PrestigeUI", "Prestige", parent, false);
 		p.DynamicText = p.gameObject.AddComponent<DynamicTextSet>();
 		Label(p, "Fuel", "Fuel {FuelPerc}% ({FuelCur} of {FuelReq}), {RDigits} digits");
 		Label(p, "Bonus", "Unspent insight: +{BonusRentP}% rent");
@@ -399,7 +400,7 @@ public static partial class SceneBuilder
 
 	static UIWEnergy BuildEnergyUI(Transform parent, Game game)
 	{
-		var e = World<UIWEnergy>("EnergyUI", parent, false);
+		var e = World<UIWEnergy>("EnergyUI", "Energy", parent, false);
 		e.DynamicText = e.gameObject.AddComponent<DynamicTextSet>();
 		Label(e, "Energy", "Energy {EnergyCur} / {EnergyCap} ({EnergyPerc}%), +{EnergyGen}/min");
 		Label(e, "Hydra", "Hydra level {Level}: {LevelPerc}% of {LevelCost} {LevelCur}, {LevelTimer}");
@@ -461,13 +462,15 @@ public static partial class SceneBuilder
 
 	static UIAchievements BuildAchievementsUI(Transform parent, Game game)
 	{
-		var a = World<UIAchievements>("AchievementsUI", parent, false);
+		var a = World<UIAchievements>("AchievementsUI", "Achievements", parent, false);
 		a.DynamicText = a.gameObject.AddComponent<DynamicTextSet>();
 		Label(a, "Count", "Achievements {AchieveCount} / {AchieveTotal}, rent bonus {AchieveBonus}");
 		Label(a, "Level", "{LevelCue}: {LevelCost} {LevelCostCur}");
 		var item = Make<UIAchievementItem>("Achievement", a, false);
 		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
-		Label(item, "Text", "{Title}: {Description} ({Points})");
+		Label(item, "Title", "{Title}");
+		Label(item, "Description", "{Description}");
+		Label(item, "Points", "{Points} points");
 		a.AchievementPrefab = item;
 		return a;
 	}
@@ -478,7 +481,7 @@ public static partial class SceneBuilder
 
 	static UIMenu BuildMenu(Transform canvas)
 	{
-		var m = Make<UIMenu>("Menu", canvas, false);
+		var m = Fill(Make<UIMenu>("Menu", canvas, false));
 		m.Buttons = new RectTransform[0];
 		m.RT_Clouds = new UICloud[0];
 		m.RateReviewUI = Make<UIRateReview>("RateReview", m);
@@ -490,25 +493,25 @@ public static partial class SceneBuilder
 
 	static UISettings BuildSettings(Transform canvas)
 	{
-		return Make<UISettings>("SettingsUI", canvas, false);
+		return Fill(Make<UISettings>("SettingsUI", canvas, false));
 	}
 
 	static void BuildOverlays(Transform canvas, UIGame ui)
 	{
-		var overlays = Make<GUIOverlayManager>("Overlays", canvas);
-		ui.Overlay_NewSlime2 = Make<UIONewSlime2>("Overlay_NewSlime2", overlays, false);
+		var overlays = Fill(Make<GUIOverlayManager>("Overlays", canvas));
+		ui.Overlay_NewSlime2 = Fill(Make<UIONewSlime2>("Overlay_NewSlime2", overlays, false));
 		ui.Overlay_NewSlime2.Sound_Stages = new AudioSourceRandomizer[0];
-		ui.Overlay_EvoFrog = Make<UIOEvoFrog>("Overlay_EvoFrog", overlays, false);
+		ui.Overlay_EvoFrog = Fill(Make<UIOEvoFrog>("Overlay_EvoFrog", overlays, false));
 		ui.Overlay_EvoFrog.Items = new RectTransform[0];
-		ui.Overlay_NewStar = Make<UIONewStar>("Overlay_NewStar", overlays, false);
-		ui.Overlay_TimeWarp = Make<UIOTimeWarp>("Overlay_TimeWarp", overlays, false);
+		ui.Overlay_NewStar = Fill(Make<UIONewStar>("Overlay_NewStar", overlays, false));
+		ui.Overlay_TimeWarp = Fill(Make<UIOTimeWarp>("Overlay_TimeWarp", overlays, false));
 	}
 
 	static void BuildDialogs(Transform canvas, SceneRefs refs)
 	{
 		var game = refs.Game;
 		var ui = refs.UIGame;
-		var dlgs = Make<DialogBoxManager>("Dialogs", canvas);
+		var dlgs = Fill(Make<DialogBoxManager>("Dialogs", canvas));
 		game.DialogBoxes = new Game.DialogBoxPrefabs {
 			DLG_GenericMessage = Message<DLG_MessageBox>("DLG_GenericMessage", dlgs),
 			DLG_GenericMessageImg = Message<DLG_MessageBox>("DLG_GenericMessageImg", dlgs),
@@ -535,12 +538,14 @@ public static partial class SceneBuilder
 
 		var stats = Make<DLG_Stats>("DLG_Stats", dlgs, false);
 		stats.DynamicText = stats.gameObject.AddComponent<DynamicTextSet>();
-		Label(stats, "Text", "Run {PCount}, fastest prestige {PFastest}, best insight {BPrestige}, tower {MaxTower}, taps {CoinTaps}/{SpawnTaps}, play time {AGameTime}");
+		Label(stats, "Run", "Run {PCount}, time {PFastest}");
+		Label(stats, "Best", "Best insight {BPrestige}");
+		Label(stats, "Tower", "Highest tower {MaxTower}, taps {CoinTaps} for coins, {SpawnTaps} for rooms, play time {AGameTime}");
 	}
 
 	static T Message<T>(string name, Component parent) where T : DLG_MessageBox
 	{
-		var d = Make<T>(name, parent, false);
+		var d = Fill(Make<T>(name, parent, false));
 		d.Content = (RectTransform)Obj("Content", d).transform;
 		d.TXT_Title = Make<Text>("Title", d.Content);
 		d.TXT_Text = Make<Text>("Text", d.Content);
@@ -550,7 +555,7 @@ public static partial class SceneBuilder
 
 	static DLG_IdleIncome IdleIncome(Component parent)
 	{
-		var d = Make<DLG_IdleIncome>("DLG_IdleIncome", parent, false);
+		var d = Fill(Make<DLG_IdleIncome>("DLG_IdleIncome", parent, false));
 		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
 		Label(d, "Text", "While you were away you earned {Amount}");
 		return d;
@@ -558,7 +563,7 @@ public static partial class SceneBuilder
 
 	static DLG_Offer OfferDialog(string name, Component parent)
 	{
-		var d = Make<DLG_Offer>(name, parent, false);
+		var d = Fill(Make<DLG_Offer>(name, parent, false));
 		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
 		Label(d, "Text", "{Title}: {Description} {Amnt} {AmntT} - {CostStr} {Timer}");
 		d.GlowRays = new Image[0];

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -93,40 +92,22 @@ public static partial class SceneBuilder
 		return Make<T>(name, parent != null ? parent.transform : null, active);
 	}
 
+	/// <summary>Stretches a container over its parent (anchors at the corners, no extra size).</summary>
+	public static T Fill<T>(T c) where T : Component
+	{
+		var rt = (RectTransform)c.transform;
+		rt.anchorMin = Vector2.zero;
+		rt.anchorMax = Vector2.one;
+		rt.sizeDelta = Vector2.zero;
+		return c;
+	}
+
 	/// <summary>A text element showing text (which may hold {Key} placeholders).</summary>
 	public static Text Label(Component parent, string name, string text)
 	{
 		var t = Make<Text>(name, parent);
 		t.text = text;
 		return t;
-	}
-
-	/// <summary>Sets a field, public or private, declared on the object's type or a base.</summary>
-	public static void Set(object target, string field, object value)
-	{
-		var f = FindField(target.GetType(), field);
-		if (f == null)
-			throw new MissingFieldException(target.GetType().Name, field);
-		f.SetValue(target, value);
-	}
-
-	public static object Get(object target, string field)
-	{
-		var f = FindField(target.GetType(), field);
-		if (f == null)
-			throw new MissingFieldException(target.GetType().Name, field);
-		return f.GetValue(target);
-	}
-
-	static FieldInfo FindField(Type type, string name)
-	{
-		for (var t = type; t != null; t = t.BaseType)
-		{
-			var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-				return f;
-		}
-		return null;
 	}
 
 	public static Texture2D BlankTexture()
@@ -386,8 +367,9 @@ public static partial class SceneBuilder
 
 	public static ScrollRect MakeScroll(string name, Component parent)
 	{
-		var s = Make<ScrollRect>(name, parent);
-		s.content = (RectTransform)Obj("Content", Obj("Viewport", s)).transform;
+		var s = Fill(Make<ScrollRect>(name, parent));
+		var viewport = Fill(Obj("Viewport", s).transform);
+		s.content = (RectTransform)Fill(Obj("Content", viewport).transform);
 		return s;
 	}
 

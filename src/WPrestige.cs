@@ -49,8 +49,15 @@ public class WPrestige : World {
         return (int) Math.Floor(Math.Log10(value)) + 1;
     }
 
+    /// <summary>
+    /// The coin digits; once they meet the requirement, scaled by the "PrestigeFactor" upgrades
+    /// (Income_PrestigeFactor's only reader), truncated as PrestigeUpgrade does for integers.
+    /// </summary>
     public int GetCurrentDigits() {
-        return GetDigits(Game.Slime.Slime.Amount);
+        var digits = GetDigits(Game.Slime.Slime.Amount);
+        if (digits < GetRequiredDigits())
+            return digits;
+        return (int) (digits * Game.Technology.State.Income_PrestigeFactor.ValueD);
     }
 
     public int GetRequiredDigits() {

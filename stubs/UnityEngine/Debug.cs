@@ -7,19 +7,14 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Write(LogType.Log, Str(message), Environment.StackTrace); }
-        public static void Log(object message, Object context) { Log(message); }
+        public static void Log(object message) { Write(LogType.Log, Str(message), ""); }
         public static void LogWarning(object message) { Write(LogType.Warning, Str(message), Environment.StackTrace); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, Str(message), Environment.StackTrace); }
-        public static void LogError(object message, Object context) { LogError(message); }
 
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
