@@ -320,7 +320,7 @@ public class SlimeMeta : MonoBehaviour
 
 	public bool Spawn(Number count, bool showHint = false)
 	{
-		SliceCost cost = Cost_Room() * count;
+		SliceCost cost = Cost_Room(count);
 		bool consumed = Tower.Consume(cost);
 		if (consumed)
 		{

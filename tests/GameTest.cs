@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the tests: each one is a fresh install (its own data folder for PlayerPrefs and the
-/// cloud save, the process-wide store and ad state as at a process start), with the scene built
+/// cloud save, the process-wide store, ad and overlay state as at a process start), with the scene built
 /// and started by the host's GameRunner; errors and exceptions logged meanwhile are collected.
 /// </summary>
 public abstract class GameTest : IDisposable
@@ -27,6 +27,7 @@ public abstract class GameTest : IDisposable
 			typeof(PurchaseManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Heyzap.HZIncentivizedAd.ReportIncomplete = false;
 		Notifications.Clear();
+		UIOverlay.activeOverlays.Clear();
 		Application.logMessageReceived += OnLog;
 		if (start)
 			Runner.Start();
