@@ -163,7 +163,8 @@ public static partial class SceneBuilder
 		tower.PANEL_Offer = Offer(tower);
 		tower.Offer_DoubleRent = Item(game, "AdRent");
 		tower.Shop_DoubleRent = Item(game, "DoubleRent");
-		tower.ShopItems = new[] { Item(game, "DoubleRent"), Item(game, "RentRush"), Item(game, "Like"), Item(game, "Follow"), Item(game, "Rate") };
+		// The shop sells store products only (DLG_Offer buys nothing else); social items are on TAB_Store.
+		tower.ShopItems = new[] { Item(game, "DoubleRent"), Item(game, "RentRush") };
 		tower.BTN_Shop = MakeButton("BTN_Shop", tower, "Shop");
 
 		tower.CoinIncome = IncomePrefab(tower, "CoinIncome", "+");
@@ -179,6 +180,8 @@ public static partial class SceneBuilder
 
 		var tech = Make<GUISubManager>("Upgrades", tower);
 		BuildTechTab(tech.transform, game);
+		// The store tab: the items bought outside the game's economy (in-app and social).
+		BuildTechTab(tech.transform, game, "TAB_Store", 2);
 		return tower;
 	}
 
@@ -247,18 +250,20 @@ public static partial class SceneBuilder
 		return b;
 	}
 
-	/// <summary>The technology tab (a UITTech in its own sub-manager) listing the mask-1 upgrades.</summary>
-	static UITTech BuildTechTab(Transform parent, Game game)
+	/// <summary>A technology tab (a UITTech in its own sub-manager) listing the items of its mask (1: the upgrades).</summary>
+	static UITTech BuildTechTab(Transform parent, Game game, string name = "TAB_Tech", int mask = 1)
 	{
-		var tab = Make<UITTech>("TAB_Tech", parent, false);
+		var tab = Make<UITTech>(name, parent, false);
 		tab.DynamicText = tab.gameObject.AddComponent<DynamicTextSet>();
 		Label(tab, "Selected", "{ItemName} {ItemDescription} {ItemCost}");
-		tab.AutoRefreshListMask = 1;
+		tab.AutoRefreshListMask = mask;
 		var item = Make<UITechItem>("TechItem", tab, false);
 		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
 		Label(item, "Text", "{Name} (level {Level}): {Description} - {CostOrMAX}");
 		item.TRANS_States = new UITechItem.TransformStates[0];
 		item.SpriteStates = new UITechItem.SpriteStateData[0];
+		// The level marker the item repeats once per level: an image.
+		item.Charges.Prefab = Make<Image>("Charge", item).transform;
 		tab.ItemPrefab = item;
 		return tab;
 	}
@@ -357,9 +362,9 @@ public static partial class SceneBuilder
 		s.WorkerName = "Gatherer";
 		s.Resources = new[] { BlankSprite() };
 		s.Props = new RectTransform[0];
-		var worker = Make<UIIWorker>("Worker", s);
+		var worker = Make<UIIWorker>("Worker", s, false);
 		s.WorkerPrefab = worker;
-		s.DiscoveryPrefab = Make<UIIDiscovery>("Discovery", s);
+		s.DiscoveryPrefab = Make<UIIDiscovery>("Discovery", s, false);
 		return s;
 	}
 

@@ -540,7 +540,9 @@ public class Game : MonoBehaviour
 
     public Sprite GetResourceIcon(Currency currency)
     {
-        return GetResource(currency).Icon;
+        // A payment or in-app cost has no resource and so no icon (UITechItem then hides it).
+        var resource = GetResource(currency);
+        return resource != null ? resource.Icon : null;
     }
 
     public struct ResourceDelivery

@@ -81,7 +81,7 @@ using UnityEngine;
 				if(iStage.UIStage != null)
 				{
 					RectTransform t = iStage.UIStage.Panel_Content;
-					bool clip = UIWSlimeTower2.GetNotClipped(t, boundMinY, boundMaxY);
+					bool clip = UIWSlimeTower2.GetNotClipped(t, boundMaxY, boundMinY);
 					t.gameObject.SetActive(clip);
 				}
 			}

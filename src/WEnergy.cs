@@ -296,7 +296,7 @@ public class WEnergy : World {
         var clones = Number.One + meta.Amount.Amount / Game.Insight.GetGathererCount(true);
         for (var i = 0; i < Game.Insight.Stages.Count; i++) {
             var stage = Game.Insight.Stages[i];
-            stage.Count.Deliver((Number) stage.Count * clones, 1, 1);
+            stage.Count.Deliver((Number) stage.Count * (clones - Number.One), 1, 1);
         }
 
         return meta;

@@ -22,7 +22,8 @@ namespace CoordinatorUtil
         {
             Coordinator = coordinator;
             Conversation = conversation;
-            Data = conversation.Select();
+            // A conversation with nothing left to say (ConversationOnce spent) runs as an empty script.
+            Data = conversation.Select() ?? new ConversationData { Instances = new ConversationData.Instance[0] };
 
             if (!cancelable)
             {

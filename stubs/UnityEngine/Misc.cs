@@ -15,17 +15,37 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine
 {
-    // No Java here: every call does nothing; object results are further placeholders.
+    // No Java here: calls do nothing and object results are further placeholders, except that a
+    // parsed Uri and an intent's data (setData) are kept, and startActivity logs the intent's data.
     public class AndroidJavaObject
     {
         internal readonly string m_ClassName;
+        internal object m_Data;
 
         public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
 
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return Placeholder<T>(); }
+        public void Call(string methodName, params object[] args)
+        {
+            if (methodName == "startActivity" && args.Length > 0)
+                Debug.Log("startActivity: " + args[0]);
+        }
+        public T Call<T>(string methodName, params object[] args)
+        {
+            if (methodName == "setData" && args.Length > 0)
+                m_Data = args[0];
+            return Placeholder<T>();
+        }
         public T GetStatic<T>(string fieldName) { return Placeholder<T>(); }
-        public T CallStatic<T>(string methodName, params object[] args) { return Placeholder<T>(); }
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            T result = Placeholder<T>();
+            var obj = result as AndroidJavaObject;
+            if (obj != null && methodName == "parse" && args.Length > 0)
+                obj.m_Data = args[0];
+            return result;
+        }
+
+        public override string ToString() { return m_Data != null ? m_Data.ToString() : m_ClassName; }
 
         static T Placeholder<T>()
         {

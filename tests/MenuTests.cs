@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>The main menu and back, settings, rating, links, switching worlds and the generic dialogs.</summary>
+public class MenuTests : GameTest
+{
+	GUIManagerST Main { get { return Runner.Refs.Canvas.GetComponent<GUIManagerST>(); } }
+	UIMenu Menu { get { return GameRunner.Find("Menu").GetComponent<UIMenu>(); } }
+
+	/// <summary>The messages logged while act runs.</summary>
+	static List<string> Logged(Action act)
+	{
+		var log = new List<string>();
+		Application.LogCallback h = (c, s, t) => log.Add(c);
+		Application.logMessageReceived += h;
+		try { act(); }
+		finally { Application.logMessageReceived -= h; }
+		return log;
+	}
+
+	[Fact]
+	public void BackOpensMenuResumeReturnsAndBackClosesDialogFirst()
+	{
+		Runner.Wait(1);
+		Assert.Same(UI, Main.Active);
+		Assert.Null(Main.LastActive);
+
+		Runner.Press("Canvas", "SendBack");
+		Assert.Same(Menu, Main.Active);
+		Assert.Same(UI, Main.LastActive);
+		Assert.True(Menu.IsActive && !UI.IsActive);
+		Runner.Wait(0.5f);
+		Assert.False(UI.gameObject.activeSelf);
+
+		Runner.Press("Menu", "Resume");
+		Assert.Same(UI, Main.Active);
+		Assert.Same(Menu, Main.LastActive);
+		Assert.True(UI.gameObject.activeSelf);
+		Assert.True(Menu.gameObject.activeSelf);
+		Runner.Wait(0.5f);
+		Assert.False(Menu.gameObject.activeSelf);
+
+		// With a dialog open, back closes the dialog and leaves the menu shut.
+		Game.ShowMessage("Note", "Back closes me");
+		Runner.Frame();
+		Assert.NotNull(Game.DialogBoxes.Manager.Active);
+		Runner.Press("Canvas", "SendBack");
+		Assert.Null(Game.DialogBoxes.Manager.Active);
+		Assert.Same(UI, Main.Active);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void SettingsReachMixerAndPrefsAndPersistAfterRestart()
+	{
+		Runner.Press("SettingsUI", "NavigateToSelf");
+		Runner.Press("SettingsUI", "MusicVolume_Changed", "0.5");
+		Runner.Press("SettingsUI", "SoundOn_Changed", "false");
+		Runner.Press("SettingsUI", "ScreenShake_Changed", "false");
+		Runner.Press("SettingsUI", "BannerAds_Changed", "true");
+		Runner.Press("SettingsUI", "PowerSave_Changed", "false");
+		Assert.Equal(1, QualitySettings.vSyncCount);
+		Runner.Press("SettingsUI", "Notifications_Changed", "false");
+		var log = Logged(() => Runner.Press("SettingsUI", "Notifications_Changed", "true"));
+		Assert.Contains("Notification permission requested", log);
+
+		float db;
+		Assert.True(Scene.Settings.MasterMixer.GetFloat("musicVol", out db));
+		Assert.Equal(-10f, db, 3);
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SET_AUDIO_MusicVol"));
+		Assert.Equal(0f, PlayerPrefs.GetFloat("SET_AUDIO_SoundVol"));
+
+		Restart();
+		var s = Scene.Settings;
+		Assert.True(s.MasterMixer.GetFloat("soundVol", out db));
+		Assert.Equal(-80f, db, 3);
+		Assert.False(s.GetScreenShake());
+		Assert.True(s.GetBannerAds());
+		Assert.False(s.GetPowerSave());
+		Assert.Equal(1, QualitySettings.vSyncCount);
+		Runner.Press("SettingsUI", "NavigateToSelf");
+		var page = GameRunner.Find("SettingsUI").GetComponent<UISettings>();
+		Assert.Equal(0.5f, page.SLD_MusicVolume.value);
+		Assert.False(page.TGL_Sound.isOn);
+
+		// Power save back on: no vSync, the frame rate capped.
+		Runner.Press("SettingsUI", "PowerSave_Changed", "true");
+		Assert.Equal(0, QualitySettings.vSyncCount);
+		Assert.Contains(Application.targetFrameRate, new[] { 30, 60 });
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void RateReviewAfterProgressConfirmOpensMarketAndIsNotAskedAgain()
+	{
+		Runner.Wait(1);
+		Runner.Press("Canvas", "SendBack");
+		Assert.False(Menu.RateReviewUI.gameObject.activeSelf);
+		Runner.Press("Menu", "Resume");
+
+		Game.Slime.GetSlimeMeta(10).Unlocked = true;
+		Runner.Press("Canvas", "SendBack");
+		Assert.True(Menu.RateReviewUI.gameObject.activeSelf);
+
+		// Declined: no link, still asked.
+		Runner.Press("RateReview", "ShowReview");
+		Assert.Contains("Rate & review", Runner.Print("Dialogs"));
+		var log = Logged(() => Runner.Press("DLG_GenericConfirm", "Cancel"));
+		Assert.DoesNotContain(log, l => l.Contains("market://"));
+		Assert.False(Game.Coordinator.HasState("Reviewed"));
+
+		Runner.Press("RateReview", "ShowReview");
+		log = Logged(() => Runner.Press("DLG_GenericConfirm", "Confirm"));
+		Assert.Contains("startActivity: market://details?id=" + SceneBuilder.AndroidAppId, log);
+		Assert.True(Game.Coordinator.HasState("Reviewed"));
+		Assert.False(Menu.RateReviewUI.gameObject.activeSelf);
+
+		Runner.Press("Menu", "Resume");
+		Runner.Wait(1);
+		Runner.Press("Canvas", "SendBack");
+		Assert.False(Menu.RateReviewUI.gameObject.activeSelf);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void MenuLinksOpenTheirUrls()
+	{
+		Runner.Press("Canvas", "SendBack");
+		var log = Logged(() =>
+		{
+			Runner.Press("Menu", "OpenMore");
+			Runner.Press("Menu", "OpenFacebook");
+			Runner.Press("Menu", "OpenTwitter");
+			Runner.Press("Menu", "OpenSharkJump");
+		});
+		Assert.Contains("startActivity: " + Game.GetPaymentURL(ResourceSet.PaymentTypes.MoreGames).Substring(2), log);
+		foreach (var link in new[] { ResourceSet.PaymentTypes.Facebook, ResourceSet.PaymentTypes.Twitter, ResourceSet.PaymentTypes.SharkJump })
+			Assert.Contains("OpenURL: " + Game.GetPaymentURL(link), log);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void SwitchWorldsShowsUnlockedTabsAndIsBlockedDuringPrestigeFlight()
+	{
+		Runner.Wait(1);
+		foreach (var tab in new[] { "HatcheryTab", "MissionsTab", "PrestigeTab", "EnergyTab" })
+			Assert.False(GameRunner.Find(tab).activeInHierarchy, tab);
+		Game.Larvae.Level = 3;
+		Runner.Frame();
+		Assert.True(GameRunner.Find("MissionsTab").activeInHierarchy);
+
+		Runner.Press("UIGame", "NavigateToHatchery");
+		Assert.Same(UI.HatcheryUI, UI.SubManager.Active);
+		Assert.Same(Game.Larvae, Game.ActiveWorld);
+		Runner.Press("UIGame", "NavigateToFood");
+		Assert.Same(Game.Insight, Game.ActiveWorld);
+		Runner.Press("UIGame", "NavigateToEnergy");
+		Assert.Same(Game.Energy, Game.ActiveWorld);
+		Runner.Press("UIGame", "NavigateToTower");
+		Assert.Same(UI.TowerUI, UI.SubManager.Active);
+		Assert.Same(Game.Slime, Game.ActiveWorld);
+
+		Runner.Press("UIGame", "NavigateToPrestige");
+		Runner.Press("PrestigeUI", "BeginPrestige");
+		Runner.Press("UIGame", "NavigateToTower");
+		Assert.Same(UI.PrestigeUI, UI.SubManager.Active);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void GenericDialogsGiveResultsAndTapOutsideClosesAfterAMoment()
+	{
+		Runner.Wait(1);
+		var dialogs = Game.DialogBoxes.Manager;
+		var tapOutside = new PointerEventData(null);
+
+		Game.ShowMessage("Hello", "Just so you know");
+		Runner.Frame();
+		Assert.Contains("Just so you know", Runner.Print("Dialogs"));
+		Runner.Press("DLG_GenericMessage", "Hide");
+		Assert.Null(dialogs.Active);
+
+		var results = new List<bool>();
+		Game.ShowConfirm("Sure?", "Go ahead?", results.Add);
+		Runner.Press("DLG_GenericConfirm", "Confirm");
+		Game.ShowConfirm("Sure?", "Go ahead?", results.Add);
+		Runner.Press("DLG_GenericConfirm", "Cancel");
+		Assert.Equal(new[] { true, false }, results);
+
+		// A tap outside in the first 0.3 s is the opening tap; later it closes without a result.
+		Game.ShowConfirm("Sure?", "Go ahead?", results.Add);
+		Runner.Frame();
+		dialogs.OnPointerClick(tapOutside);
+		Runner.Frame();
+		Assert.Same(Game.DialogBoxes.DLG_GenericConfirm, dialogs.Active);
+		Runner.Wait(0.3f);
+		dialogs.OnPointerClick(tapOutside);
+		Runner.Frame();
+		Assert.Null(dialogs.Active);
+		Assert.Equal(2, results.Count);
+
+		// The action box's button takes the player to its target.
+		Game.ShowAction("Frogs", "Visit the hatchery", null, UI.HatcheryUI);
+		Runner.Press("DLG_GenericAction", "ShowAction");
+		Assert.Null(dialogs.Active);
+		Assert.Same(UI.HatcheryUI, UI.SubManager.Active);
+		Assert.Empty(Errors);
+	}
+}
