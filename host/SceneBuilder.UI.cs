@@ -493,6 +493,11 @@ public static partial class SceneBuilder
 		m.RateReviewUI.BtnPivX = Curve();
 		m.RateReviewUI.BtnRotX = Curve();
 		m.RateReviewUI.StarRot = Curve();
+		// The menu's toy: an abacus whose beads the player drags along its rail.
+		var abacus = Make<UIAbacus>("Abacus", m);
+		abacus.WoodItems = new Transform[5];
+		for (int i = 0; i < abacus.WoodItems.Length; i++)
+			abacus.WoodItems[i] = Obj("Bead" + i, abacus).transform;
 		return m;
 	}
 

@@ -209,4 +209,32 @@ public class MenuTests : GameTest
 		Assert.Same(UI.HatcheryUI, UI.SubManager.Active);
 		Assert.Empty(Errors);
 	}
+
+	[Fact]
+	public void AbacusBeadFollowsTheDragAndPushesItsNeighbour()
+	{
+		Runner.Press("Canvas", "SendBack");
+		Runner.Wait(0.5f);
+		var abacus = GameRunner.Find("Abacus").GetComponent<UIAbacus>();
+		var beads = abacus.WoodItems;
+		float x0 = beads[1].localPosition.x, next = beads[2].localPosition.x;
+		Assert.True(next - x0 >= abacus.Separation - 0.001f);
+
+		var cam = Camera.main;
+		Vector2 from = cam.WorldToScreenPoint(beads[1].position);
+		Vector2 to = cam.WorldToScreenPoint(beads[2].position + Vector3.right * 0.5f);
+		var drag = new PointerEventData(null) { position = from };
+		abacus.OnPointerDown(drag);
+		abacus.OnBeginDrag(drag);
+		drag.position = to;
+		drag.delta = to - from;
+		abacus.OnDrag(drag);
+		abacus.OnEndDrag(drag);
+		Runner.Frame();
+
+		Assert.True(beads[1].localPosition.x > x0 + 0.5f);
+		Assert.True(beads[2].localPosition.x - beads[1].localPosition.x >= abacus.Separation - 0.001f);
+		Assert.True(beads[2].localPosition.x > next);
+		Assert.Empty(Errors);
+	}
 }

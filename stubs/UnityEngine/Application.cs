@@ -72,8 +72,8 @@ namespace UnityEngine
     {
         static readonly Gyroscope s_Gyro = new Gyroscope();
 
-        // Set by the host when it simulates a pointer.
-        public static Vector3 mousePosition { get; set; }
+        // No pointer here: it stays at the origin.
+        public static Vector3 mousePosition { get; private set; }
         public static Gyroscope gyro { get { return s_Gyro; } }
     }
 }
