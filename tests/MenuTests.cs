@@ -237,4 +237,18 @@ public class MenuTests : GameTest
 		Assert.True(beads[2].localPosition.x > next);
 		Assert.Empty(Errors);
 	}
+
+	[Fact]
+	public void OpenDialogDimsTheScreenBehindItUntilClosed()
+	{
+		var dim = Game.DialogBoxes.Manager.DimPanel.GetComponent<UnityEngine.UI.Graphic>();
+		var clear = dim.color;
+		Game.ShowMessage("Note", "Dim behind me");
+		Runner.Wait(1);
+		Assert.Equal(0.3f, dim.color.r, 2);
+		Assert.Equal(clear.a, dim.color.a, 2);
+		Runner.Press("DLG_GenericMessage", "Hide");
+		Runner.Wait(1);
+		Assert.Equal(clear, dim.color);
+	}
 }
