@@ -233,7 +233,7 @@ public class GameRunner
 	{
 		if (string.IsNullOrEmpty(pathOrName))
 			return null;
-		int index = 1;
+		int index;
 		int hash = pathOrName.LastIndexOf('#');
 		if (hash > 0 && int.TryParse(pathOrName.Substring(hash + 1), out index))
 			pathOrName = pathOrName.Substring(0, hash);

@@ -12,7 +12,6 @@ public static partial class SceneBuilder
 		var co = Make<Coordinator>("Coordinator", game);
 		co.BreadCrumbs = Make<BreadCrumbs>("BreadCrumbs", co);
 		co.DynamicStateNames = new[] { "Reviewed" };
-		co.DynamicCounters = new string[0];
 
 		// Characters; the Internal one speaks the commands.
 		chInternal = Character(co, "Internal", DCharacter.Positions.Centre);
@@ -103,7 +102,6 @@ public static partial class SceneBuilder
 		var c = Make<C_LCondition>(name, parent);
 		c.PageId = page;
 		c.ReqStates = new[] { state };
-		c.ReqResources = new ResourceSet[0];
 		c.Conversation = Conv(c.transform, name + "Talk", lines);
 		return c;
 	}
@@ -118,7 +116,7 @@ public static partial class SceneBuilder
 			var tpl = Make<DDialogTemplate>(name, dm);
 			tpl.Group = tpl.gameObject.AddComponent<CanvasGroup>();
 			tpl.Avatar = Make<Image>("Avatar", tpl);
-			tpl.SpeechBubble = (RectTransform)Obj("Bubble", tpl).transform;
+			tpl.SpeechBubble = Panel("Bubble", tpl);
 			tpl.NameText = Make<Text>("Name", tpl.SpeechBubble);
 			tpl.SpeechText = Make<Text>("Text", tpl.SpeechBubble);
 			tpl.TapCue = Make<CanvasGroup>("TapCue", tpl.SpeechBubble);
@@ -131,7 +129,6 @@ public static partial class SceneBuilder
 
 		var hand = Make<HandPointer>("Hand", canvas, false);
 		hand.HandSprite = Make<Image>("HandSprite", hand);
-		hand.Targets = new Component[0];
 		co.HandPrefab = hand;
 		return dm;
 	}

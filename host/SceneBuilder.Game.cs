@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 
-/// <summary>The scene's services (Scene, GPGames) and the Game object with its worlds and content.</summary>
+/// <summary>The Scene object with its services, and the Game object with its worlds and content.</summary>
 public static partial class SceneBuilder
 {
 	public const string AndroidAppId = "com.example.idlehotel";
@@ -21,7 +21,7 @@ public static partial class SceneBuilder
 
 	static void BuildScene(SceneRefs refs)
 	{
-		var scene = Make<Scene>("Scene", (Transform)null);
+		var scene = Make<Scene>("Scene", null);
 		refs.Scene = scene;
 		scene.AndroidAppId = AndroidAppId;
 		scene.IOSAppId = AndroidAppId;
@@ -76,13 +76,7 @@ public static partial class SceneBuilder
 		cm.UICamera = Make<Camera>("UICamera", cm);
 		cm.UICamera.transform.position = new Vector3(0, 0, -10);
 		cm.OverlayCamera = Make<Camera>("OverlayCamera", cm, false);
-		cm.CameraBounds = new UICameraBounds[0];
 		return cm;
-	}
-
-	static void BuildGPGames(SceneRefs refs)
-	{
-		refs.GPGames = Make<GPGames>("GPGames", (Transform)null);
 	}
 
 	#endregion
@@ -91,7 +85,7 @@ public static partial class SceneBuilder
 
 	static void BuildGame(SceneRefs refs)
 	{
-		var game = Make<Game>("Game", (Transform)null);
+		var game = Make<Game>("Game", null);
 		refs.Game = game;
 
 		game.Slime = BuildTower(game);
@@ -116,7 +110,11 @@ public static partial class SceneBuilder
 	/// <summary>A currency counter: a ResourceItem with its name and icons.</summary>
 	static ResourceItem Resource(string name, Component parent, Color colour)
 	{
-		var r = Make<ResourceItem>(name, parent);
+		return Resource(Make<ResourceItem>(name, parent), name, colour);
+	}
+
+	static ResourceItem Resource(ResourceItem r, string name, Color colour)
+	{
 		r.Name = name;
 		r.Icon = BlankSprite();
 		r.IconWhite = BlankSprite();
@@ -144,11 +142,7 @@ public static partial class SceneBuilder
 			}
 			else
 			{
-				meta.SlimeCount = meta.gameObject.AddComponent<ResourceItem>();
-				meta.SlimeCount.Name = floorNames[i];
-				meta.SlimeCount.Icon = BlankSprite();
-				meta.SlimeCount.IconWhite = BlankSprite();
-				meta.SlimeCount.Color = floorColours[i];
+				meta.SlimeCount = Resource(meta.gameObject.AddComponent<ResourceItem>(), floorNames[i], floorColours[i]);
 				meta.Bonuses = new[] {
 					FloorBonus(meta, "Wifi", TFloorBonus.Effects.FivePercent, "Wifi: +5% rent for the whole hotel", 0),
 					FloorBonus(meta, "Minibar", TFloorBonus.Effects.Double, "Minibar: double rent on this floor", 1),
@@ -169,9 +163,7 @@ public static partial class SceneBuilder
 		b.Description = description;
 		b.Icon = BlankSprite();
 		b.AreaIndex = area;
-		Make<UnityEngine.UI.Image>("Graphic", b);
-		b.Graphics = new UnityEngine.UI.Graphic[] { b.GetComponentInChildren<UnityEngine.UI.Image>(true) };
-		b.Particles = new ParticleSystem[0];
+		b.Graphics = new UnityEngine.UI.Graphic[] { Make<UnityEngine.UI.Image>("Graphic", b) };
 		return b;
 	}
 
@@ -223,7 +215,6 @@ public static partial class SceneBuilder
 	{
 		var tech = Make<TechnologyGame>("Technology", game);
 		tech.State = Upgrade.StateData.Identity;
-		tech.DefaultUpgrades = new Upgrade[0];
 		var t = tech.transform;
 
 		// Upgrades
@@ -271,29 +262,21 @@ public static partial class SceneBuilder
 		item.MaxLevels = maxLevels;
 		item.MaskId = mask;
 		item.OrderId = fileId;
-		item.LevelOverrides = new TechItem.LevelOverride[0];
 		item.Default = new TechItem.LevelData {
 			Name = title,
 			Description = description,
 			Upgrade = upgrade,
 			Icon = BlankSprite(),
 			Cost = cost,
-			Codes = new string[0],
-			Requirements = new TechItem.RequirementData { RequiredStates = new string[0] },
-			IAP = new TechItem.IAPData { ProductId = string.Empty, ProductIdApple = string.Empty, ProductIdGoogle = string.Empty, ProductIdMicrosoft = string.Empty },
 		};
 		return item;
 	}
 
 	static void Iap(TechItem item, string productId, bool consumable)
 	{
-		item.Default.IAP = new TechItem.IAPData {
-			ProductId = productId,
-			ProductIdGoogle = productId,
-			ProductIdApple = string.Empty,
-			ProductIdMicrosoft = string.Empty,
-			IsConsumable = consumable,
-		};
+		item.Default.IAP.ProductId = productId;
+		item.Default.IAP.ProductIdGoogle = productId;
+		item.Default.IAP.IsConsumable = consumable;
 		item.PersistInPlayerPrefs = !consumable;
 	}
 

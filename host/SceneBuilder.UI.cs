@@ -11,7 +11,7 @@ public static partial class SceneBuilder
 	static void BuildUI(SceneRefs refs)
 	{
 		var game = refs.Game;
-		var canvas = Make<Canvas>("Canvas", (Transform)null);
+		var canvas = Make<Canvas>("Canvas", null);
 		refs.Canvas = canvas.gameObject;
 		((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
 		refs.Scene.Canvas = canvas;
@@ -28,7 +28,7 @@ public static partial class SceneBuilder
 		main.Entry = ui;
 
 		main.MenuUI = BuildMenu(canvas.transform);
-		BuildSettings(canvas.transform);
+		Fill(Make<UISettings>("SettingsUI", canvas, false));
 		BuildOverlays(canvas.transform, ui);
 		BuildDialogs(canvas.transform, refs);
 		main.DialogManager = BuildDialogManager(canvas.transform, game.Coordinator);
@@ -49,7 +49,6 @@ public static partial class SceneBuilder
 	static UIGame BuildUIGame(Transform canvas, Game game)
 	{
 		var ui = Fill(Make<UIGame>("UIGame", canvas));
-		ui.DynamicText = ui.gameObject.AddComponent<DynamicTextSet>();
 
 		// Top bar: the five resources (UIGame sets these keys) and the frog and energy summaries.
 		var top = Obj("TopBar", ui).transform;
@@ -66,8 +65,6 @@ public static partial class SceneBuilder
 
 		// World pages under their tab manager; the tab buttons sit in a strip outside the pages.
 		var worlds = Fill(Make<GUITabManager>("Worlds", ui));
-		worlds.Siblings = new GUIManager[0];
-		worlds.ComponentEnable = new GUITabManager.ComponentEnableData[0];
 		ui.SubManager = worlds;
 		var tabBar = Obj("TabBar", ui).transform;
 
@@ -76,7 +73,7 @@ public static partial class SceneBuilder
 		ui.FoodUI = BuildFoodUI(worlds.transform, game);
 		ui.PrestigeUI = BuildPrestigeUI(worlds.transform, game);
 		ui.EnergyUI = BuildEnergyUI(worlds.transform, game);
-		ui.AchievementsUI = BuildAchievementsUI(worlds.transform, game);
+		ui.AchievementsUI = BuildAchievementsUI(worlds.transform);
 		ui.TowerUI.Button = MakeButton("TowerTab", tabBar, "Tower");
 		ui.HatcheryUI.Button = MakeButton("HatcheryTab", tabBar, "Hatchery");
 		ui.FoodUI.Button = MakeButton("MissionsTab", tabBar, "Missions");
@@ -91,13 +88,11 @@ public static partial class SceneBuilder
 		ui.InfoBarUI.TXT_Text = Make<Text>("Text", ui.InfoBarUI);
 
 		var bar = Make<UIAchieveBar>("AchievementBar", ui, false);
-		bar.DynamicText = bar.gameObject.AddComponent<DynamicTextSet>();
 		Label(bar, "Text", "Achievement: {Title} - {Description}");
 		bar.StarPrefab = Make<Image>("Star", bar);
 		ui.AchievementBarUI = bar;
 
 		ui.ResourceZoomerUI = Make<UIResourceZoomer>("ResourceZoomer", ui);
-		ui.ClearItems = new UIGame.ClearItem[0];
 		return ui;
 	}
 
@@ -105,19 +100,17 @@ public static partial class SceneBuilder
 	{
 		var r = Make<UIResource>(name, parent);
 		r.gameObject.AddComponent<CanvasGroup>();
-		r.DynamicText = r.gameObject.AddComponent<DynamicTextSet>();
 		r.Icon = Make<Image>("Icon", r);
 		Label(r, "Text", "{RTitle} {RAmount}");
 		return r;
 	}
 
-	/// <summary>A world page (inactive unless it is the first one shown) with its offer panel.</summary>
+	/// <summary>A world page (inactive unless it is the first one shown) with its title.</summary>
 	static T World<T>(string name, string title, Transform parent, bool active) where T : UIWorld
 	{
 		var page = Fill(Make<T>(name, parent, active));
-		page.ClearDisable = new Graphic[0];
-		page.DialogPivot = (RectTransform)Obj("DialogPivot", page).transform;
-		page.ResourceDisplay = (RectTransform)Obj("ResourceDisplay", page).transform;
+		page.DialogPivot = Panel("DialogPivot", page);
+		page.ResourceDisplay = Panel("ResourceDisplay", page);
 		page.Title = Label(page, "Title", title);
 		return page;
 	}
@@ -127,12 +120,12 @@ public static partial class SceneBuilder
 		return Make<UIOffer>("PANEL_Offer", page);
 	}
 
-	static IncomeDisplay IncomePrefab(Component parent, string name, string prefix)
+	static IncomeDisplay IncomePrefab(Component parent, string name)
 	{
 		var d = Make<IncomeDisplay>(name, parent, false);
 		d.TextPivot = Obj("Pivot", d).transform;
 		d.TextMesh = Make<Text>("Text", d.TextPivot);
-		d.Prefix = prefix;
+		d.Prefix = "+";
 		return d;
 	}
 
@@ -143,7 +136,6 @@ public static partial class SceneBuilder
 	static UIWSlimeTower2 BuildTowerUI(Transform parent, Game game)
 	{
 		var tower = World<UIWSlimeTower2>("TowerUI", "Hotel", parent, true);
-		tower.DynamicText = tower.gameObject.AddComponent<DynamicTextSet>();
 
 		tower.Scroll_Tower = MakeScroll("Scroll_Tower", tower);
 		var content = tower.Scroll_Tower.content;
@@ -156,8 +148,8 @@ public static partial class SceneBuilder
 		tower.Stars = BuildStars(content);
 		tower.Scaffolding = BuildScaffolding(content);
 
-		tower.TowerSlicePrefab = BuildFloor(content, "Floor", false, true);
-		var floor0 = BuildFloor(content, "Floor0", true, false);
+		tower.TowerSlicePrefab = BuildFloor(content, "Floor", true);
+		var floor0 = BuildFloor(content, "Floor0", false);
 		tower.Floors = new List<UITowerFloor> { floor0 };
 
 		tower.PANEL_Offer = Offer(tower);
@@ -167,8 +159,8 @@ public static partial class SceneBuilder
 		tower.ShopItems = new[] { Item(game, "DoubleRent"), Item(game, "RentRush") };
 		tower.BTN_Shop = MakeButton("BTN_Shop", tower, "Shop");
 
-		tower.CoinIncome = IncomePrefab(tower, "CoinIncome", "+");
-		tower.SpawnDisplay = IncomePrefab(tower, "SpawnDisplay", "+");
+		tower.CoinIncome = IncomePrefab(tower, "CoinIncome");
+		tower.SpawnDisplay = IncomePrefab(tower, "SpawnDisplay");
 
 		var pool = Make<SliceAnimPool>("SliceAnimPool", tower);
 		var door = Make<SliceAnimation>("DoorOpen", pool, false);
@@ -179,9 +171,9 @@ public static partial class SceneBuilder
 		tower.BonusPrefab = BuildFloorBonuses(tower);
 
 		var tech = Make<GUISubManager>("Upgrades", tower);
-		BuildTechTab(tech.transform, game);
+		BuildTechTab(tech.transform);
 		// The store tab: the items bought outside the game's economy (in-app and social).
-		BuildTechTab(tech.transform, game, "TAB_Store", 2);
+		BuildTechTab(tech.transform, "TAB_Store", 2);
 		return tower;
 	}
 
@@ -205,19 +197,16 @@ public static partial class SceneBuilder
 	static UIScaffolding BuildScaffolding(Transform parent)
 	{
 		var s = Make<UIScaffolding>("Scaffolding", parent);
-		s.DynamicText = s.gameObject.AddComponent<DynamicTextSet>();
-		s.Contents = (RectTransform)Obj("Contents", s).transform;
+		s.Contents = Panel("Contents", s);
 		Label(s.Contents, "Text", "Build the {Name} floor for {SpawnCost}");
 		s.BTN_Build = Make<UIActionButton>("BTN_Build", s.Contents);
-		s.Animatables = new RectTransform[0];
 		return s;
 	}
 
 	/// <summary>A tower floor: the scene's floor 0, or the inactive template the tower clones.</summary>
-	static UITowerFloor BuildFloor(Transform parent, string name, bool active, bool template)
+	static UITowerFloor BuildFloor(Transform parent, string name, bool template)
 	{
-		var f = Make<UITowerFloor>(name, parent, active);
-		f.DynamicText = f.gameObject.AddComponent<DynamicTextSet>();
+		var f = Make<UITowerFloor>(name, parent, !template);
 		if (template)
 		{
 			Label(f, "Info", "Floor {FloorId} {Name}: {Count} room{Cs}, rent {FIncome}/min");
@@ -230,42 +219,31 @@ public static partial class SceneBuilder
 		f.Water = Make<Water>("Water", f);
 		f.Slime = Make<UITSlime>("Slime", f);
 		f.Slime.Image = f.Slime.gameObject.AddComponent<Image>();
-		f.BonusAreas = new[] { (RectTransform)Obj("BonusArea1", f).transform, (RectTransform)Obj("BonusArea2", f).transform };
-		f.ColorGraphics = new Graphic[0];
-		f.BuildBtnGraphics = new Graphic[0];
+		f.BonusAreas = new[] { Panel("BonusArea1", f), Panel("BonusArea2", f) };
 		return f;
 	}
 
 	static UITFloorBonuses BuildFloorBonuses(Component parent)
 	{
 		var b = Make<UITFloorBonuses>("FloorBonuses", parent, false);
-		b.DynamicText = b.gameObject.AddComponent<DynamicTextSet>();
 		Label(b, "Selected", "{SDescription} {SEffect} {SCost}");
 		var item = Make<UITBonusItem>("BonusItem", b, false);
-		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
 		Label(item, "Text", "{Name}: {Description}");
 		b.ItemPrefab = item;
-		b.SelectedBG = new Graphic[0];
-		b.SelectedItems = new RectTransform[0];
 		return b;
 	}
 
-	/// <summary>A technology tab (a UITTech in its own sub-manager) listing the items of its mask (1: the upgrades).</summary>
-	static UITTech BuildTechTab(Transform parent, Game game, string name = "TAB_Tech", int mask = 1)
+	/// <summary>A technology tab under the Upgrades sub-manager, listing the items of its mask (1: the upgrades).</summary>
+	static void BuildTechTab(Transform parent, string name = "TAB_Tech", int mask = 1)
 	{
 		var tab = Make<UITTech>(name, parent, false);
-		tab.DynamicText = tab.gameObject.AddComponent<DynamicTextSet>();
 		Label(tab, "Selected", "{ItemName} {ItemDescription} {ItemCost}");
 		tab.AutoRefreshListMask = mask;
 		var item = Make<UITechItem>("TechItem", tab, false);
-		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
 		Label(item, "Text", "{Name} (level {Level}): {Description} - {CostOrMAX}");
-		item.TRANS_States = new UITechItem.TransformStates[0];
-		item.SpriteStates = new UITechItem.SpriteStateData[0];
 		// The level marker the item repeats once per level: an image.
 		item.Charges.Prefab = Make<Image>("Charge", item).transform;
 		tab.ItemPrefab = item;
-		return tab;
 	}
 
 	#endregion
@@ -275,7 +253,6 @@ public static partial class SceneBuilder
 	static UIWLarvae BuildHatcheryUI(Transform parent, Game game)
 	{
 		var h = World<UIWLarvae>("HatcheryUI", "Hatchery", parent, false);
-		h.DynamicText = h.gameObject.AddComponent<DynamicTextSet>();
 		Label(h, "Level", "Frog {LevelCue}: {LevelPercOrM}, evolution {EvoId} {EvoP}");
 		Label(h, "LevelCost", "Costs {LevelCost} {LevelCur}");
 		Label(h, "Production", "Builds {ProdC} rooms/{ProdT}");
@@ -284,9 +261,8 @@ public static partial class SceneBuilder
 		for (int i = 0; i < 3; i++)
 		{
 			var e = Make<UIEmployee>("Employee" + (i + 1), h);
-			e.DynamicText = e.gameObject.AddComponent<DynamicTextSet>();
 			e.BTN_Hire = MakeButton("BTN_Hire", e, "Hire helper {Id} for {Cost}");
-			e.RT_Hired = (RectTransform)Obj("RT_Hired", e).transform;
+			e.RT_Hired = Panel("RT_Hired", e);
 			Label(e.RT_Hired, "Text", "Helper {Id} hired");
 			employees.Add(e);
 		}
@@ -294,9 +270,9 @@ public static partial class SceneBuilder
 
 		h.PANEL_Offer = Offer(h);
 		h.Offer_BuffetTech = Item(game, "AdFrog");
-		h.IncomeDisplay = IncomePrefab(h, "IncomeDisplay", "+");
+		h.IncomeDisplay = IncomePrefab(h, "IncomeDisplay");
 		h.ANIM_WorkerQueue = Curve();
-		h.ANIM_WorkerOut = Curve(0, 1);
+		h.ANIM_WorkerOut = Curve();
 
 		var frog = Make<FrogAnim>("Frog", h);
 		frog.Animator = frog.gameObject.AddComponent<Animator>();
@@ -304,7 +280,6 @@ public static partial class SceneBuilder
 		for (int i = 0; i < 3; i++)
 			levels.Add(new FrogAnim.FrogLevel { Transforms = new Transform[] { Obj("Evo" + (i + 1), frog).transform }, Colour = new Color(0f, 1f, 0f) });
 		frog.FrogLevels = levels.ToArray();
-		frog.FrogMaterials = new Material[0];
 		h.FrogAnim = frog;
 		h.FrogLevels = frog.FrogLevels;
 
@@ -313,9 +288,9 @@ public static partial class SceneBuilder
 		worker.Resource = Make<Image>("Resource", worker);
 		worker.Animator = worker.gameObject.AddComponent<Animator>();
 		h.WorkerPrefab = worker;
-		h.ChargePrefab = Make<Image>("Charge", Obj("Charges", h));
+		h.ChargePrefab = Make<Image>("Charge", Obj("Charges", h).transform);
 		// A production icon's parent's parent is the mask NotifySpawn measures against.
-		h.ProductionPrefab = Make<Image>("Production", Obj("Queue", Obj("ProductionMask", h)));
+		h.ProductionPrefab = Make<Image>("Production", Obj("Queue", Obj("ProductionMask", h).transform).transform);
 		return h;
 	}
 
@@ -326,12 +301,11 @@ public static partial class SceneBuilder
 	static UIWInsightPen BuildFoodUI(Transform parent, Game game)
 	{
 		var f = World<UIWInsightPen>("FoodUI", "Missions", parent, false);
-		f.DynamicText = f.gameObject.AddComponent<DynamicTextSet>();
 		Label(f, "History", "Missions bring {HistoryIncome} food/min");
 		f.PANEL_Offer = Offer(f);
 		f.Offer_JourneyTech = Item(game, "AdJourney");
 		f.StagesScroll = MakeScroll("StagesScroll", f);
-		f.RT_Drill = (RectTransform)Obj("RT_Drill", f).transform;
+		f.RT_Drill = Panel("RT_Drill", f);
 		f.BTN_Drill = Make<UIActionButton>("BTN_Drill", f.RT_Drill);
 		Label(f.RT_Drill, "Text", "{DrillCue} the drill: {DrillCost}");
 
@@ -342,12 +316,10 @@ public static partial class SceneBuilder
 
 		var tabs = Make<GUITabManagerGat>("MissionTabs", f);
 		var tab = Make<UITabGather>("MissionTab", tabs, false);
-		tab.DynamicText = tab.gameObject.AddComponent<DynamicTextSet>();
-		tab.Panel_Title = (RectTransform)Obj("Panel_Title", tab).transform;
-		tab.Panel_Content = (RectTransform)Obj("Panel_Content", tab).transform;
+		tab.Panel_Title = Panel("Panel_Title", tab);
+		tab.Panel_Content = Panel("Panel_Content", tab);
 		Label(tab.Panel_Title, "Text", "{Rank} {Name}");
 		Label(tab.Panel_Content, "Text", "{Reward} food in {Duration} for {Cost}");
-		tab.Colorables = new Graphic[0];
 		tabs.TabPrefab = tab;
 		f.TabManager = tabs;
 		return f;
@@ -356,14 +328,11 @@ public static partial class SceneBuilder
 	static UIInsightStage StagePrefab(Transform parent, string name)
 	{
 		var s = Make<UIInsightStage>(name, parent, false);
-		s.DynamicText = s.gameObject.AddComponent<DynamicTextSet>();
-		s.Panel_Content = (RectTransform)Obj("Panel_Content", s).transform;
+		s.Panel_Content = Panel("Panel_Content", s);
 		Label(s.Panel_Content, "Text", "{Name}: {WName} x{Production}, {TotalFood} food, {Timer} left");
 		s.WorkerName = "Gatherer";
 		s.Resources = new[] { BlankSprite() };
-		s.Props = new RectTransform[0];
-		var worker = Make<UIIWorker>("Worker", s, false);
-		s.WorkerPrefab = worker;
+		s.WorkerPrefab = Make<UIIWorker>("Worker", s, false);
 		s.DiscoveryPrefab = Make<UIIDiscovery>("Discovery", s, false);
 		return s;
 	}
@@ -375,19 +344,16 @@ public static partial class SceneBuilder
 	static UIWPrestige BuildPrestigeUI(Transform parent, Game game)
 	{
 		var p = World<UIWPrestige>("PrestigeUI", "Prestige", parent, false);
-		p.DynamicText = p.gameObject.AddComponent<DynamicTextSet>();
 		Label(p, "Fuel", "Fuel {FuelPerc}% ({FuelCur} of {FuelReq}), {RDigits} digits");
 		Label(p, "Bonus", "Unspent insight: +{BonusRentP}% rent");
 		Label(p, "Upgrade", "Next upgrade: {UpgradeCost} {UpgradeCostCur}");
 		p.ShopItems = new[] { Item(game, "InsightPack") };
 
 		var planet = Make<UIPlanet>("Planet", p);
-		planet.DynamicText = planet.gameObject.AddComponent<DynamicTextSet>();
 		Label(planet, "Name", "{Name}");
 		p.PlanetPrefab = planet;
 
 		var up = Make<UIPrestigeUpgrade>("Upgrade", p);
-		up.DynamicText = up.gameObject.AddComponent<DynamicTextSet>();
 		Label(up, "Text", "{Name}: {Description} ({Effect}) - {Cost} {CostCur}");
 		p.Upgrades = up;
 
@@ -406,7 +372,6 @@ public static partial class SceneBuilder
 	static UIWEnergy BuildEnergyUI(Transform parent, Game game)
 	{
 		var e = World<UIWEnergy>("EnergyUI", "Energy", parent, false);
-		e.DynamicText = e.gameObject.AddComponent<DynamicTextSet>();
 		Label(e, "Energy", "Energy {EnergyCur} / {EnergyCap} ({EnergyPerc}%), +{EnergyGen}/min");
 		Label(e, "Hydra", "Hydra level {Level}: {LevelPerc}% of {LevelCost} {LevelCur}, {LevelTimer}");
 		Label(e, "Drill", "Drill: {Timer}");
@@ -453,7 +418,6 @@ public static partial class SceneBuilder
 	static UIAbilityItem Ability(Transform parent, string name, string cue, string what)
 	{
 		var a = Make<UIAbilityItem>(name, parent);
-		a.DynamicText = a.gameObject.AddComponent<DynamicTextSet>();
 		Label(a, "Text", "{Name}: {Cue} +{Amount} {AmountCur} for {Cost} {CostCur}");
 		a.Meta.Name = name;
 		a.Meta.Cue = cue;
@@ -465,14 +429,12 @@ public static partial class SceneBuilder
 
 	#region Achievements
 
-	static UIAchievements BuildAchievementsUI(Transform parent, Game game)
+	static UIAchievements BuildAchievementsUI(Transform parent)
 	{
 		var a = World<UIAchievements>("AchievementsUI", "Achievements", parent, false);
-		a.DynamicText = a.gameObject.AddComponent<DynamicTextSet>();
 		Label(a, "Count", "Achievements {AchieveCount} / {AchieveTotal}, rent bonus {AchieveBonus}");
 		Label(a, "Level", "{LevelCue}: {LevelCost} {LevelCostCur}");
 		var item = Make<UIAchievementItem>("Achievement", a, false);
-		item.DynamicText = item.gameObject.AddComponent<DynamicTextSet>();
 		Label(item, "Title", "{Title}");
 		Label(item, "Description", "{Description}");
 		Label(item, "Points", "{Points} points");
@@ -487,8 +449,6 @@ public static partial class SceneBuilder
 	static UIMenu BuildMenu(Transform canvas)
 	{
 		var m = Fill(Make<UIMenu>("Menu", canvas, false));
-		m.Buttons = new RectTransform[0];
-		m.RT_Clouds = new UICloud[0];
 		m.RateReviewUI = Make<UIRateReview>("RateReview", m);
 		m.RateReviewUI.BtnPivX = Curve();
 		m.RateReviewUI.BtnRotX = Curve();
@@ -501,18 +461,11 @@ public static partial class SceneBuilder
 		return m;
 	}
 
-	static UISettings BuildSettings(Transform canvas)
-	{
-		return Fill(Make<UISettings>("SettingsUI", canvas, false));
-	}
-
 	static void BuildOverlays(Transform canvas, UIGame ui)
 	{
 		var overlays = Fill(Make<GUIOverlayManager>("Overlays", canvas));
 		ui.Overlay_NewSlime2 = Fill(Make<UIONewSlime2>("Overlay_NewSlime2", overlays, false));
-		ui.Overlay_NewSlime2.Sound_Stages = new AudioSourceRandomizer[0];
 		ui.Overlay_EvoFrog = Fill(Make<UIOEvoFrog>("Overlay_EvoFrog", overlays, false));
-		ui.Overlay_EvoFrog.Items = new RectTransform[0];
 		ui.Overlay_NewStar = Fill(Make<UIONewStar>("Overlay_NewStar", overlays, false));
 		ui.Overlay_TimeWarp = Fill(Make<UIOTimeWarp>("Overlay_TimeWarp", overlays, false));
 	}
@@ -536,18 +489,15 @@ public static partial class SceneBuilder
 		Label(game.DialogBoxes.DLG_Drill, "Text", "Start the drill? It digs for energy.");
 
 		var slimeopedia = Message<DLG_Slimeopedia>("DLG_Slimeopedia", dlgs);
-		slimeopedia.DynamicText = slimeopedia.gameObject.AddComponent<DynamicTextSet>();
 		Label(slimeopedia, "Info", "{Name}: {Description} {Count} rooms, {PIncome}");
 		ui.TowerUI.DLG_Slimeopedia = slimeopedia;
 
 		ui.DLG_Offer = OfferDialog("DLG_Offer", dlgs);
 		ui.DLG_Shop = OfferDialog("DLG_Shop", dlgs);
 
-		var cloud = Make<DLG_CloudConflict>("DLG_CloudConflict", dlgs, false);
-		refs.Scene.Persistence.DLG_CloudConflict = cloud;
+		refs.Scene.Persistence.DLG_CloudConflict = Make<DLG_CloudConflict>("DLG_CloudConflict", dlgs, false);
 
 		var stats = Make<DLG_Stats>("DLG_Stats", dlgs, false);
-		stats.DynamicText = stats.gameObject.AddComponent<DynamicTextSet>();
 		Label(stats, "Run", "Run {PCount}, time {PFastest}");
 		Label(stats, "Best", "Best insight {BPrestige}");
 		Label(stats, "Tower", "Highest tower {MaxTower}, taps {CoinTaps} for coins, {SpawnTaps} for rooms, play time {AGameTime}");
@@ -556,7 +506,7 @@ public static partial class SceneBuilder
 	static T Message<T>(string name, Component parent) where T : DLG_MessageBox
 	{
 		var d = Fill(Make<T>(name, parent, false));
-		d.Content = (RectTransform)Obj("Content", d).transform;
+		d.Content = Panel("Content", d);
 		d.TXT_Title = Make<Text>("Title", d.Content);
 		d.TXT_Text = Make<Text>("Text", d.Content);
 		d.TXT_OkButton = Make<Text>("OK", d.Content);
@@ -566,7 +516,6 @@ public static partial class SceneBuilder
 	static DLG_IdleIncome IdleIncome(Component parent)
 	{
 		var d = Fill(Make<DLG_IdleIncome>("DLG_IdleIncome", parent, false));
-		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
 		Label(d, "Text", "While you were away you earned {Amount}");
 		return d;
 	}
@@ -574,9 +523,7 @@ public static partial class SceneBuilder
 	static DLG_Offer OfferDialog(string name, Component parent)
 	{
 		var d = Fill(Make<DLG_Offer>(name, parent, false));
-		d.DynamicText = d.gameObject.AddComponent<DynamicTextSet>();
 		Label(d, "Text", "{Title}: {Description} {Amnt} {AmntT} - {CostStr} {Timer}");
-		d.GlowRays = new Image[0];
 		var item = Make<DLG_UIItem>("Item", d, false);
 		item.TXT_Name = Make<Text>("Name", item);
 		item.TXT_Cost = Make<Text>("Cost", item);

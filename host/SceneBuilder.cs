@@ -16,7 +16,6 @@ public static partial class SceneBuilder
 	{
 		public Scene Scene;
 		public Game Game;
-		public GPGames GPGames;
 		public UIGame UIGame;
 		public GameObject Canvas;
 	}
@@ -39,13 +38,13 @@ public static partial class SceneBuilder
 
 		var refs = new SceneRefs();
 		BuildScene(refs);
-		BuildGPGames(refs);
+		Make<GPGames>("GPGames", null);
 		BuildGame(refs);
 		BuildUI(refs);
 		WireScene(refs);
 
-		// What Unity's serializer guarantees (no null arrays, strings or serializable classes)
-		// and the UI leaves every field points at.
+		// What Unity's serializer fills (arrays, strings, serializable classes) and the UI leaves
+		// the fields still point at.
 		foreach (var root in EngineLoop.GetRootObjects())
 			CompleteHierarchy(root);
 
@@ -55,41 +54,27 @@ public static partial class SceneBuilder
 
 	#region Object helpers
 
-	/// <summary>A new GameObject under parent (none for a root), active or not.</summary>
-	public static GameObject Obj(string name, Transform parent = null, bool active = true)
+	/// <summary>A new GameObject under parent (null for a root), active or not.</summary>
+	public static GameObject Obj(string name, Component parent, bool active = true)
 	{
 		var go = new GameObject(name);
 		if (parent != null)
-			go.transform.SetParent(parent, false);
+			go.transform.SetParent(parent.transform, false);
 		if (!active)
 			go.SetActive(false);
 		return go;
 	}
 
-	public static GameObject Obj(string name, Component parent, bool active = true)
-	{
-		return Obj(name, parent != null ? parent.transform : null, active);
-	}
-
-	public static GameObject Obj(string name, GameObject parent, bool active = true)
-	{
-		return Obj(name, parent != null ? parent.transform : null, active);
-	}
-
 	/// <summary>A new GameObject carrying one component T.</summary>
-	public static T Make<T>(string name, Transform parent, bool active = true) where T : Component
+	public static T Make<T>(string name, Component parent, bool active = true) where T : Component
 	{
 		return Obj(name, parent, active).AddComponent<T>();
 	}
 
-	public static T Make<T>(string name, Component parent, bool active = true) where T : Component
+	/// <summary>An empty UI element under parent: its RectTransform.</summary>
+	public static RectTransform Panel(string name, Component parent)
 	{
-		return Make<T>(name, parent != null ? parent.transform : null, active);
-	}
-
-	public static T Make<T>(string name, GameObject parent, bool active = true) where T : Component
-	{
-		return Make<T>(name, parent != null ? parent.transform : null, active);
+		return (RectTransform)Obj(name, parent).transform;
 	}
 
 	/// <summary>Stretches a container over its parent (anchors at the corners, no extra size).</summary>
@@ -136,9 +121,10 @@ public static partial class SceneBuilder
 		return blankClip;
 	}
 
-	public static AnimationCurve Curve(float from = 0, float to = 1)
+	/// <summary>A straight curve from 0 to 1.</summary>
+	public static AnimationCurve Curve()
 	{
-		return new AnimationCurve(new Keyframe(0, from), new Keyframe(1, to));
+		return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
 	}
 
 	/// <summary>A sound: an AudioSourceRandomizer with one source playing a blank clip.</summary>
@@ -368,8 +354,8 @@ public static partial class SceneBuilder
 	public static ScrollRect MakeScroll(string name, Component parent)
 	{
 		var s = Fill(Make<ScrollRect>(name, parent));
-		var viewport = Fill(Obj("Viewport", s).transform);
-		s.content = (RectTransform)Fill(Obj("Content", viewport).transform);
+		var viewport = Fill(Panel("Viewport", s));
+		s.content = Fill(Panel("Content", viewport));
 		return s;
 	}
 

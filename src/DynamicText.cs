@@ -9,16 +9,13 @@ public class DynamicText
 {
 	private readonly DynamicTextSet set;
 
-	public readonly string Key;
-
 	internal readonly List<Text> TextItems = new List<Text>();
 	internal string Value;
 	internal bool Dirty;
 
-	internal DynamicText(DynamicTextSet set, string key)
+	internal DynamicText(DynamicTextSet set)
 	{
 		this.set = set;
-		Key = key;
 	}
 
 	/// <summary>

@@ -150,7 +150,7 @@ public class DynamicTextSet : MonoBehaviour
 			return dt;
 
 		if (old == null || !old.TryGetValue(key, out dt))
-			dt = new DynamicText(this, key);
+			dt = new DynamicText(this);
 		else
 			dt.TextItems.Clear();
 

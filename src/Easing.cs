@@ -47,8 +47,8 @@ public static class Easing
 	#region Bounce
 	/// <summary>
 	/// A fall onto to with three shrinking bounces (segments end at 1, 2, 2.5 and 2.75 over 2.75).
-	/// t is clamped above only: a negative t continues the first arc backwards (t = -4/11 is the
-	/// top of a full bounce).
+	/// t is clamped above only: a negative t continues the first arc backwards, so from t = -4/11
+	/// the value rises from to up to from (at 0) and falls back, a full bounce.
 	/// </summary>
 	public static float Bounce(float from, float to, float t)
 	{

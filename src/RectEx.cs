@@ -25,7 +25,7 @@ public static class RectEx
 	/// <summary>The point at fractions x, y across the rect.</summary>
 	public static Vector2 Lerp(this Rect r, float x, float y)
 	{
-		return new Vector2(r.x + r.width * x, r.y + r.height * y);
+		return new Vector2(r.LerpX(x), r.LerpY(y));
 	}
 
 	public static Vector2 Lerp(this Rect r, Vector2 f)
@@ -45,11 +45,6 @@ public static class RectEx
 
 	/// <summary>The fractions across the rect at which the point lies, unclamped.</summary>
 	public static Vector2 InverseLerp(this Rect r, Vector2 p)
-	{
-		return new Vector2(InverseLerpX(r, p.x), InverseLerpY(r, p.y));
-	}
-
-	public static Vector2 InverseLerp(this Rect r, Vector3 p)
 	{
 		return new Vector2(InverseLerpX(r, p.x), InverseLerpY(r, p.y));
 	}

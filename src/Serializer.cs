@@ -22,7 +22,7 @@ public abstract class Serializer
 	/// </summary>
 	internal string Scope;
 
-	protected readonly byte[] buffer = new byte[8];
+	private readonly byte[] buffer = new byte[8];
 
 	/// <summary>
 	/// Writes the first count bytes of data, or fills them from the stream (throwing when it ends).

@@ -48,10 +48,10 @@ public static class UnityExt
 		return new Vector2(v.x, y);
 	}
 
-	/// <summary>The vector with y replaced.</summary>
+	/// <summary>Same as OY.</summary>
 	public static Vector2 Y(this Vector2 v, float y)
 	{
-		return new Vector2(v.x, y);
+		return v.OY(y);
 	}
 
 	/// <summary>The vector extended with a z.</summary>

@@ -180,11 +180,6 @@ public class WLarvaeFrog : World {
         evolutionTime = Time.time;
     }
 
-    public override void Initialise() {
-        ResetTimes();
-        base.Initialise();
-    }
-
     public override void SimUpdate(ref SimTime dt) {
         Larvae.Amount += GetIncomePerSecond() * (Number) dt.DT;
 

@@ -40,15 +40,6 @@ namespace GooglePlayGames
 			savedGameClient = new LocalSavedGameClient(this, configuration.SavedGamesEnabled);
 		}
 
-		/// <summary>Achievement ids unlocked while signed in, in unlock order.</summary>
-		public IReadOnlyList<string> UnlockedAchievements { get { return unlockedAchievements; } }
-
-		/// <summary>Highest progress (percent) reported per achievement id.</summary>
-		public IReadOnlyDictionary<string, double> AchievementProgress { get { return achievementProgress; } }
-
-		/// <summary>Best score reported per leaderboard id.</summary>
-		public IReadOnlyDictionary<string, long> Scores { get { return scores; } }
-
 		public ILocalUser localUser { get { return user; } }
 
 		public ISavedGameClient SavedGame { get { return savedGameClient; } }

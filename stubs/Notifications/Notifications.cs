@@ -10,17 +10,13 @@ public static class Notifications
 	{
 		public int Id { get; private set; }
 		public TimeSpan Delay { get; private set; }
-		public DateTime DueTime { get; private set; }
 		public string Title { get; private set; }
-		public string Text { get; private set; }
 
-		public ScheduledNotification(int id, TimeSpan delay, DateTime dueTime, string title, string text)
+		public ScheduledNotification(int id, TimeSpan delay, string title)
 		{
 			Id = id;
 			Delay = delay;
-			DueTime = dueTime;
 			Title = title;
-			Text = text;
 		}
 	}
 
@@ -29,15 +25,12 @@ public static class Notifications
 	/// <summary>The notifications waiting to be shown, in the order they were scheduled.</summary>
 	public static IReadOnlyList<ScheduledNotification> Scheduled { get { return scheduled; } }
 
-	public static bool PermissionRequested { get; private set; }
-
 	/// <summary>Schedules a notification after the delay; one already scheduled with this id is replaced.</summary>
 	public static void SendNotification(int id, TimeSpan delay, string title, string text)
 	{
 		scheduled.RemoveAll(n => n.Id == id);
-		var notification = new ScheduledNotification(id, delay, DateTime.Now + delay, title, text);
-		scheduled.Add(notification);
-		Debug.Log("Notification " + id + " scheduled in " + delay + " (at " + notification.DueTime + "): " + title + " - " + text);
+		scheduled.Add(new ScheduledNotification(id, delay, title));
+		Debug.Log("Notification " + id + " scheduled in " + delay + " (at " + (DateTime.Now + delay) + "): " + title + " - " + text);
 	}
 
 	public static void Clear()
@@ -48,7 +41,6 @@ public static class Notifications
 
 	public static void RequestPermission()
 	{
-		PermissionRequested = true;
 		Debug.Log("Notification permission requested");
 	}
 }

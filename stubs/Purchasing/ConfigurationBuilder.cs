@@ -27,7 +27,8 @@ namespace UnityEngine.Purchasing
 			return new ConfigurationBuilder(first, rest);
 		}
 
-		/// <summary>Adds a product; its store-specific id is the one IDs gives for the device's store, else the product id.</summary>
+		/// <summary>Adds a product; its store-specific id is the one IDs gives for the device's store, else the product id.
+		/// The type only matters to a real store.</summary>
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
 		{
 			string storeSpecificId = id;
@@ -36,7 +37,7 @@ namespace UnityEngine.Purchasing
 			{
 				storeSpecificId = storeIDs.ids[storeName];
 			}
-			definitions.Add(new ProductDefinition(id, storeSpecificId, type));
+			definitions.Add(new ProductDefinition(id, storeSpecificId));
 			return this;
 		}
 

@@ -6,7 +6,6 @@ namespace UnityEngine.Purchasing
 {
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable,
 		NoProductsAvailable,
 	}
 
@@ -19,7 +18,6 @@ namespace UnityEngine.Purchasing
 	public enum PurchaseProcessingResult
 	{
 		Complete,
-		Pending,
 	}
 
 	public class PurchaseEventArgs

@@ -73,7 +73,7 @@ namespace UnityEngine
         static readonly Gyroscope s_Gyro = new Gyroscope();
 
         // No pointer here: it stays at the origin.
-        public static Vector3 mousePosition { get; private set; }
+        public static Vector3 mousePosition { get; }
         public static Gyroscope gyro { get { return s_Gyro; } }
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -24,8 +22,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_Transform; } }
-
-        public GameObject gameObject { get { return this; } }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -117,8 +113,6 @@ namespace UnityEngine
                 if (!c.m_Destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {

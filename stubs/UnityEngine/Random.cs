@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random s_Rng = new System.Random();
-
-        public static void InitState(int seed) { s_Rng = new System.Random(seed); }
+        static readonly System.Random s_Rng = new System.Random();
 
         // Inclusive of both ends.
         public static float value { get { return (float)(s_Rng.Next(0, 16777217) / 16777216.0); } }

@@ -37,7 +37,6 @@ namespace UnityEngine
 
         // Runtime state only: a clone starts afresh.
         [NonSerialized] readonly Dictionary<int, Layer> m_Layers = new Dictionary<int, Layer>();
-        [NonSerialized] readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         [NonSerialized] float m_Speed = 1f;
         [NonSerialized] float m_LastTime;
 
@@ -89,10 +88,8 @@ namespace UnityEngine
             return l.next == null ? new AnimatorStateInfo(null, 0f) : new AnimatorStateInfo(l.next, l.nextTime);
         }
 
-        public void SetFloat(string name, float value)
-        {
-            m_Floats[name] = value;
-        }
+        // No clips or blend trees: a parameter changes nothing.
+        public void SetFloat(string name, float value) { }
 
         Layer GetLayer(int layer)
         {

@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine (assets): a particle system; it counts what it is
-// asked to emit and draws nothing.
+// Part of the stand-in for the Unity engine (assets): a particle system; it draws nothing.
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
@@ -9,17 +8,8 @@ namespace UnityEngine
             public Vector3 position { get; set; }
         }
 
-        [System.NonSerialized] bool m_Playing;
-        [System.NonSerialized] int m_Emitted;
+        public void Play() { }
 
-        public void Play()
-        {
-            m_Playing = true;
-        }
-
-        public void Emit(EmitParams emitParams, int count)
-        {
-            if (count > 0) m_Emitted += count;
-        }
+        public void Emit(EmitParams emitParams, int count) { }
     }
 }

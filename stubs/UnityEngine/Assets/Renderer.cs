@@ -13,7 +13,6 @@ namespace UnityEngine
                 if (m_Material == null) m_Material = new Material((Shader)null);
                 return m_Material;
             }
-            set { m_Material = value; }
         }
     }
 

@@ -40,10 +40,5 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-
-        public override Texture mainTexture
-        {
-            get { return m_Sprite == null ? s_WhiteTexture : m_Sprite.texture; }
-        }
     }
 }

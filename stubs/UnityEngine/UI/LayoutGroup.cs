@@ -5,8 +5,6 @@ namespace UnityEngine.UI
 {
     public abstract class LayoutGroup : UIBehaviour
     {
-        public virtual void CalculateLayoutInputHorizontal() { }
-
         public abstract void CalculateLayoutInputVertical();
 
         public abstract void SetLayoutHorizontal();

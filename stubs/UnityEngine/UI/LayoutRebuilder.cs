@@ -3,14 +3,12 @@ namespace UnityEngine.UI
 {
     public class LayoutRebuilder
     {
-        // Unity's order: sizes are calculated children first, then set parents first; horizontal
-        // before vertical. Only active and enabled layout groups take part.
+        // Unity's order: horizontal sizes are set parents first, then vertical sizes are calculated
+        // children first and set parents first. Only active and enabled layout groups take part.
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
             var groups = layoutRoot.GetComponentsInChildren<LayoutGroup>();
-            for (int i = groups.Length - 1; i >= 0; i--)
-                if (groups[i].isActiveAndEnabled) groups[i].CalculateLayoutInputHorizontal();
             for (int i = 0; i < groups.Length; i++)
                 if (groups[i].isActiveAndEnabled) groups[i].SetLayoutHorizontal();
             for (int i = groups.Length - 1; i >= 0; i--)

@@ -6,16 +6,7 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
-        public Texture texture
-        {
-            get { return m_Texture; }
-            set
-            {
-                if (ReferenceEquals(m_Texture, value)) return;
-                m_Texture = value;
-                SetAllDirty();
-            }
-        }
+        public Texture texture { get { return m_Texture; } }
 
         public Rect uvRect
         {
@@ -26,11 +17,6 @@ namespace UnityEngine.UI
                 m_UVRect = value;
                 SetVerticesDirty();
             }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return m_Texture == null ? s_WhiteTexture : m_Texture; }
         }
     }
 }
