@@ -90,7 +90,8 @@ public class GameRunner
 	/// <summary>
 	/// What a button bound to target.method does when tapped: finds the scene object (by name or
 	/// path), the component on it with that public method, and calls it with the argument converted
-	/// to the parameter type (number, bool, text, enum, or the component of a named object).
+	/// to the parameter type (number, bool, text, enum, or the component of a named object); a
+	/// pointer handler (OnPointerDown, OnPointerClick) gets a tap.
 	/// Returns the method's result; a frame runs afterwards as the tap's frame ends.
 	/// </summary>
 	public object Press(string objectPathOrName, string method, string arg = null)
@@ -148,6 +149,8 @@ public class GameRunner
 			}
 			else if (ps[i].HasDefaultValue)
 				args[i] = ps[i].DefaultValue;
+			else if (ps[i].ParameterType == typeof(UnityEngine.EventSystems.PointerEventData))
+				args[i] = new UnityEngine.EventSystems.PointerEventData(null);	// a tap on the object
 			else
 				return false;
 		}
