@@ -1,3 +1,4 @@
+// The start: stands in for the Unity player, which loads the game's scene and runs it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
