@@ -4,26 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Achievements (progress, the pop-up bar, the page and its rent bonus), the Play screens and the stats dialog.</summary>
-public class AchievementTests : GameTest, IDisposable
+public class AchievementTests : GameTest
 {
-	readonly List<string> logs = new List<string>();
-
-	public AchievementTests()
-	{
-		Application.logMessageReceived += OnLog;
-	}
-
-	void OnLog(string text, string stack, LogType type)
-	{
-		logs.Add(text);
-	}
-
-	void IDisposable.Dispose()
-	{
-		Application.logMessageReceived -= OnLog;
-		Dispose();
-	}
-
 	/// <summary>Job 33: a tier crossed shows the bar, progress is reported in 5% steps, the bar opens the page.</summary>
 	[Fact]
 	public void AchievementTierShowsBarAndReportsProgress()
@@ -32,12 +14,12 @@ public class AchievementTests : GameTest, IDisposable
 		rooms.Amount = (Number)10;
 		Runner.Wait(1);
 		Assert.Contains("Achievement: Slimey rooms - Have 10 rooms on floor 1", Runner.Print("AchievementBar"));
-		Assert.Contains("PlayGames: achievement progress: ACH_SLIMEY_ROOMS 25%", logs);
+		Assert.Contains("PlayGames: achievement progress: ACH_SLIMEY_ROOMS 25%", Logs);
 
 		// Part of the next tier: reported in 5% steps.
 		rooms.Amount = (Number)30;
 		Runner.Wait(1);
-		Assert.Contains("PlayGames: achievement progress: ACH_SLIMEY_ROOMS 37%", logs);
+		Assert.Contains("PlayGames: achievement progress: ACH_SLIMEY_ROOMS 37%", Logs);
 
 		Runner.Press("AchievementBar", "ClickOpen");
 		Assert.True(UI.AchievementsUI.IsActive);
@@ -90,14 +72,14 @@ public class AchievementTests : GameTest, IDisposable
 	{
 		Runner.Press("Menu", "OpenAchievements");
 		Runner.Press("Menu", "OpenLeaderboard");
-		Assert.Contains(logs, l => l.StartsWith("PlayGames: achievements: "));
-		Assert.Contains(logs, l => l.StartsWith("PlayGames: leaderboard "));
+		Assert.Contains(Logs, l => l.StartsWith("PlayGames: achievements: "));
+		Assert.Contains(Logs, l => l.StartsWith("PlayGames: leaderboard "));
 
 		Runner.Press("GPGames", "Logout");
-		logs.Clear();
+		Logs.Clear();
 		Runner.Press("Menu", "OpenAchievements");
 		Runner.Press("Menu", "OpenLeaderboard");
-		Assert.DoesNotContain(logs, l => l.StartsWith("PlayGames: achievements") || l.StartsWith("PlayGames: leaderboard"));
+		Assert.DoesNotContain(Logs, l => l.StartsWith("PlayGames: achievements") || l.StartsWith("PlayGames: leaderboard"));
 		Assert.Empty(Errors);
 	}
 

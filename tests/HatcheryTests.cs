@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 /// <summary>The frog hatchery: the helpers hired, the frog levelled and evolved, its rooms, the help text and its save.</summary>
@@ -10,7 +9,7 @@ public class HatcheryTests : GameTest
 	/// <summary>The tutorial counts as done (as in a save past it).</summary>
 	void SkipTutorial()
 	{
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)200);
+		SetTutorialStep(200);
 		Runner.Wait(0.5f);
 	}
 

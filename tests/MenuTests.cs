@@ -11,14 +11,11 @@ public class MenuTests : GameTest
 	UIMenu Menu { get { return GameRunner.Find("Menu").GetComponent<UIMenu>(); } }
 
 	/// <summary>The messages logged while act runs.</summary>
-	static List<string> Logged(Action act)
+	List<string> Logged(Action act)
 	{
-		var log = new List<string>();
-		Application.LogCallback h = (c, s, t) => log.Add(c);
-		Application.logMessageReceived += h;
-		try { act(); }
-		finally { Application.logMessageReceived -= h; }
-		return log;
+		int from = Logs.Count;
+		act();
+		return Logs.GetRange(from, Logs.Count - from);
 	}
 
 	[Fact]

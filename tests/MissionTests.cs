@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 /// <summary>Missions: gatherers sent on a mission for food, its end and its save; the drill started from the missions page.</summary>
@@ -10,7 +9,7 @@ public class MissionTests : GameTest
 	/// <summary>The missions page, opened as its tab button does, past the tutorial and the three hires.</summary>
 	void OpenMissions(int evolution, double coins, double eggs)
 	{
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)200);
+		SetTutorialStep(200);
 		Game.Larvae.Level = 3;
 		Game.Larvae.Evolution = evolution;
 		Game.Slime.Slime.Amount = (Number)coins;

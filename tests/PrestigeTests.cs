@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -39,7 +38,7 @@ public class PrestigeTests : GameTest
 	public void PrestigeResetsTheWorldsForInsightAndKeepsUpgrades()
 	{
 		// The tutorial is over, as in a save that has passed it (its conversations would hold the flight).
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)200);
+		SetTutorialStep(200);
 		Game.Coordinator.StartTutorial();
 		OpenPrestige(3);
 		Prestige.Upgrades[0].Level = 2;

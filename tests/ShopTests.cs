@@ -1,31 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>Technologies, the store (real money, answered unpaid), timed ad offers and social "payments".</summary>
-public class ShopTests : GameTest, IDisposable
+public class ShopTests : GameTest
 {
-	readonly List<string> logs = new List<string>();
-
-	public ShopTests()
-	{
-		Application.logMessageReceived += OnLog;
-	}
-
-	void OnLog(string text, string stack, LogType type)
-	{
-		logs.Add(text);
-	}
-
-	void IDisposable.Dispose()
-	{
-		Application.logMessageReceived -= OnLog;
-		Dispose();
-	}
-
 	/// <summary>The path of the item's row in an open technology tab ("TechItem#n": the rows are clones of one template).</summary>
 	string Row(string tab, string item)
 	{
@@ -90,7 +71,7 @@ public class ShopTests : GameTest, IDisposable
 		Assert.True(shop.EnableBuy);
 
 		Runner.Press("DLG_Shop", "Invoke");
-		Assert.Contains(logs, l => l.StartsWith("OnPurchaseFailed"));
+		Assert.Contains(Logs, l => l.StartsWith("OnPurchaseFailed"));
 		Assert.Equal(0, dbl.PurchaseCount);
 		Assert.False(PlayerPrefs.HasKey("TIK_PCount_A"));
 		Assert.Equal(factor.ValueD, Game.Technology.State.Income_CoinFactor.ValueD, 3);
@@ -115,7 +96,7 @@ public class ShopTests : GameTest, IDisposable
 		Assert.Same(rush, UI.DLG_Shop.Item);
 		Assert.False(UI.DLG_Shop.EnableBuy);
 		Runner.Press("DLG_Shop", "Invoke");
-		Assert.DoesNotContain(logs, l => l.StartsWith("Purchasing product"));
+		Assert.DoesNotContain(Logs, l => l.StartsWith("Purchasing product"));
 
 		Runner.Press("TAB_Store", "NavigateToSelf");
 		Runner.Press(Row("TAB_Store", "RentRush"), "Purchase");
@@ -135,7 +116,7 @@ public class ShopTests : GameTest, IDisposable
 		Runner.Wait(1);
 		Assert.Empty(ads.AdItems);
 
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)100);
+		SetTutorialStep(100);
 		Runner.Wait(3);
 		var offer = Assert.Single(ads.AdItems);
 		Assert.Same(UI.EnergyUI, offer.Page);
@@ -165,15 +146,15 @@ public class ShopTests : GameTest, IDisposable
 		Runner.Press("TAB_Store", "NavigateToSelf");
 		foreach (var name in new[] { "Like", "Follow", "Rate" })
 			Runner.Press(Row("TAB_Store", name), "Purchase");
-		Assert.Contains("OpenURL: https://www.facebook.com/examplestudio/", logs);
-		Assert.Contains("OpenURL: https://twitter.com/examplestudio", logs);
+		Assert.Contains("OpenURL: https://www.facebook.com/examplestudio/", Logs);
+		Assert.Contains("OpenURL: https://twitter.com/examplestudio", Logs);
 		Assert.Equal(1, Item("Rate").PurchaseCount);
 		Assert.Equal(1.1 * 1.1 * 1.1 * factor.ValueD, Game.Technology.State.Income_CoinFactor.ValueD, 3);
 
-		logs.Clear();
+		Logs.Clear();
 		Runner.Press(Row("TAB_Store", "Like"), "Purchase");
 		Assert.Equal(1, Item("Like").PurchaseCount);
-		Assert.DoesNotContain(logs, l => l.StartsWith("OpenURL"));
+		Assert.DoesNotContain(Logs, l => l.StartsWith("OpenURL"));
 		Assert.Empty(Errors);
 	}
 }

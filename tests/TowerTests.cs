@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,7 +24,7 @@ public class TowerTests : GameTest
 	/// <summary>The tutorial passed, as a save past it leaves it: its script runs out, every floor may be built.</summary>
 	void SkipTutorial()
 	{
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)200);
+		SetTutorialStep(200);
 		Runner.Frame();
 		Game.Coordinator.StartTutorial();
 		UI.TowerUI.Scaffolding.LimitAtLevel = Coordinator.Id_TutDone;

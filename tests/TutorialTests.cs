@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -16,7 +15,7 @@ public class TutorialTests : GameTest
 
 	void SkipTutorial()
 	{
-		typeof(Coordinator).GetField("tutorialId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.Coordinator, (short)200);
+		SetTutorialStep(200);
 		Runner.Wait(1);
 	}
 
