@@ -23,11 +23,15 @@ public class GameRunner
 	/// <summary>Wall clock when the scene was built (the game reads DateTime.UtcNow for saves and idle time).</summary>
 	DateTime startClock;
 
+	/// <summary>The app is in the background: no frames run and no taps land until it comes back.</summary>
+	bool suspended;
+
 	public Game Game { get { return Refs != null ? Refs.Game : null; } }
 
 	/// <summary>Builds the scene afresh and runs its first frame.</summary>
 	public void Start()
 	{
+		suspended = false;
 		EngineLoop.Reset();
 		startClock = DateTime.UtcNow;
 		Refs = SceneBuilder.Build();
@@ -45,17 +49,28 @@ public class GameRunner
 		}
 	}
 
-	/// <summary>Lets game time pass: frames of Step seconds until seconds have gone by.</summary>
+	/// <summary>
+	/// Lets game time pass: frames of Step seconds until seconds have gone by. In the background
+	/// no frames run: the wall clock passes (the host sleeps), as for a phone in a pocket.
+	/// </summary>
 	public void Wait(float seconds)
 	{
+		if (suspended)
+		{
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			return;
+		}
 		int frames = Mathf.Max(0, Mathf.RoundToInt(seconds / Step));
 		for (int i = 0; i < frames; i++)
 			Frame();
 	}
 
-	/// <summary>The app goes to the background (focus lost, then paused), as on a phone.</summary>
+	/// <summary>The app goes to the background (focus lost, then paused), as on a phone, and stops running.</summary>
 	public void Background()
 	{
+		if (suspended)
+			return;
+		suspended = true;
 		EngineLoop.SendApplicationFocus(false);
 		EngineLoop.SendApplicationPause(true);
 	}
@@ -63,6 +78,9 @@ public class GameRunner
 	/// <summary>The app comes back (resumed, then focused) and runs a frame.</summary>
 	public void Foreground()
 	{
+		if (!suspended)
+			return;
+		suspended = false;
 		EngineLoop.SendApplicationPause(false);
 		EngineLoop.SendApplicationFocus(true);
 		Frame();
@@ -76,7 +94,7 @@ public class GameRunner
 	public void Quit()
 	{
 		var persistence = Refs != null && Refs.Scene != null ? Refs.Scene.Persistence : null;
-		if (persistence != null && persistence.ActionsSinceSave == 0)
+		if (persistence != null && persistence.ActionsSinceSave == 0 && !suspended)
 		{
 			double lag = Time.unscaledTime - (DateTime.UtcNow - startClock).TotalSeconds;
 			double toSave = 5.1 - persistence.TimeSinceSave.TotalSeconds;
@@ -88,18 +106,32 @@ public class GameRunner
 		EngineLoop.SendApplicationQuit();
 	}
 
+	/// <summary>The device's back key, pressed for one frame.</summary>
+	public void Back()
+	{
+		if (suspended)
+			throw new ArgumentException("refused: the app is in the background");
+		EngineLoop.PressKey(KeyCode.Escape);
+		Frame();
+	}
+
 	/// <summary>
-	/// What a button bound to target.method does when tapped: finds the scene object (by name or
-	/// path), the component on it with that public method, and calls it with the argument converted
-	/// to the parameter type (number, bool, text, enum, or the component of a named object); a
-	/// pointer handler (OnPointerDown, OnPointerClick) gets a tap.
+	/// A tap on the screen that calls target.method: finds the UI object under the canvas (by name
+	/// or path), the component on it with that public method, and calls it with the argument
+	/// converted to the parameter type (number, bool, text, enum, or the component of a named
+	/// object); a pointer handler (OnPointerDown, OnPointerClick) gets a tap. Where the scene has
+	/// buttons bound to that method, the tap lands on one of them, so it is refused while they are
+	/// hidden or not interactable; otherwise the object itself must be on screen. A refused tap
+	/// throws ArgumentException and changes nothing.
 	/// Returns the method's result; a frame runs afterwards as the tap's frame ends.
 	/// </summary>
 	public object Press(string objectPathOrName, string method, string arg = null)
 	{
-		var go = Find(objectPathOrName);
+		if (suspended)
+			throw new ArgumentException("refused: the app is in the background");
+		var go = Find(objectPathOrName, Refs.Canvas);
 		if (go == null)
-			throw new ArgumentException("No object named " + objectPathOrName);
+			throw new ArgumentException("No object named " + objectPathOrName + " on the screen");
 
 		foreach (var comp in go.GetComponents<Component>())
 		{
@@ -113,6 +145,7 @@ public class GameRunner
 				object[] args;
 				if (!TryBind(m, arg, out args))
 					continue;
+				CheckReach(go, comp, method, arg);
 				object result;
 				try
 				{
@@ -130,6 +163,23 @@ public class GameRunner
 		}
 		throw new ArgumentException("No component on " + objectPathOrName + " has a public method " + method
 			+ (arg != null ? "(" + arg + ")" : "()"));
+	}
+
+	/// <summary>Throws unless a tap can reach comp.method(arg): through a shown, interactable button bound to it, or on the object itself.</summary>
+	void CheckReach(GameObject go, Component comp, string method, string arg)
+	{
+		var bound = Refs.Canvas.GetComponentsInChildren<ButtonBinding>(true).Where(b => b.Target == comp && b.Method == method).ToList();
+		string refusal = null;
+		if (bound.Count == 0)
+			refusal = go.activeInHierarchy ? null : go.name + " is not on the screen";
+		else if (!bound.Exists(b => b.Argument == arg))
+			refusal = "no button calls " + method + (arg != null ? " with " + arg : " without an argument");
+		else if (!bound.Exists(b => b.Argument == arg && b.gameObject.activeInHierarchy))
+			refusal = "the button for " + method + " is hidden";
+		else if (!bound.Exists(b => b.Argument == arg && b.gameObject.activeInHierarchy && b.GetComponent<Button>().interactable))
+			refusal = "the button for " + method + " is not interactable";
+		if (refusal != null)
+			throw new ArgumentException("refused: " + refusal);
 	}
 
 	bool TryBind(MethodInfo m, string arg, out object[] args)
@@ -229,11 +279,11 @@ public class GameRunner
 
 	/// <summary>
 	/// A scene object by path ("Canvas/UIGame/TowerUI"; its first part may be any object's name)
-	/// or by name. A clone answers to its prefab's name too ("Floor" finds "Floor(Clone)").
+	/// or by name, in the whole scene or under the object within. A clone answers to its prefab's name too ("Floor" finds "Floor(Clone)").
 	/// Among several matches the first active one is taken, or with "#n" the n-th active one
 	/// ("Floor#2"); an inactive object is found only when no active one matches.
 	/// </summary>
-	public static GameObject Find(string pathOrName)
+	public static GameObject Find(string pathOrName, GameObject within = null)
 	{
 		if (string.IsNullOrEmpty(pathOrName))
 			return null;
@@ -244,10 +294,10 @@ public class GameRunner
 		else
 			index = 1;
 		var parts = pathOrName.Split(new[] { '/' }, 2);
-		var found = Resolve(parts, false);
+		var found = Resolve(parts, false, within);
 		if (!found.Exists(go => go.activeInHierarchy))
 		{
-			var clones = Resolve(parts, true);
+			var clones = Resolve(parts, true, within);
 			if (found.Count == 0 || clones.Exists(go => go.activeInHierarchy))
 				found = clones;
 		}
@@ -258,10 +308,10 @@ public class GameRunner
 		return index == 1 && found.Count > 0 ? found[0] : null;
 	}
 
-	static List<GameObject> Resolve(string[] parts, bool clones)
+	static List<GameObject> Resolve(string[] parts, bool clones, GameObject within)
 	{
 		var matches = new List<GameObject>();
-		foreach (var root in EngineLoop.GetRootObjects())
+		foreach (var root in within != null ? new[] { within } : EngineLoop.GetRootObjects())
 			Collect(root.transform, parts[0], clones, matches);
 		if (parts.Length == 1)
 			return matches;

@@ -4,8 +4,9 @@ using System.Globalization;
 
 /// <summary>
 /// The start: builds the scene, runs it, and takes a player's actions as lines on standard input:
-///   press &lt;object&gt; &lt;method&gt; [arg]   tap a button bound to object's method (with its argument)
-///   wait &lt;seconds&gt;                   let game time pass
+///   press &lt;object&gt; &lt;method&gt; [arg]   tap the screen where it calls object's method (with its argument)
+///   back                             press the device's back key
+///   wait &lt;seconds&gt;                   let game time pass (in the background: wall-clock time)
 ///   background | foreground          send the app to the background and back
 ///   print [object]                   the texts the screen shows under object (all when omitted)
 ///   quit                             the app pauses, saves and quits (end of input does the same)
@@ -37,6 +38,9 @@ public static class Program
 						runner.Press(p[0], p[1], p.Length > 2 ? p[2] : null);
 						break;
 					}
+					case "back":
+						runner.Back();
+						break;
 					case "wait":
 						runner.Wait(float.Parse(rest, CultureInfo.InvariantCulture));
 						break;

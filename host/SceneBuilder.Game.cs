@@ -145,9 +145,9 @@ public static partial class SceneBuilder
 			{
 				meta.SlimeCount = Resource(meta.gameObject.AddComponent<ResourceItem>(), floorNames[i], floorColours[i]);
 				meta.Bonuses = new[] {
-					FloorBonus(meta, "Wifi", TFloorBonus.Effects.FivePercent, "Wifi: +5% rent for the whole hotel", 0),
-					FloorBonus(meta, "Minibar", TFloorBonus.Effects.Double, "Minibar: double rent on this floor", 1),
-					FloorBonus(meta, "Jacuzzi", TFloorBonus.Effects.Double, "Jacuzzi: double rent on this floor", 0),
+					FloorBonus(meta, "Wifi", TFloorBonus.Effects.FivePercent, "+5% rent for the whole hotel", 0),
+					FloorBonus(meta, "Minibar", TFloorBonus.Effects.Double, "Double rent on this floor", 1),
+					FloorBonus(meta, "Jacuzzi", TFloorBonus.Effects.Double, "Double rent on this floor", 0),
 				};
 			}
 			metas[i] = meta;

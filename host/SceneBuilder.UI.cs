@@ -29,7 +29,8 @@ public static partial class SceneBuilder
 		main.Entry = ui;
 
 		main.MenuUI = BuildMenu(canvas.transform);
-		Fill(Make<UISettings>("SettingsUI", canvas, false));
+		var settings = Fill(Make<UISettings>("SettingsUI", canvas, false));
+		Bind(MakeButton("BTN_Settings", main.MenuUI, "Settings"), settings, "NavigateToSelf");
 		BuildOverlays(canvas.transform, ui);
 		BuildDialogs(canvas.transform, refs);
 		main.DialogManager = BuildDialogManager(canvas.transform, game.Coordinator);
@@ -75,12 +76,12 @@ public static partial class SceneBuilder
 		ui.PrestigeUI = BuildPrestigeUI(worlds.transform, game);
 		ui.EnergyUI = BuildEnergyUI(worlds.transform, game);
 		ui.AchievementsUI = BuildAchievementsUI(worlds.transform);
-		ui.TowerUI.Button = MakeButton("TowerTab", tabBar, "Tower");
-		ui.HatcheryUI.Button = MakeButton("HatcheryTab", tabBar, "Hatchery");
-		ui.FoodUI.Button = MakeButton("MissionsTab", tabBar, "Missions");
-		ui.PrestigeUI.Button = MakeButton("PrestigeTab", tabBar, "Prestige");
-		ui.EnergyUI.Button = MakeButton("EnergyTab", tabBar, "Energy");
-		ui.AchievementsUI.Button = MakeButton("AchievementsTab", tabBar, "Achievements");
+		ui.TowerUI.Button = Bind(MakeButton("TowerTab", tabBar, "Tower"), ui, "NavigateToTower");
+		ui.HatcheryUI.Button = Bind(MakeButton("HatcheryTab", tabBar, "Hatchery"), ui, "NavigateToHatchery");
+		ui.FoodUI.Button = Bind(MakeButton("MissionsTab", tabBar, "Missions"), ui, "NavigateToFood");
+		ui.PrestigeUI.Button = Bind(MakeButton("PrestigeTab", tabBar, "Prestige"), ui, "NavigateToPrestige");
+		ui.EnergyUI.Button = Bind(MakeButton("EnergyTab", tabBar, "Energy"), ui, "NavigateToEnergy");
+		ui.AchievementsUI.Button = Bind(MakeButton("AchievementsTab", tabBar, "Achievements"), ui, "NavigateAchievements");
 		worlds.Tabs = new UITab[] { ui.TowerUI, ui.HatcheryUI, ui.FoodUI, ui.PrestigeUI, ui.EnergyUI, ui.AchievementsUI };
 		worlds.Entry = ui.TowerUI;
 
@@ -172,9 +173,9 @@ public static partial class SceneBuilder
 		tower.BonusPrefab = BuildFloorBonuses(tower);
 
 		var tech = Make<GUISubManager>("Upgrades", tower);
-		BuildTechTab(tech.transform);
+		Bind(MakeButton("BTN_Upgrades", tower, "Upgrades"), BuildTechTab(tech.transform), "NavigateToSelf");
 		// The store tab: the items bought outside the game's economy (in-app and social).
-		BuildTechTab(tech.transform, "TAB_Store", 2);
+		Bind(MakeButton("BTN_Store", tower, "Store"), BuildTechTab(tech.transform, "TAB_Store", 2), "NavigateToSelf");
 		return tower;
 	}
 
@@ -185,12 +186,13 @@ public static partial class SceneBuilder
 		stars.StarStates = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
 		var social = Make<UISocialBar>("SocialBar", stars);
 		social.ReviewItemPrefab = Make<Text>("Review", social);
+		// The groups are read last to first: the last one is for the fewest stars.
 		social.Asset = new TextAsset(
-			"Dreadful. The slime got everywhere.\n\n" +
-			"Not great, but the rooms were cheap.\n\n" +
-			"A decent hotel for a slime.\n\n" +
+			"The best hotel in the galaxy!\n\n" +
 			"Lovely rooms, friendly frogs.\n\n" +
-			"The best hotel in the galaxy!\n");
+			"A decent hotel for a slime.\n\n" +
+			"Not great, but the rooms were cheap.\n\n" +
+			"Dreadful. The slime got everywhere.\n");
 		stars.SocialBar = social;
 		return stars;
 	}
@@ -214,6 +216,7 @@ public static partial class SceneBuilder
 			var spawn = Make<UIActionButton>("BTN_Spawn", f);
 			Label(spawn, "Caption", "Add {Mul} room{Ms} for {UCostM}");
 			f.BTN_Spawn = new UITowerFloor.Button { BTN_Invoke = spawn };
+			Bind(spawn, f, "Spawn");
 		}
 		else
 			Label(f, "Info", "Lobby: tap for {Name}");
@@ -227,15 +230,20 @@ public static partial class SceneBuilder
 	static UITFloorBonuses BuildFloorBonuses(Component parent)
 	{
 		var b = Make<UITFloorBonuses>("FloorBonuses", parent, false);
-		Label(b, "Selected", "{SDescription} {SEffect} {SCost}");
-		var item = Make<UITBonusItem>("BonusItem", b, false);
-		Label(item, "Text", "{Name}: {Description}");
+		b.Content = Panel("Content", b);
+		b.SelectedInfo = Panel("SelectedInfo", b.Content);
+		Label(b.SelectedInfo, "Selected", "{SDescription} {SEffect} {SCost}");
+		b.BTN_Buy = Make<Image>("BTN_Buy", b.SelectedInfo);
+		Bind(b.BTN_Buy, b, "PurchaseSelected");
+		var item = Make<UITBonusItem>("BonusItem", b.Content, false);
+		Label(item, "Name", "{Name}");
+		Label(item, "Description", "{Description}");
 		b.ItemPrefab = item;
 		return b;
 	}
 
 	/// <summary>A technology tab under the Upgrades sub-manager, listing the items of its mask (1: the upgrades).</summary>
-	static void BuildTechTab(Transform parent, string name = "TAB_Tech", int mask = 1)
+	static UITTech BuildTechTab(Transform parent, string name = "TAB_Tech", int mask = 1)
 	{
 		var tab = Make<UITTech>(name, parent, false);
 		Label(tab, "Selected", "{ItemName} {ItemDescription} {ItemCost}");
@@ -245,6 +253,7 @@ public static partial class SceneBuilder
 		// The level marker the item repeats once per level: an image.
 		item.Charges.Prefab = Make<Image>("Charge", item).transform;
 		tab.ItemPrefab = item;
+		return tab;
 	}
 
 	#endregion
@@ -374,8 +383,19 @@ public static partial class SceneBuilder
 	{
 		var e = World<UIWEnergy>("EnergyUI", "Energy", parent, false);
 		Label(e, "Energy", "Energy {EnergyCur} / {EnergyCap} ({EnergyPerc}%), +{EnergyGen}/min");
-		Label(e, "Hydra", "Hydra level {Level}: {LevelPerc}% of {LevelCost} {LevelCur}, {LevelTimer}");
-		Label(e, "Drill", "Drill: {Timer}");
+		// The hydra's level and its level-up button show while not drilling; the drill's timer while drilling.
+		e.PANEL_Background = Panel("PANEL_Background", e);
+		Label(e.PANEL_Background, "Hydra", "Hydra level {Level}");
+		e.TRANS_LevelUp = Panel("TRANS_LevelUp", e.PANEL_Background);
+		e.BTN_LevelUp = Make<UIActionButton>("BTN_LevelUp", e.TRANS_LevelUp);
+		Label(e.BTN_LevelUp, "Caption", "Level up: {LevelPerc}% of {LevelCost} {LevelCur}, {LevelTimer}");
+		e.TRANS_MaxLevel = Panel("TRANS_MaxLevel", e.PANEL_Background);
+		Label(e.TRANS_MaxLevel, "Text", "Max level");
+		e.PANEL_Drill = Panel("PANEL_Drill", e);
+		Label(e.PANEL_Drill, "Drill", "Drill: {Timer}");
+		e.PANEL_Driller = Panel("PANEL_Driller", e.PANEL_Drill);
+		// The button that finishes the drill with an ad, shown after the first prestige.
+		e.RT_DrillCompleteBtn = (RectTransform)Bind(Panel("RT_DrillCompleteBtn", e.PANEL_Drill), e, "ForceComplete").transform;
 		e.SLD_Energy = new[] { MakeSlider("SLD_Energy", e) };
 		e.PANEL_Offer = Offer(e);
 		e.Offer_EnergySml = Item(game, "AdEnergy");
@@ -499,6 +519,7 @@ public static partial class SceneBuilder
 		refs.Scene.Persistence.DLG_CloudConflict = Make<DLG_CloudConflict>("DLG_CloudConflict", dlgs, false);
 
 		var stats = Make<DLG_Stats>("DLG_Stats", dlgs, false);
+		Bind(MakeButton("BTN_Stats", refs.Canvas.GetComponent<GUIManagerST>().MenuUI, "Stats"), stats, "Show");
 		Label(stats, "Run", "Run {PCount}, time {PFastest}");
 		Label(stats, "Best", "Best insight {BPrestige}");
 		Label(stats, "Tower", "Highest tower {MaxTower}, taps {CoinTaps} for coins, {SpawnTaps} for rooms, play time {AGameTime}");

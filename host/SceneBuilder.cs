@@ -48,6 +48,7 @@ public static partial class SceneBuilder
 		// the fields still point at.
 		foreach (var root in EngineLoop.GetRootObjects())
 			CompleteHierarchy(root);
+		BindButtons(refs.Canvas);
 
 		EngineLoop.EndSceneLoad();
 		return refs;
@@ -274,7 +275,8 @@ public static partial class SceneBuilder
 			if (!typeof(Object).IsAssignableFrom(ft))
 				continue;
 			var cur = f.GetValue(obj) as Object;
-			if (cur != null)
+			// A debug read-out is left unset, as in a released scene.
+			if (cur != null || f.Name == "TXT_Debug")
 				continue;
 			var leaf = CreateLeaf(ft, f.Name, owner);
 			if (leaf != null)
@@ -342,6 +344,52 @@ public static partial class SceneBuilder
 		if (caption != null)
 			Label(b, "Caption", caption);
 		return b;
+	}
+
+	/// <summary>
+	/// Binds a tap on button to target's method (with the argument the button passes), as the
+	/// button's on-click list does in the scene. An action button sits on a Button.
+	/// </summary>
+	public static Button Bind(Component button, Component target, string method, string argument = null)
+	{
+		var b = button.GetComponent<Button>() ?? button.gameObject.AddComponent<Button>();
+		var binding = b.gameObject.AddComponent<ButtonBinding>();
+		binding.Target = target;
+		binding.Method = method;
+		binding.Argument = argument;
+		return b;
+	}
+
+	/// <summary>The method a tap on each of the game's button fields calls ("Type.Field": "Method [argument]").</summary>
+	static readonly Dictionary<string, string> buttonActions = new Dictionary<string, string> {
+		{ "DLG_Slimeopedia.BTN_Previous", "Delta -1" }, { "DLG_Slimeopedia.BTN_Next", "Delta 1" },
+		{ "DLG_UIItem.BTN_Select", "Select" }, { "UIAbilityItem.BTN_Invoke", "Invoke" },
+		{ "UIAchievements.BTN_LevelUp", "LevelUp" }, { "UIEmployee.BTN_Hire", "Hire" },
+		{ "UIInfoBar.BTN_Show", "ShowPointer" }, { "UIPrestigeUpgrade.BTN_Purchase", "Purchase" },
+		{ "UIScaffolding.BTN_Build", "Build" }, { "UIWEnergy.BTN_LevelUp", "LevelUp" },
+		{ "UIWInsightPen.BTN_Drill", "BeginDrilling" }, { "UIWLarvae.BTN_Evolve", "Evolve" },
+		{ "UIWLarvae.BTN_Level", "LevelUp" }, { "UIWPrestige.BTN_Prestige", "ClickPrestige" },
+		{ "UIWPrestige.BTN_BuyUpgrade", "BuyUpgrade" }, { "UIWSlimeTower2.BTN_Shop", "ToggleStore" },
+	};
+
+	/// <summary>Binds the game's button fields under the canvas (templates included) to their actions.</summary>
+	static void BindButtons(GameObject canvas)
+	{
+		foreach (var c in canvas.GetComponentsInChildren<MonoBehaviour>(true))
+		{
+			if (c.GetType().Assembly != gameAssembly)
+				continue;
+			foreach (var f in SerializedFields(c.GetType()))
+			{
+				string action;
+				var button = f.GetValue(c) as Component;
+				if (button != null && buttonActions.TryGetValue(f.DeclaringType.Name + "." + f.Name, out action))
+				{
+					var parts = action.Split(' ');
+					Bind(button, c, parts[0], parts.Length > 1 ? parts[1] : null);
+				}
+			}
+		}
 	}
 
 	public static Slider MakeSlider(string name, Component parent)

@@ -41,8 +41,14 @@ public class GUIManager : MonoBehaviour
 			Entry.NavigateToSelf();
 	}
 
+	/// <summary>
+	/// The root manager takes the device's back key (Android's back arrives as Escape) and sends
+	/// it back once per press.
+	/// </summary>
 	public void Update()
 	{
+		if (Input.GetKeyDown(KeyCode.Escape) && FindAbove(transform) == null)
+			SendBack();
 	}
 
 	/// <summary>

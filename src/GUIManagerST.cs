@@ -55,8 +55,9 @@ public class GUIManagerST : GUIManager {
     #region Overrides
 
     public override bool SendBack() {
-        // Open pages and dialogs get the back action first; only when nothing handled it does the
-        // menu toggle.
+        // Back is refused where the tabs refuse navigation (the prestige flight). Open pages and
+        // dialogs get the back action first; only when nothing handled it does the menu toggle.
+        if (!Game.Instance.GameUI.CanNavigate()) return false;
         if (base.SendBack()) return true;
         if (MenuUI != null) {
             MenuUI.ToggleSelf();

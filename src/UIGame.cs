@@ -396,7 +396,7 @@ public partial class UIGame : UIPage
 	#endregion
 	#region UINav helpers
 
-	private bool CanNavigate()
+	public bool CanNavigate()
 	{
 		// Navigation is blocked while the active prestige tab is open.
 		return !(PrestigeUI.IsActive && PrestigeUI.Tab_Active.IsActive);

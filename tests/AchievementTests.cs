@@ -70,12 +70,13 @@ public class AchievementTests : GameTest
 	[Fact]
 	public void PlayScreensOpenOnlyWhenSignedIn()
 	{
+		Runner.Back();
 		Runner.Press("Menu", "OpenAchievements");
 		Runner.Press("Menu", "OpenLeaderboard");
 		Assert.Contains(Logs, l => l.StartsWith("PlayGames: achievements: "));
 		Assert.Contains(Logs, l => l.StartsWith("PlayGames: leaderboard "));
 
-		Runner.Press("GPGames", "Logout");
+		GPGames.Instance.Logout();
 		Logs.Clear();
 		Runner.Press("Menu", "OpenAchievements");
 		Runner.Press("Menu", "OpenLeaderboard");
@@ -90,6 +91,7 @@ public class AchievementTests : GameTest
 		for (int i = 0; i < 3; i++)
 			Runner.Press("Floor0", "TapMoney");
 		Runner.Wait(2);
+		Runner.Back();
 		Runner.Press("DLG_Stats", "Show");
 		string text = Runner.Print("DLG_Stats");
 		Assert.Contains("Run 1st", text);

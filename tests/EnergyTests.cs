@@ -11,7 +11,8 @@ public class EnergyTests : GameTest
 		Energy.NexusLevel = nexusLevel;
 		Energy.Level_Capacity = capacityLevel;
 		Energy.Energy.Amount = (Number)energy;
-		Runner.Press("EnergyUI", "NavigateToSelf");
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToEnergy");
 	}
 
 	/// <summary>The energy left: what was expected plus at most a few seconds of income.</summary>
@@ -30,11 +31,14 @@ public class EnergyTests : GameTest
 	[Fact]
 	public void AdFinishesDrillOnlyWhileDrillingAndOnlyWhenWatched()
 	{
-		Runner.Press("EnergyUI", "ForceComplete");
-		Assert.False(GameRunner.Find("DLG_GenericConfirmImg").activeSelf);
+		// The drill's finish button shows after the first prestige, while drilling.
+		Game.Stats.PrestigeCount = 1;
+		Runner.Frame();
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("EnergyUI", "ForceComplete"));
 
 		Energy.DrillTimer = 0;
-		Runner.Press("EnergyUI", "NavigateToSelf");
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToEnergy");
 		Heyzap.HZIncentivizedAd.ReportIncomplete = true;
 		Runner.Press("EnergyUI", "ForceComplete");
 		Assert.Contains("Watch an ad to complete the drill now", Runner.Print("DLG_GenericConfirmImg"));
@@ -42,6 +46,7 @@ public class EnergyTests : GameTest
 		Runner.Wait(1.5f);
 		Assert.True(Energy.IsDrilling);
 		Assert.Equal(0, Energy.NexusLevel);
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("EnergyUI", "LevelUp"));
 
 		Heyzap.HZIncentivizedAd.ReportIncomplete = false;
 		Runner.Press("EnergyUI", "ForceComplete");
@@ -51,6 +56,7 @@ public class EnergyTests : GameTest
 		Assert.Equal(1, Energy.NexusLevel);
 		About(1000);
 		Assert.Contains("Hydra level 1", Runner.Print("EnergyUI"));
+		Assert.DoesNotContain("Drill:", Runner.Print("EnergyUI"));
 		Assert.Empty(Errors);
 	}
 
@@ -67,12 +73,15 @@ public class EnergyTests : GameTest
 		Assert.Equal(3, Energy.NexusLevel);
 		Assert.Contains("Insufficient Energy", Runner.Print("InfoBar"));
 
+		// At the cap the level button gives way to the max-level note.
 		OpenEnergy(5, 30000, 10);
-		Runner.Press("EnergyUI", "LevelUp");
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("EnergyUI", "LevelUp"));
+		Assert.Contains("Max level", Runner.Print("EnergyUI"));
 		Assert.Equal(5, Energy.NexusLevel);
 		About(30000);
 
 		Game.Stats.PrestigeCount = 1;
+		Runner.Frame();
 		Runner.Press("EnergyUI", "LevelUp");
 		Assert.Equal(6, Energy.NexusLevel);
 		About(30000 - 8100);
@@ -124,7 +133,7 @@ public class EnergyTests : GameTest
 		var coins = Game.Slime.Slime.Amount.ValueD;
 		Runner.Press("Abilities/Coins", "Invoke");
 		Assert.False(LastUseSucceeded());
-		Runner.Press("Abilities/Warp", "Invoke");
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("Abilities/Warp", "Invoke"));
 		Assert.Equal(coins, Game.Slime.Slime.Amount.ValueD, 0);
 		About(500);
 		Assert.False(GameRunner.Find("Overlay_TimeWarp").activeSelf);
@@ -145,8 +154,7 @@ public class EnergyTests : GameTest
 		Assert.Equal(10, Energy.Level_Capacity);
 		About(15000 - 1200 - 200 - 11000);
 
-		Runner.Press("EnergyUpgrades/Cap", "Invoke");
-		Assert.False(LastUseSucceeded());
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("EnergyUpgrades/Cap", "Invoke"));
 		Assert.Equal(10, Energy.Level_Capacity);
 		About(2600);
 		Assert.Empty(Errors);

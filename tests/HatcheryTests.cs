@@ -21,7 +21,10 @@ public class HatcheryTests : GameTest
 		Game.Slime.Slime.Amount = (Number)coins;
 		Frog.Larvae.Amount = (Number)eggs;
 		Scene.AdvertManager.MaxAdItemCount = 0; // no timed offer unless a test adds one
-		Runner.Press("HatcheryUI", "NavigateToSelf");
+		UI.HatcheryUI.Button.gameObject.SetActive(true); // as the tutorial's end shows it
+		Game.Insight.HasCompletedMission = true; // the level and evolve buttons show after a first mission
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToHatchery");
 	}
 
 	bool HireEnabled(int slot)
@@ -44,10 +47,9 @@ public class HatcheryTests : GameTest
 		Assert.Contains("Helper 1 hired", Runner.Print("Employee1"));
 		Assert.False(HireEnabled(2));
 
-		Runner.Press("Employee2", "Hire");
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("Employee2", "Hire"));
 		Assert.Equal(1, Frog.Level);
 		Assert.Equal(50, Game.Slime.Slime.Amount.ValueD, 0);
-		Assert.Contains(UI.TowerUI.Button, Game.Coordinator.Context.Hand.Targets);
 		Assert.Empty(Errors);
 	}
 
@@ -60,7 +62,7 @@ public class HatcheryTests : GameTest
 
 		Runner.Press("HatcheryUI", "LevelUp");
 		Assert.Equal(4, Frog.Level);
-		Assert.Equal(38.5, Frog.Larvae.Amount.ValueD, 1);
+		Assert.InRange(Frog.Larvae.Amount.ValueD, 38.5, 38.7); // and a few frames of eggs
 
 		Runner.Press("HatcheryUI", "LevelAll");
 		Assert.Equal(6, Frog.Level);
@@ -92,6 +94,7 @@ public class HatcheryTests : GameTest
 		Assert.Equal(1, Frog.GetMaxSpawnId());
 
 		Runner.Press("Employee3", "Hire");
+		Runner.Wait(1.5f);
 		Runner.Press("HatcheryUI", "Evolve");
 		Assert.True(UI.Overlay_EvoFrog.IsActive);
 		Assert.Equal(0, Frog.Evolution);

@@ -112,6 +112,9 @@ public class LifecycleTests : GameTest
 		Runner.Wait(2);
 		Assert.Equal(before + 2 * gain, Coins, gain * 0.02);
 		Assert.False(Active("DLG_IdleIncome"));
+		// The closed dialog can't be tapped again.
+		Assert.Throws<ArgumentException>(() => Runner.Press("DLG_IdleIncome", "Double"));
+		Assert.Equal(before + 2 * gain, Coins, gain * 0.02);
 		Assert.Empty(Errors);
 	}
 
@@ -130,6 +133,11 @@ public class LifecycleTests : GameTest
 		// Pausing right after a save with nothing done skips the save.
 		Game.Slime.Slime.Amount = (Number)200;
 		Runner.Background();
+		// In the background nothing runs and no tap lands.
+		int frame = Time.frameCount;
+		Runner.Wait(0.1f);
+		Assert.Equal(frame, Time.frameCount);
+		Assert.Throws<ArgumentException>(() => Runner.Press("Floor0", "TapMoney"));
 		Runner.Foreground();
 		Assert.Equal(save, LocalSave);
 
@@ -155,6 +163,7 @@ public class LifecycleTests : GameTest
 		Assert.Empty(Notifications.Scheduled);
 
 		// Setting off: nothing scheduled.
+		Runner.Back();
 		Runner.Press("SettingsUI", "NavigateToSelf");
 		Runner.Press("SettingsUI", "Notifications_Changed", "false");
 		Runner.Wait(1);
@@ -168,7 +177,7 @@ public class LifecycleTests : GameTest
 	public void CloudSaveUploadsOrAsksWithBothSides()
 	{
 		Game.Slime.Slime.Amount = (Number)100;
-		Runner.Press("Menu", "NavigateToSelf");
+		Runner.Back();
 
 		// No cloud data: the local game is uploaded.
 		Runner.Press("Menu", "OpenCloud");
@@ -211,7 +220,7 @@ public class LifecycleTests : GameTest
 	public void SignInShowsUserNameInMenu()
 	{
 		GPGames.Instance.Logout();
-		Runner.Press("Menu", "NavigateToSelf");
+		Runner.Back();
 		Runner.Wait(1);
 		Assert.Contains("Log In", Runner.Print("Menu"));
 		Runner.Press("Menu", "OpenLogin");
@@ -228,6 +237,7 @@ public class LifecycleTests : GameTest
 		SaveAgo(121);
 		Runner.Frame();
 		Restart();
+		Runner.Back();
 		Runner.Press("Menu", "OpenCloud");
 		Assert.True(File.Exists(CloudPath));
 		var oldGame = Game;

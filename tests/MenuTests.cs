@@ -25,7 +25,7 @@ public class MenuTests : GameTest
 		Assert.Same(UI, Main.Active);
 		Assert.Null(Main.LastActive);
 
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Assert.Same(Menu, Main.Active);
 		Assert.Same(UI, Main.LastActive);
 		Assert.True(Menu.IsActive && !UI.IsActive);
@@ -44,7 +44,7 @@ public class MenuTests : GameTest
 		Game.ShowMessage("Note", "Back closes me");
 		Runner.Frame();
 		Assert.NotNull(Game.DialogBoxes.Manager.Active);
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Assert.Null(Game.DialogBoxes.Manager.Active);
 		Assert.Same(UI, Main.Active);
 		Assert.Empty(Errors);
@@ -53,6 +53,7 @@ public class MenuTests : GameTest
 	[Fact]
 	public void SettingsReachMixerAndPrefsAndPersistAfterRestart()
 	{
+		Runner.Back();
 		Runner.Press("SettingsUI", "NavigateToSelf");
 		Runner.Press("SettingsUI", "MusicVolume_Changed", "0.5");
 		Runner.Press("SettingsUI", "SoundOn_Changed", "false");
@@ -78,6 +79,7 @@ public class MenuTests : GameTest
 		Assert.True(s.GetBannerAds());
 		Assert.False(s.GetPowerSave());
 		Assert.Equal(1, QualitySettings.vSyncCount);
+		Runner.Back();
 		Runner.Press("SettingsUI", "NavigateToSelf");
 		var page = GameRunner.Find("SettingsUI").GetComponent<UISettings>();
 		Assert.Equal(0.5f, page.SLD_MusicVolume.value);
@@ -94,12 +96,12 @@ public class MenuTests : GameTest
 	public void RateReviewAfterProgressConfirmOpensMarketAndIsNotAskedAgain()
 	{
 		Runner.Wait(1);
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Assert.False(Menu.RateReviewUI.gameObject.activeSelf);
 		Runner.Press("Menu", "Resume");
 
 		Game.Slime.GetSlimeMeta(10).Unlocked = true;
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Assert.True(Menu.RateReviewUI.gameObject.activeSelf);
 
 		// Declined: no link, still asked.
@@ -117,7 +119,7 @@ public class MenuTests : GameTest
 
 		Runner.Press("Menu", "Resume");
 		Runner.Wait(1);
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Assert.False(Menu.RateReviewUI.gameObject.activeSelf);
 		Assert.Empty(Errors);
 	}
@@ -125,7 +127,7 @@ public class MenuTests : GameTest
 	[Fact]
 	public void MenuLinksOpenTheirUrls()
 	{
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		var log = Logged(() =>
 		{
 			Runner.Press("Menu", "OpenMore");
@@ -146,8 +148,13 @@ public class MenuTests : GameTest
 		foreach (var tab in new[] { "HatcheryTab", "MissionsTab", "PrestigeTab", "EnergyTab" })
 			Assert.False(GameRunner.Find(tab).activeInHierarchy, tab);
 		Game.Larvae.Level = 3;
+		Game.Energy.NexusLevel = 1;
 		Runner.Frame();
 		Assert.True(GameRunner.Find("MissionsTab").activeInHierarchy);
+		// A hidden tab's page can't be reached: the hatchery's tab shows at the tutorial's end.
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("UIGame", "NavigateToHatchery"));
+		Assert.Same(UI.TowerUI, UI.SubManager.Active);
+		UI.HatcheryUI.Button.gameObject.SetActive(true);
 
 		Runner.Press("UIGame", "NavigateToHatchery");
 		Assert.Same(UI.HatcheryUI, UI.SubManager.Active);
@@ -163,7 +170,9 @@ public class MenuTests : GameTest
 		Runner.Press("UIGame", "NavigateToPrestige");
 		Runner.Press("PrestigeUI", "BeginPrestige");
 		Runner.Press("UIGame", "NavigateToTower");
+		Runner.Back();
 		Assert.Same(UI.PrestigeUI, UI.SubManager.Active);
+		Assert.True(UI.PrestigeUI.Tab_Active.IsActive);
 		Assert.Empty(Errors);
 	}
 
@@ -210,7 +219,7 @@ public class MenuTests : GameTest
 	[Fact]
 	public void AbacusBeadFollowsTheDragAndPushesItsNeighbour()
 	{
-		Runner.Press("Canvas", "SendBack");
+		Runner.Back();
 		Runner.Wait(0.5f);
 		var abacus = GameRunner.Find("Abacus").GetComponent<UIAbacus>();
 		var beads = abacus.WoodItems;

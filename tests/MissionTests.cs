@@ -15,7 +15,8 @@ public class MissionTests : GameTest
 		Game.Slime.Slime.Amount = (Number)coins;
 		Game.Larvae.Larvae.Amount = (Number)eggs;
 		Scene.AdvertManager.MaxAdItemCount = 0; // no timed offer on the page
-		Runner.Press("FoodUI", "NavigateToSelf");
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToFood");
 		Runner.Wait(0.5f);
 	}
 

@@ -11,7 +11,8 @@ public class PrestigeTests : GameTest
 	{
 		Game.Energy.NexusLevel = 1;
 		Prestige.Prestige.Amount = (Number)insight;
-		Runner.Press("PrestigeUI", "NavigateToSelf");
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToPrestige");
 	}
 
 	/// <summary>A tap on the speech bubble.</summary>

@@ -76,6 +76,11 @@ public class ShopTests : GameTest
 		Assert.False(PlayerPrefs.HasKey("TIK_PCount_A"));
 		Assert.Equal(factor.ValueD, Game.Technology.State.Income_CoinFactor.ValueD, 3);
 
+		// A tap reaches the screen only, never the store's or the game's model.
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("Technology", "NotifyPurchased", "DoubleRent"));
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("Coins", "Deliver", "1000000"));
+		Assert.Equal(0, dbl.PurchaseCount);
+
 		// The test's own paid purchase.
 		Scene.PurchaseManager.ProcessPurchase(new PurchaseEventArgs(dbl.GetLevelData().IAP.Product));
 		Assert.Equal(1, dbl.PurchaseCount);
@@ -123,6 +128,7 @@ public class ShopTests : GameTest
 		Assert.True(UI.EnergyUI.PANEL_Offer.IsAvailable);
 
 		Heyzap.HZIncentivizedAd.ReportIncomplete = true;
+		Runner.Press("UIGame", "NavigateToEnergy");
 		Runner.Press("EnergyUI/PANEL_Offer", "Toggle");
 		Assert.Same(offer.Tech, UI.DLG_Offer.Item);
 		Runner.Press("DLG_Offer", "Invoke");

@@ -155,6 +155,7 @@ public class TowerTests : GameTest
 
 		meta.SlimeCount.Amount = (Number)1001;
 		Runner.Press("BonusItem#2", "Select");
+		Runner.Wait(0.1f);
 		Runner.Press("FloorBonuses", "PurchaseSelected");
 		Assert.True(meta.IsBonusPurchased(1));
 		Assert.Equal(1001 / 6.0 * 2 * 1.05, Tower.GetIncomePerSecond().ValueD, 3);

@@ -68,12 +68,23 @@ namespace UnityEngine
         public bool enabled { get; set; }
     }
 
+    // Android's back key arrives as Escape.
+    public enum KeyCode
+    {
+        None = 0, Escape = 27
+    }
+
     public static class Input
     {
         static readonly Gyroscope s_Gyro = new Gyroscope();
 
+        // The key the host pressed for the frame being run (EngineLoop.PressKey).
+        internal static KeyCode s_KeyDown;
+
         // No pointer here: it stays at the origin.
         public static Vector3 mousePosition { get; }
         public static Gyroscope gyro { get { return s_Gyro; } }
+
+        public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == s_KeyDown; }
     }
 }

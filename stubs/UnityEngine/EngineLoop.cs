@@ -89,7 +89,11 @@ namespace UnityEngine
             }
 
             CarryOutDestroys();
+            Input.s_KeyDown = KeyCode.None;
         }
+
+        // The key goes down in the next frame and up after it.
+        public static void PressKey(KeyCode key) { Input.s_KeyDown = key; }
 
         // ---- application messages ----
 
@@ -119,6 +123,7 @@ namespace UnityEngine
             s_Loading = false;
             s_SuppressWake = 0;
             PendingSceneLoad = null;
+            Input.s_KeyDown = KeyCode.None;
             Time.Reset();
         }
 
