@@ -71,6 +71,11 @@ public class PurchaseManager : MonoBehaviour, UnityEngine.Purchasing.IStoreListe
 			// Initialize the Unity Purchasing system
 			InitializePurchasing();
 		}
+		else
+		{
+			// Already initialised (the scene was loaded again): relay the products to this scene's items
+			OnInitialized(m_StoreController, m_StoreExtensionProvider);
+		}
 	}
 
 

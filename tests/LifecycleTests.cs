@@ -242,6 +242,11 @@ public class LifecycleTests : GameTest
 		Assert.False(File.Exists(CloudPath));
 		Runner.Wait(2);
 		Assert.Contains("Tap the ground floor", Runner.Print("DialogManager"));
+
+		// The store set up before the reset serves the new scene: Buy reaches it (answered unpaid).
+		Runner.Press("TowerUI", "ToggleStore");
+		Runner.Press("DLG_Shop", "Invoke");
+		Assert.Contains(Logs, l => l.StartsWith("OnPurchaseFailed"));
 		Assert.Empty(Errors);
 	}
 }
