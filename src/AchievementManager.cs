@@ -35,7 +35,7 @@ public class AchievementManager : MonoBehaviour
 	{
 		int result = 0;
 		for (int i = 0; i < Achievements.Length; i++)
-			result += Achievements[i].Values.Length;
+			result += Achievements[i].Values.Length * Achievements[i].Points;
 		return result;
 	}
 

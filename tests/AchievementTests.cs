@@ -38,6 +38,7 @@ public class AchievementTests : GameTest
 		Assert.True(UI.AchievementsUI.IsActive);
 		int points = man.GetPoints();
 		Assert.True(points > 0);
+		Assert.Contains("Achievements " + points + " / 52,", Runner.Print("AchievementsUI"));
 
 		Runner.Press("AchievementsUI", "LevelUp");
 		Assert.Equal(0, man.Level);
