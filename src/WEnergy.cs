@@ -157,7 +157,7 @@ public class WEnergy : World {
             Amount = new ResourceSet(Currency.Coins, 
                 Game.Slime.GetIncomePerSecond()
                 * RushDuration
-                * Game.Technology.State.Power_AbilityProduce)
+                * Game.Technology.State.Power_AbilityProduce * Bonus_Abilities())
         };
     }
 
@@ -173,7 +173,7 @@ public class WEnergy : World {
             Cost = new ResourceSet(Currency.Energy, N800),
             Amount = new ResourceSet(Currency.Food,
                 GetAmount(Game.Insight.Food, visual)
-                * Game.Technology.State.Power_AbilityClone)
+                * Game.Technology.State.Power_AbilityClone * Bonus_Abilities())
         };
     }
 
@@ -185,7 +185,7 @@ public class WEnergy : World {
                     Game.Larvae.GetIncomePerSecond()
                     * RushDuration
                     * Number.TwentyFive
-                    * Game.Technology.State.Power_AbilityClone,
+                    * Game.Technology.State.Power_AbilityClone * Bonus_Abilities(),
                     GetAmount(Game.Larvae.Larvae, visual)))
         };
     }
@@ -195,7 +195,7 @@ public class WEnergy : World {
             Cost = new ResourceSet(Currency.Energy, N1000),
             Amount = new ResourceSet(Currency.Special,
                 Game.Insight.GetGathererCount(visual)
-                * Game.Technology.State.Power_AbilityClone)
+                * Game.Technology.State.Power_AbilityClone * Bonus_Abilities())
         };
     }
 
@@ -251,7 +251,7 @@ public class WEnergy : World {
             Cost = new ResourceSet(Currency.Energy, N2000),
             Amount = new ResourceSet(Currency.Special, 
                 WarpDuration / N60_60 
-                * Game.Technology.State.Power_AbilityWarp)
+                * Game.Technology.State.Power_AbilityWarp * Bonus_Abilities())
         };
     }
 

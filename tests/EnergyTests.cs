@@ -139,8 +139,12 @@ public class EnergyTests : GameTest
 		Runner.Press("EnergyUpgrades/Gen", "Invoke");
 		Assert.Equal(3, Energy.Level_Generation);
 		About(15000 - 200 * 6);
+		Game.Slime.SlimeMetas[1].SlimeCount.Amount = (Number)10;
+		var shown = Energy.Meta_UAbilities().Amount.Amount.ValueD;
+		var rush = Energy.Meta_Coins().Amount.Amount.ValueD;
 		Runner.Press("EnergyUpgrades/Abil", "Invoke");
 		Assert.Equal(1, Energy.Level_Abilities);
+		Assert.Equal(rush * (1 + shown / 100), Energy.Meta_Coins().Amount.Amount.ValueD, rush * 1e-4);
 		Runner.Press("EnergyUpgrades/Cap", "Invoke");
 		Assert.Equal(10, Energy.Level_Capacity);
 		About(15000 - 1200 - 200 - 11000);
