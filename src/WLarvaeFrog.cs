@@ -181,9 +181,9 @@ public class WLarvaeFrog : World {
     }
 
     public override void SimUpdate(ref SimTime dt) {
-        Larvae.Amount += GetIncomePerSecond() * (Number) dt.DT;
+        Larvae.Amount += GetIncomePerSecond() * (Number) dt.DT * dt.IncomeFactor;
 
-        spawnProgress += GetSpawnPerSecond() * (Number) dt.DT;
+        spawnProgress += GetSpawnPerSecond() * (Number) dt.DT * dt.IncomeFactor;
         var whole = Number.Floor(spawnProgress);
         if (whole >= Number.One) {
             spawnProgress -= whole;

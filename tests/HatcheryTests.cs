@@ -104,6 +104,16 @@ public class HatcheryTests : GameTest
 		var added = Enumerable.Range(1, 3).Select(f => Game.Slime.GetSlimeMeta(f).SlimeCount.Amount.ValueD - before[f - 1]).ToArray();
 		Assert.InRange(added[0] + added[1], 5, 7);
 		Assert.Equal(0, added[2]);
+
+		// 32 h away: eggs and rooms only for the idle-collect window, at its factor.
+		var state = Game.Technology.State;
+		double idle = state.IdleCollectDuration * 60 * state.IdleCollectFactor.ValueD;
+		double eggs = Frog.Larvae.Amount.ValueD, rooms = Enumerable.Range(1, 2).Sum(f => Game.Slime.GetSlimeMeta(f).SlimeCount.Amount.ValueD);
+		Runner.Background();
+		Game.UpdateTime = System.DateTime.UtcNow.AddHours(-32);
+		Runner.Foreground();
+		Assert.Equal(idle * Frog.GetIncomePerSecond().ValueD, Frog.Larvae.Amount.ValueD - eggs, 2.0);
+		Assert.Equal(idle * Frog.GetSpawnPerSecond().ValueD, Enumerable.Range(1, 2).Sum(f => Game.Slime.GetSlimeMeta(f).SlimeCount.Amount.ValueD) - rooms, 2.0);
 		Assert.Empty(Errors);
 	}
 
