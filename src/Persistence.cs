@@ -9,7 +9,7 @@ using Server = GPGames;
 public class Persistence : MonoBehaviour
 {
     public const string GameSaveKey = "GAME_Save";
-    public const int SerialVersion = 2;
+    public const int SerialVersion = 3;
     public const int SaveKeeps = 4;
 
 	public DLG_CloudConflict DLG_CloudConflict;

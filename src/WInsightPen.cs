@@ -247,6 +247,14 @@ public class WInsightPen : World {
         if (insight != null && serializer.IsReading)
             insight.HasCompletedMission = completed != 0;
 
+        // The last mission's income exists in the save format only from version 3 on.
+        if (serializer.Version >= 3) {
+            var historyIncome = insight != null ? insight.HistoryIncome : Number.Zero;
+            Number.Serialize(serializer, ref historyIncome);
+            if (insight != null && serializer.IsReading)
+                insight.HistoryIncome = historyIncome;
+        }
+
         var count = insight != null ? insight.Stages.Count : 0;
         serializer.Serialize(ref count);
 

@@ -72,6 +72,14 @@ public class MissionTests : GameTest
 		Runner.Wait(61);
 		Assert.Empty(Insight.Stages);
 		Assert.DoesNotContain(mission.ComputeName() + ": Gatherer", Runner.Print("FoodUI"));
+
+		// The missions' food rate is kept over a restart.
+		var history = Runner.Print("FoodUI").Split('\n').Single(l => l.StartsWith("Missions bring"));
+		Assert.NotEqual("Missions bring 0 food/min", history);
+		Runner.Quit();
+		Restart();
+		Runner.Press("FoodUI", "NavigateToSelf");
+		Assert.Contains(history, Runner.Print("FoodUI"));
 		Assert.Empty(Errors);
 	}
 
