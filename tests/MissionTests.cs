@@ -79,7 +79,8 @@ public class MissionTests : GameTest
 		Assert.NotEqual("Missions bring 0 food/min", history);
 		Runner.Quit();
 		Restart();
-		Runner.Press("FoodUI", "NavigateToSelf");
+		Runner.Frame();
+		Runner.Press("UIGame", "NavigateToFood");
 		Assert.Contains(history, Runner.Print("FoodUI"));
 		Assert.Empty(Errors);
 	}
