@@ -119,7 +119,7 @@ public class GameRunner
 	/// A tap on the screen that calls target.method: finds the UI object under the canvas (by name
 	/// or path), the component on it with that public method, and calls it with the argument
 	/// converted to the parameter type (number, bool, text, enum, or the component of a named
-	/// object); a pointer handler (OnPointerDown, OnPointerClick) gets a tap. Where the scene has
+	/// object on screen); a pointer handler (OnPointerDown, OnPointerClick) gets a tap. Where the scene has
 	/// buttons bound to that method, the tap lands on one of them, so it is refused while they are
 	/// hidden or not interactable; otherwise the object itself must be on screen. A refused tap
 	/// throws ArgumentException and changes nothing.
@@ -221,15 +221,13 @@ public class GameRunner
 				value = Enum.Parse(type, text, true);
 			else if (type == typeof(int) || type == typeof(float) || type == typeof(double) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
 				value = Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-			else if (typeof(Component).IsAssignableFrom(type))
+			else if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
 			{
-				var go = Find(text);
-				value = go != null ? go.GetComponent(type) : null;
-				return value != null;
-			}
-			else if (type == typeof(GameObject))
-			{
-				value = Find(text);
+				// What a button passes is on the screen too.
+				var go = Find(text, Refs.Canvas);
+				if (go == null || !go.activeInHierarchy)
+					return false;
+				value = type == typeof(GameObject) ? go : (object)go.GetComponent(type);
 				return value != null;
 			}
 			else
@@ -279,7 +277,8 @@ public class GameRunner
 
 	/// <summary>
 	/// A scene object by path ("Canvas/UIGame/TowerUI"; its first part may be any object's name)
-	/// or by name, in the whole scene or under the object within. A clone answers to its prefab's name too ("Floor" finds "Floor(Clone)").
+	/// or by name, in the whole scene or under the object within. A clone answers to its prefab's
+	/// name too ("Floor" finds "Floor(Clone)").
 	/// Among several matches the first active one is taken, or with "#n" the n-th active one
 	/// ("Floor#2"); an inactive object is found only when no active one matches.
 	/// </summary>
