@@ -236,8 +236,8 @@ public static partial class SceneBuilder
 		b.BTN_Buy = Make<Image>("BTN_Buy", b.SelectedInfo);
 		Bind(b.BTN_Buy, b, "PurchaseSelected");
 		var item = Make<UITBonusItem>("BonusItem", b.Content, false);
+		// A row shows its name (a locked one its requirement); the selected panel shows the description.
 		Label(item, "Name", "{Name}");
-		Label(item, "Description", "{Description}");
 		b.ItemPrefab = item;
 		return b;
 	}
