@@ -169,14 +169,16 @@ public class GameRunner
 	void CheckReach(GameObject go, Component comp, string method, string arg)
 	{
 		var bound = Refs.Canvas.GetComponentsInChildren<ButtonBinding>(true).Where(b => b.Target == comp && b.Method == method).ToList();
+		var passing = bound.Where(b => b.Argument == arg).ToList();
+		var shown = passing.Where(b => b.gameObject.activeInHierarchy).ToList();
 		string refusal = null;
 		if (bound.Count == 0)
 			refusal = go.activeInHierarchy ? null : go.name + " is not on the screen";
-		else if (!bound.Exists(b => b.Argument == arg))
+		else if (passing.Count == 0)
 			refusal = "no button calls " + method + (arg != null ? " with " + arg : " without an argument");
-		else if (!bound.Exists(b => b.Argument == arg && b.gameObject.activeInHierarchy))
+		else if (shown.Count == 0)
 			refusal = "the button for " + method + " is hidden";
-		else if (!bound.Exists(b => b.Argument == arg && b.gameObject.activeInHierarchy && b.GetComponent<Button>().interactable))
+		else if (!shown.Exists(b => b.GetComponent<Button>().interactable))
 			refusal = "the button for " + method + " is not interactable";
 		if (refusal != null)
 			throw new ArgumentException("refused: " + refusal);
