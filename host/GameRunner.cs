@@ -120,9 +120,10 @@ public class GameRunner
 	/// or path), the component on it with that public method, and calls it with the argument
 	/// converted to the parameter type (number, bool, text, enum, or the component of a named
 	/// object on screen); a pointer handler (OnPointerDown, OnPointerClick) gets a tap. Where the scene has
-	/// buttons bound to that method, the tap lands on one of them, so it is refused while they are
-	/// hidden or not interactable; otherwise the object itself must be on screen. A refused tap
-	/// throws ArgumentException and changes nothing.
+	/// controls bound to that method, the tap lands on one that passes the argument, so it is refused
+	/// while they are hidden or not interactable; a tap on a toggle or slider sets its value, and its
+	/// value-changed event makes the call. Otherwise the object itself must be on screen, and the tap
+	/// passes no argument. A refused tap throws ArgumentException and changes nothing.
 	/// Returns the method's result; a frame runs afterwards as the tap's frame ends.
 	/// </summary>
 	public object Press(string objectPathOrName, string method, string arg = null)
@@ -145,11 +146,18 @@ public class GameRunner
 				object[] args;
 				if (!TryBind(m, arg, out args))
 					continue;
-				CheckReach(go, comp, method, arg);
-				object result;
+				var binding = CheckReach(go, comp, method, arg);
+				var toggle = binding != null ? binding.GetComponent<Toggle>() : null;
+				var slider = binding != null ? binding.GetComponent<Slider>() : null;
+				object result = null;
 				try
 				{
-					result = m.Invoke(comp, args);
+					if (toggle != null)
+						toggle.isOn = !toggle.isOn;
+					else if (slider != null)
+						slider.value = (float)args[0];
+					else
+						result = m.Invoke(comp, args);
 				}
 				catch (TargetInvocationException ex)
 				{
@@ -165,23 +173,43 @@ public class GameRunner
 			+ (arg != null ? "(" + arg + ")" : "()"));
 	}
 
-	/// <summary>Throws unless a tap can reach comp.method(arg): through a shown, interactable button bound to it, or on the object itself.</summary>
-	void CheckReach(GameObject go, Component comp, string method, string arg)
+	/// <summary>
+	/// Throws unless a tap can reach comp.method(arg): through a shown, interactable control bound to
+	/// it that passes arg, or, without an argument, on the object itself. Returns that control's
+	/// binding, or null for a tap on the object.
+	/// </summary>
+	ButtonBinding CheckReach(GameObject go, Component comp, string method, string arg)
 	{
 		var bound = Refs.Canvas.GetComponentsInChildren<ButtonBinding>(true).Where(b => b.Target == comp && b.Method == method).ToList();
-		var passing = bound.Where(b => b.Argument == arg).ToList();
+		var passing = bound.Where(b => Passes(b, arg)).ToList();
 		var shown = passing.Where(b => b.gameObject.activeInHierarchy).ToList();
+		var reached = shown.FirstOrDefault(b => b.GetComponent<Selectable>().interactable);
 		string refusal = null;
 		if (bound.Count == 0)
-			refusal = go.activeInHierarchy ? null : go.name + " is not on the screen";
+			refusal = arg != null ? "no control on the screen passes " + arg + " to " + method
+				: go.activeInHierarchy ? null : go.name + " is not on the screen";
 		else if (passing.Count == 0)
-			refusal = "no button calls " + method + (arg != null ? " with " + arg : " without an argument");
+			refusal = "no control calls " + method + (arg != null ? " with " + arg : " without an argument");
 		else if (shown.Count == 0)
-			refusal = "the button for " + method + " is hidden";
-		else if (!shown.Exists(b => b.GetComponent<Button>().interactable))
-			refusal = "the button for " + method + " is not interactable";
+			refusal = "the control for " + method + " is hidden";
+		else if (reached == null)
+			refusal = "the control for " + method + " is not interactable";
 		if (refusal != null)
 			throw new ArgumentException("refused: " + refusal);
+		return reached;
+	}
+
+	/// <summary>What a bound control passes: its own argument, a toggle its new state, a slider a value from 0 to 1.</summary>
+	bool Passes(ButtonBinding binding, string arg)
+	{
+		if (binding.Argument == arg)
+			return true;
+		object value;
+		var toggle = binding.GetComponent<Toggle>();
+		if (toggle != null)
+			return TryConvert(arg, typeof(bool), out value) && (bool)value != toggle.isOn;
+		return binding.GetComponent<Slider>() != null && TryConvert(arg, typeof(float), out value)
+			&& (float)value >= 0f && (float)value <= 1f;
 	}
 
 	bool TryBind(MethodInfo m, string arg, out object[] args)

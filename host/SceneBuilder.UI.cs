@@ -172,10 +172,23 @@ public static partial class SceneBuilder
 
 		tower.BonusPrefab = BuildFloorBonuses(tower);
 
-		var tech = Make<GUISubManager>("Upgrades", tower);
-		Bind(MakeButton("BTN_Upgrades", tower, "Upgrades"), BuildTechTab(tech.transform), "NavigateToSelf");
+		// The two technology tabs slide in from the side, and out again when closed.
+		var tech = Fill(Make<GUITabManager>("Upgrades", tower));
+		tech.OffsetSlide = new Vector2(1f, 0f);
+		tech.Tabs = new UITab[] { BuildTechTab(tech.transform), BuildTechTab(tech.transform, "TAB_Store", 2) };
+		Bind(MakeButton("BTN_Upgrades", tower, "Upgrades"), tech.Tabs[0], "NavigateToSelf");
 		// The store tab: the items bought outside the game's economy (in-app and social).
-		Bind(MakeButton("BTN_Store", tower, "Store"), BuildTechTab(tech.transform, "TAB_Store", 2), "NavigateToSelf");
+		Bind(MakeButton("BTN_Store", tower, "Store"), tech.Tabs[1], "NavigateToSelf");
+
+		// The hotel's sign, lit once the second floor opens: lights run round its frame.
+		var sign = Make<UITSign>("Sign", tower);
+		sign.Contents = Panel("Contents", sign);
+		sign.Title = Label(sign.Contents, "Title", "HOTEL");
+		var frame = Panel("Lights", sign.Contents);
+		frame.sizeDelta = new Vector2(400f, 100f);
+		sign.LightPrefabs = new[] { Make<Image>("Light", frame) };
+		sign.OnCurve = Curve();
+		sign.GlowCurve = Curve();
 		return tower;
 	}
 
@@ -249,7 +262,10 @@ public static partial class SceneBuilder
 		Label(tab, "Selected", "{ItemName} {ItemDescription} {ItemCost}");
 		tab.AutoRefreshListMask = mask;
 		var item = Make<UITechItem>("TechItem", tab, false);
-		Label(item, "Text", "{Name} (level {Level}): {Description} - {CostOrMAX}");
+		Label(item, "Text", "{Title} (level {Level}): {Description} - {CostOrMAX}");
+		// The selected row shows the tab's Buy button.
+		var buy = Bind(MakeButton("BTN_Buy", item, "{BuyCue}"), tab, "BuySelected");
+		item.TRANS_States = new[] { new UITechItem.TransformStates { Selected = UITechItem.TransformStates.Modes.ForceOn, Transform = buy.transform } };
 		// The level marker the item repeats once per level: an image.
 		item.Charges.Prefab = Make<Image>("Charge", item).transform;
 		tab.ItemPrefab = item;
@@ -330,6 +346,7 @@ public static partial class SceneBuilder
 		tab.Panel_Content = Panel("Panel_Content", tab);
 		Label(tab.Panel_Title, "Text", "{Rank} {Name}");
 		Label(tab.Panel_Content, "Text", "{Reward} food in {Duration} for {Cost}");
+		tab.BTN_Deploy = Bind(MakeButton("BTN_Deploy", tab.Panel_Content, "Deploy"), tab, "Invoke").GetComponent<Image>();
 		tabs.TabPrefab = tab;
 		f.TabManager = tabs;
 		return f;
@@ -339,7 +356,7 @@ public static partial class SceneBuilder
 	{
 		var s = Make<UIInsightStage>(name, parent, false);
 		s.Panel_Content = Panel("Panel_Content", s);
-		Label(s.Panel_Content, "Text", "{Name}: {WName} x{Production}, {TotalFood} food, {Timer} left");
+		Label(s.Panel_Content, "Text", "{Name}: {WName} x{Production}, {TotalFood} food, {Timer}");
 		s.WorkerName = "Gatherer";
 		s.Resources = new[] { BlankSprite() };
 		s.WorkerPrefab = Make<UIIWorker>("Worker", s, false);
@@ -401,6 +418,11 @@ public static partial class SceneBuilder
 		e.Offer_EnergySml = Item(game, "AdEnergy");
 		e.Offer_EnergyLrg = Item(game, "AdEnergyBig");
 		e.ShopItems = new[] { Item(game, "EnergySmall"), Item(game, "EnergyLarge") };
+		// The page's shop: a button for each pack it sells, and one that opens the store.
+		var shop = Obj("Shop", e).transform;
+		foreach (var pack in e.ShopItems)
+			Bind(MakeButton("BTN_" + pack.name, shop, pack.Default.Name), e, "BuyEnergy", pack.name);
+		Bind(MakeButton("BTN_Shop", shop, "Shop"), e, "ToggleStore");
 		e.HydraTextures = new[] { BlankTexture() };
 
 		var heads = new List<HydraAnim>();
@@ -510,7 +532,7 @@ public static partial class SceneBuilder
 		Label(game.DialogBoxes.DLG_Drill, "Text", "Start the drill? It digs for energy.");
 
 		var slimeopedia = Message<DLG_Slimeopedia>("DLG_Slimeopedia", dlgs);
-		Label(slimeopedia, "Info", "{Name}: {Description} {Count} rooms, {PIncome}");
+		Label(slimeopedia, "Info", "{Name}: {Description} {Count} rooms, {PIncome}\n{Text}");
 		ui.TowerUI.DLG_Slimeopedia = slimeopedia;
 
 		ui.DLG_Offer = OfferDialog("DLG_Offer", dlgs);

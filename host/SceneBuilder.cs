@@ -312,7 +312,12 @@ public static partial class SceneBuilder
 		if (ft == typeof(Button))
 			return MakeButton(name, owner);
 		if (ft == typeof(Toggle))
-			return Make<Toggle>(name, owner);
+		{
+			// A toggle starts on, as the editor creates it.
+			var toggle = Make<Toggle>(name, owner);
+			toggle.isOn = true;
+			return toggle;
+		}
 		if (ft == typeof(Slider))
 			return MakeSlider(name, owner);
 		if (ft == typeof(ScrollRect))
@@ -348,19 +353,30 @@ public static partial class SceneBuilder
 
 	/// <summary>
 	/// Binds a tap on button to target's method (with the argument the button passes), as the
-	/// button's on-click list does in the scene. An action button sits on a Button.
+	/// button's on-click list does in the scene. An action button sits on a Button. A toggle or a
+	/// slider calls the method with its new value whenever its value changes, as its value-changed
+	/// list does.
 	/// </summary>
 	public static Button Bind(Component button, Component target, string method, string argument = null)
 	{
-		var b = button.GetComponent<Button>() ?? button.gameObject.AddComponent<Button>();
-		var binding = b.gameObject.AddComponent<ButtonBinding>();
+		var control = button.GetComponent<Selectable>() ?? button.gameObject.AddComponent<Button>();
+		var binding = control.gameObject.AddComponent<ButtonBinding>();
 		binding.Target = target;
 		binding.Method = method;
 		binding.Argument = argument;
-		return b;
+		var toggle = control as Toggle;
+		if (toggle != null)
+			toggle.onValueChanged.AddListener(on => binding.Call(on));
+		var slider = control as Slider;
+		if (slider != null)
+			slider.onValueChanged.AddListener(value => binding.Call(value));
+		return control as Button;
 	}
 
-	/// <summary>The method a tap on each of the game's button fields calls ("Type.Field": "Method [argument]").</summary>
+	/// <summary>
+	/// The methods a tap on each of the game's button fields calls ("Type.Field": "Method [argument]",
+	/// several separated by commas); a toggle or slider passes its value.
+	/// </summary>
 	static readonly Dictionary<string, string> buttonActions = new Dictionary<string, string> {
 		{ "DLG_Slimeopedia.BTN_Previous", "Delta -1" }, { "DLG_Slimeopedia.BTN_Next", "Delta 1" },
 		{ "DLG_UIItem.BTN_Select", "Select" }, { "UIAbilityItem.BTN_Invoke", "Invoke" },
@@ -368,8 +384,12 @@ public static partial class SceneBuilder
 		{ "UIInfoBar.BTN_Show", "ShowPointer" }, { "UIPrestigeUpgrade.BTN_Purchase", "Purchase" },
 		{ "UIScaffolding.BTN_Build", "Build" }, { "UIWEnergy.BTN_LevelUp", "LevelUp" },
 		{ "UIWInsightPen.BTN_Drill", "BeginDrilling" }, { "UIWLarvae.BTN_Evolve", "Evolve" },
-		{ "UIWLarvae.BTN_Level", "LevelUp" }, { "UIWPrestige.BTN_Prestige", "ClickPrestige" },
+		{ "UIWLarvae.BTN_Level", "LevelUp, LevelAll, EvolveOrLevel" }, { "UIWPrestige.BTN_Prestige", "ClickPrestige" },
 		{ "UIWPrestige.BTN_BuyUpgrade", "BuyUpgrade" }, { "UIWSlimeTower2.BTN_Shop", "ToggleStore" },
+		{ "UISettings.SLD_MusicVolume", "MusicVolume_Changed" }, { "UISettings.SLD_SoundVolume", "SoundVolume_Changed" },
+		{ "UISettings.TGL_Music", "MusicOn_Changed" }, { "UISettings.TGL_Sound", "SoundOn_Changed" },
+		{ "UISettings.TGL_ScreenShake", "ScreenShake_Changed" }, { "UISettings.TGL_PowerSave", "PowerSave_Changed" },
+		{ "UISettings.TGL_Notifications", "Notifications_Changed" }, { "UISettings.TGL_BannerAds", "BannerAds_Changed" },
 	};
 
 	/// <summary>Binds the game's button fields under the canvas (templates included) to their actions.</summary>
@@ -384,10 +404,11 @@ public static partial class SceneBuilder
 				string action;
 				var button = f.GetValue(c) as Component;
 				if (button != null && buttonActions.TryGetValue(f.DeclaringType.Name + "." + f.Name, out action))
-				{
-					var parts = action.Split(' ');
-					Bind(button, c, parts[0], parts.Length > 1 ? parts[1] : null);
-				}
+					foreach (var call in action.Split(new[] { ", " }, StringSplitOptions.None))
+					{
+						var parts = call.Split(' ');
+						Bind(button, c, parts[0], parts.Length > 1 ? parts[1] : null);
+					}
 			}
 		}
 	}

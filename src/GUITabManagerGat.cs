@@ -24,6 +24,15 @@ public class GUITabManagerGat : GUISubManager
     }
 
 
+    /// <summary>
+    /// The strip always keeps a mission selected (Update selects one again), so back passes on to
+    /// the page.
+    /// </summary>
+    public override bool SendBack()
+    {
+        return false;
+    }
+
     public void Update()
     {
         WInsightPen insightPen = Game.Instance.Insight;

@@ -168,6 +168,9 @@ public class EnergyTests : GameTest
 	public void EnergyPackPurchaseAnsweredUnpaidGrantsNothing()
 	{
 		OpenEnergy(1, 100);
+		// A tap passes only what a button on the page passes: the packs the page sells, not an ad's reward.
+		Assert.Throws<System.ArgumentException>(() => Runner.Press("EnergyUI", "BuyEnergy", "AdRent"));
+		Assert.Equal(0, Game.Technology.GetItem("AdRent").PurchaseCount);
 		Runner.Press("EnergyUI", "BuyEnergy", "EnergySmall");
 		Runner.Wait(2);
 		Assert.InRange(Energy.Energy.Amount.ValueD, 100, 101);

@@ -55,7 +55,7 @@ public class MenuTests : GameTest
 	{
 		Runner.Back();
 		Runner.Press("SettingsUI", "NavigateToSelf");
-		Runner.Press("SettingsUI", "MusicVolume_Changed", "0.5");
+		Runner.Press("SettingsUI", "MusicVolume_Changed", "0.75");
 		Runner.Press("SettingsUI", "SoundOn_Changed", "false");
 		Runner.Press("SettingsUI", "ScreenShake_Changed", "false");
 		Runner.Press("SettingsUI", "BannerAds_Changed", "true");
@@ -67,8 +67,8 @@ public class MenuTests : GameTest
 
 		float db;
 		Assert.True(Scene.Settings.MasterMixer.GetFloat("musicVol", out db));
-		Assert.Equal(-10f, db, 3);
-		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SET_AUDIO_MusicVol"));
+		Assert.Equal(-1.25f, db, 3);
+		Assert.Equal(0.75f, PlayerPrefs.GetFloat("SET_AUDIO_MusicVol"));
 		Assert.Equal(0f, PlayerPrefs.GetFloat("SET_AUDIO_SoundVol"));
 
 		Restart();
@@ -82,7 +82,8 @@ public class MenuTests : GameTest
 		Runner.Back();
 		Runner.Press("SettingsUI", "NavigateToSelf");
 		var page = GameRunner.Find("SettingsUI").GetComponent<UISettings>();
-		Assert.Equal(0.5f, page.SLD_MusicVolume.value);
+		Assert.Equal(0.75f, page.SLD_MusicVolume.value);
+		Assert.Equal(0.75f, PlayerPrefs.GetFloat("SET_AUDIO_MusicVol"));
 		Assert.False(page.TGL_Sound.isOn);
 
 		// Power save back on: no vSync, the frame rate capped.

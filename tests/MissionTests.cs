@@ -48,6 +48,13 @@ public class MissionTests : GameTest
 		Assert.Equal(new[] { 0, 1, 2 }, OfferedMissions());
 		var cost = Insight.GetMission(1).Cost.Amount.ValueD;
 
+		// Only the selected tab shows its deploy button, and the button starts the mission at its cost.
+		Game.Larvae.Larvae.Amount = (Number)cost;
+		Assert.Throws<System.ArgumentException>(() => Runner.Press(Tab(1), "Invoke"));
+		Assert.Throws<System.ArgumentException>(() => Runner.Press(Tab(0), "Invoke", "true"));
+		Assert.Empty(Insight.Stages);
+		Game.Larvae.Larvae.Amount = Number.Zero;
+
 		BeginSecondMission();
 		Assert.Empty(Insight.Stages);
 		Assert.Equal(new[] { 0, 1, 2 }, OfferedMissions());
@@ -82,6 +89,20 @@ public class MissionTests : GameTest
 		Runner.Frame();
 		Runner.Press("UIGame", "NavigateToFood");
 		Assert.Contains(history, Runner.Print("FoodUI"));
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void BackLeavesTheMissionsPageAndKeepsTheSelectedMission()
+	{
+		OpenMissions(0, 0, 0);
+		var selected = UI.FoodUI.GetActiveTab();
+		Runner.Back();
+		Runner.Wait(0.5f);
+		Assert.Same(UI.TowerUI, UI.SubManager.Active);
+		Assert.Same(selected, UI.FoodUI.GetActiveTab());
+		Runner.Back();
+		Assert.True(GameRunner.Find("Menu").activeSelf);
 		Assert.Empty(Errors);
 	}
 

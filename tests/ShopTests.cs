@@ -38,6 +38,9 @@ public class ShopTests : GameTest
 		Assert.DoesNotContain("Insufficient", Runner.Print("Dialogs"));
 		rent.Levels[0].Requirements.PrestiegeId = 0;
 
+		// Buy shows on the selected row only.
+		Assert.Throws<ArgumentException>(() => Runner.Press("TAB_Tech", "BuySelected"));
+
 		// Unlocked but unaffordable: the offer to get more coins.
 		Runner.Press(row, "Select");
 		Runner.Press("TAB_Tech", "BuySelected");
@@ -53,7 +56,7 @@ public class ShopTests : GameTest
 		Assert.Equal(5, rent.PurchaseCount);
 		Assert.Equal(200000 - 170500, coins.Amount.ValueD, 3);
 		Assert.Equal(32 * factor.ValueD, Game.Technology.State.Income_CoinFactor.ValueD, 3);
-		Assert.Contains("RentBoost (level 5): ", Runner.Print("TAB_Tech"));
+		Assert.Contains("Rent x2 (level 5): ", Runner.Print("TAB_Tech"));
 		Assert.Contains("MAX", Runner.Print("TAB_Tech"));
 		Assert.Empty(Errors);
 	}

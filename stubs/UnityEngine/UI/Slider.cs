@@ -1,9 +1,13 @@
 // Part of the stand-in for the Unity engine (UI): a bar with a value from 0 to 1; the fill rect's
-// anchors follow the value along the direction.
+// anchors follow the value along the direction; a change of the value raises onValueChanged.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
     public class Slider : Selectable
     {
+        public class SliderEvent : UnityEvent<float> { }
+
         public enum Direction
         {
             LeftToRight,
@@ -19,6 +23,8 @@ namespace UnityEngine.UI
         // The range is Unity's default, 0 to 1.
         const float k_MinValue = 0f;
         const float k_MaxValue = 1f;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public RectTransform fillRect
         {
@@ -46,6 +52,7 @@ namespace UnityEngine.UI
                 if (m_Value == value) return;
                 m_Value = value;
                 UpdateVisuals();
+                onValueChanged.Invoke(value);
             }
         }
 

@@ -1,14 +1,25 @@
-// Part of the stand-in for the Unity engine (UI): an on/off control.
+// Part of the stand-in for the Unity engine (UI): an on/off control; a change raises onValueChanged.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
     public class Toggle : Selectable
     {
+        public class ToggleEvent : UnityEvent<bool> { }
+
         [SerializeField] bool m_IsOn;
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn
         {
             get { return m_IsOn; }
-            set { m_IsOn = value; }
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
         }
     }
 }
