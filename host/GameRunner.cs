@@ -153,7 +153,7 @@ public class GameRunner
 				try
 				{
 					if (toggle != null)
-						toggle.isOn = !toggle.isOn;
+						toggle.isOn = (bool)args[0];
 					else if (slider != null)
 						slider.value = (float)args[0];
 					else
