@@ -49,12 +49,12 @@ public class UISettings : UIPage {
       TGL_BannerAds.isOn = settings.GetBannerAds();
     }
     // The music and sound toggles read as on only above half volume, so a slider at 0.4 shows the
-    // toggle off.
+    // toggle off. They are set without their events, which would set the volume to 1 or 0.
     if (TGL_Music != null) {
-      TGL_Music.isOn = settings.GetMusicVolume() > 0.5f;
+      TGL_Music.SetIsOnWithoutNotify(settings.GetMusicVolume() > 0.5f);
     }
     if (TGL_Sound != null) {
-      TGL_Sound.isOn = settings.GetSoundVolume() > 0.5f;
+      TGL_Sound.SetIsOnWithoutNotify(settings.GetSoundVolume() > 0.5f);
     }
     Scene.Instance.TimeQuality.Require(0.5f, 0.0f);
   }

@@ -90,6 +90,13 @@ public class MenuTests : GameTest
 		Runner.Press("SettingsUI", "PowerSave_Changed", "true");
 		Assert.Equal(0, QualitySettings.vSyncCount);
 		Assert.Contains(Application.targetFrameRate, new[] { 30, 60 });
+
+		// A volume at half or below stays as set when the page opens again; its toggle reads off.
+		Runner.Press("SettingsUI", "MusicVolume_Changed", "0.3");
+		Runner.Back();
+		Runner.Press("SettingsUI", "NavigateToSelf");
+		Assert.Equal(0.3f, PlayerPrefs.GetFloat("SET_AUDIO_MusicVol"));
+		Assert.False(page.TGL_Music.isOn);
 		Assert.Empty(Errors);
 	}
 

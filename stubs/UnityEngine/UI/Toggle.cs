@@ -21,5 +21,10 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            m_IsOn = value;
+        }
     }
 }
