@@ -159,8 +159,9 @@ public class DLG_Offer : DialogBox
         DynamicText.SetDynamic("CostStr", LD.IAP.IsPurchasable ? LD.CostStr : "Purchase");
 
         Upgrade Upgr = LD.Upgrade;
-        string str, amntSiFixed;
-        Upgr.GuessAmount(out str, out amntSiFixed);
+        string str = null, amntSiFixed = null;
+        if (Upgr != null)
+            Upgr.GuessAmount(out str, out amntSiFixed);
         // PrestigeA is shown to the player as Insight.
         if (str == "PrestigeA")
             str = "Insight";

@@ -89,6 +89,11 @@ public class ShopTests : GameTest
 		Assert.Equal(1, dbl.PurchaseCount);
 		Assert.Equal(1, PlayerPrefs.GetInt("TIK_PCount_A"));
 		Assert.Equal(2 * factor.ValueD, Game.Technology.State.Income_CoinFactor.ValueD, 3);
+
+		// The shop opens again on the bought-out item, which offers nothing more.
+		Runner.Press("TowerUI", "ToggleStore");
+		Assert.Contains("Double rent forever", Runner.Print("DLG_Shop"));
+		Assert.False(shop.EnableBuy);
 		Assert.Empty(Errors);
 	}
 
