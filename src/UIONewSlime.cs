@@ -119,23 +119,21 @@ public class UIONewSlime : UIOverlay
         // before 4s.
         NewSlime.transform.localScale = skew.Z(1f) * Easing.BubbleEase2(0f, 1f, 1f, 5f, Mathf.InverseLerp(0.5f, 2f, time - SplodeTime)) * Easing.PowerIn(1f, 0f, 2f, Mathf.InverseLerp(-0.5f, 0f, time - 4f));
         
-        // Until 3.5s the creature moves from the centre to its place; the tint is set only after
-        // that.
+        // Until 3.5s the creature moves from the centre to its place; the tint is set throughout.
         if (time < ZoomTime + 2.4f)
         {
             NewSlime.transform.localPosition = Vector3.Lerp(Vector3.zero, newSlimePosition, Easing.PowerInOut(0f, 1f, 3f, Mathf.InverseLerp(0f, 1f, time - ZoomTime)));
         }
-        else
-        {
-	        float w_time = Mathf.InverseLerp(-0.5f, 0f, time - SplodeTime);
-	        var sliceColor = Color.Lerp(Meta.Color, Color.black, 0.2f);
-            // Tint goes from the darkened old colour to white near SplodeTime, then to the
-            // darkened new colour around ZoomTime, fading out between 3.5s and 4s.
-            var color = Color.Lerp(Color.Lerp(Color.Lerp(OldMeta.Color, Color.black, 0.2f), Color.white, w_time).SetA(Mathf.InverseLerp(0f, 0.05f, time)),
-                sliceColor.SetA(Mathf.InverseLerp(4f, 3.5f, time)), Mathf.InverseLerp(-0.5f, 0.5f, time - ZoomTime));
 
-            SetColour(OverlayColour, ref overlayColour, color);
-        }
+	    float w_time = Mathf.InverseLerp(-0.5f, 0f, time - SplodeTime);
+	    var sliceColor = Color.Lerp(Meta.Color, Color.black, 0.2f);
+        // Tint goes from the darkened old colour (the new one's for the first creature) to white
+        // near SplodeTime, then to the darkened new colour around ZoomTime, fading out between
+        // 3.5s and 4s.
+        var color = Color.Lerp(Color.Lerp(Color.Lerp(OldMeta != null ? OldMeta.Color : Meta.Color, Color.black, 0.2f), Color.white, w_time).SetA(Mathf.InverseLerp(0f, 0.05f, time)),
+            sliceColor.SetA(Mathf.InverseLerp(4f, 3.5f, time)), Mathf.InverseLerp(-0.5f, 0.5f, time - ZoomTime));
+
+        SetColour(OverlayColour, ref overlayColour, color);
         
         // Text stuff
         
