@@ -40,7 +40,8 @@ public class UIAchievementItem : MonoBehaviour, IUIItem<UIAchievementItem, Achie
 	public void Update()
 	{
 		// Gradient odd rows
-		Background.gameObject.SetActive(transform.GetSiblingIndex() % 2 == 0);
+		if (Background != null)
+			Background.gameObject.SetActive(transform.GetSiblingIndex() % 2 == 0);
 
 		// Check discovery
 		bool disc = Item.Progress > 0f; 

@@ -37,7 +37,7 @@ public class UISlimeFactory : UIWorld
     {
         while (floorId >= Slices.Count)
         {
-            SlimeMeta meta = Game.Slime.GetSlimeMeta(floorId);
+            SlimeMeta meta = Game.Slime.GetSlimeMeta(Slices.Count);
             // Stops if a floor has no data; the index that follows would then go out of range.
             if (meta == null)
                 break;

@@ -93,14 +93,13 @@ public class UITabIncome : MonoBehaviour {
       ResourceIcon.sprite = resToEvo.IconWhite;
     } else if (newCurrency == Currency.Energy && game.Energy.IsDrilling) {
       DynamicText.SetDynamic("ResourceCue", "Drilling");
+      ResourceIcon.sprite = resItem.IconWhite;
     } else {
       incPerMin = game.GetIncomePerSecond(newCurrency) * Number.Sixty;
-      // Name and icon are refreshed only when the resource changes.
-      if (resourceChange) {
-        DynamicText.SetDynamic("ResourceCue", resItem.Name +
-          " produced Per Minute");
-        ResourceIcon.sprite = resItem.IconWhite;
-      }
+      // Name and icon are set every frame, so they follow the end of drilling too.
+      DynamicText.SetDynamic("ResourceCue", resItem.Name +
+        " produced Per Minute");
+      ResourceIcon.sprite = resItem.IconWhite;
     }
 
     // Snaps on a resource change or within 1.5. Otherwise it eases by deltaTime*10 per frame,

@@ -378,7 +378,7 @@ public class UIWSlimeTower2 : UIWorld {
 		if (!IsActive || TimeSinceActivation < 0.1f) return false;
 
 		//if tapped in the last 2 sec, make sure dont show bonus popups
-		return floor == lastTapped || Time.time - lastTappedTime > 2f;
+		return floor != lastTapped || Time.time - lastTappedTime > 2f;
 	}
 	#endregion
 
@@ -409,7 +409,7 @@ public class UIWSlimeTower2 : UIWorld {
 		int sum = base.GetNotificationCount();
 
 		//show-able
-		if (PANEL_Offer.IsNotable)
+		if (PANEL_Offer != null && PANEL_Offer.IsNotable)
 			sum++;
 
 		//show-able
