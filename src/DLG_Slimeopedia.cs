@@ -40,7 +40,7 @@ public class DLG_Slimeopedia : DLG_MessageBox
     public void Update()
     {
         // Floor 0 has no previous floor; navigation is shown only toward unlocked floors.
-        if (BTN_Previous != null) BTN_Previous.gameObject.SetActive(FloorId > 1 && Game.Instance.Slime.IsUnlocked(FloorId - 1));
+        if (BTN_Previous != null) BTN_Previous.gameObject.SetActive(FloorId > 0 && Game.Instance.Slime.IsUnlocked(FloorId - 1));
         if (BTN_Next != null) BTN_Next.gameObject.SetActive(Game.Instance.Slime.IsUnlocked(FloorId + 1));
 
         if (RT_Jar != null)

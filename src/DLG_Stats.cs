@@ -13,8 +13,9 @@ public class DLG_Stats : DialogBox
     {
         GameStats stats = Game.Instance.Stats;
         // Shows the number of the current run as an ordinal: 0 prestiges gives "1st", 3 gives
-        // "4th". Counts from 11 to 13 also take "th" here.
-        DynamicText.SetDynamic("PCount", stats.PrestigeCount == 0 ? "1st" : stats.PrestigeCount == 1 ? "2nd" : stats.PrestigeCount == 2 ? "3rd" : (stats.PrestigeCount + 1) + "th");
+        // "4th", 20 gives "21st". Runs 11 to 13 (and 111 to 113...) take "th".
+        int run = stats.PrestigeCount + 1;
+        DynamicText.SetDynamic("PCount", run + (run % 100 / 10 == 1 ? "th" : run % 10 == 1 ? "st" : run % 10 == 2 ? "nd" : run % 10 == 3 ? "rd" : "th"));
         // Until the first prestige there is no fastest run, so the current run's time is shown
         // instead.
         DynamicText.SetDynamic("PFastest", stats.PrestigeCount == 0 ? UIGame.StringifyTime(stats.TimeSincePrestige) : "Fastest " + UIGame.StringifyTime(stats.FastestPrestige));

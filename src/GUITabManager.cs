@@ -425,6 +425,10 @@ public class GUITabManager : GUISubManager
     private void Set(Graphic targetGraphic, SpriteData data)
     {
         targetGraphic.enabled = data.Enable;
+        targetGraphic.color = data.Color;
+        var image = targetGraphic as Image;
+        if (image != null && data.Sprite != null)
+            image.sprite = data.Sprite;
     }
 
     [Serializable]

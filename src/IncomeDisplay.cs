@@ -51,7 +51,7 @@ public class IncomeDisplay : MonoBehaviour {
 		if (createTime != Time.time) {
 			augmentTime = Time.time;
 			}
-		Text = Prefix + UIGame.StringifyValue(Amount, false, 2) + (amount == Number.One ? PostfixSingular : PostfixMultiple);
+		Text = Prefix + UIGame.StringifyValue(Amount, false, 2) + (Amount == Number.One ? PostfixSingular : PostfixMultiple);
 		}
 	public void SetText(string text) {
 		Text = text;

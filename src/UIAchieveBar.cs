@@ -129,6 +129,7 @@ public class UIAchieveBar : MonoBehaviour
 		for (int i = 0; i < stars.Count; i++)
 		{
 			Image img = stars[i];
+			img.gameObject.SetActive(i < Achievement.Values.Length);
 			img.color = (i > curLevel) ? Star_EmtpyC : Star_FilledC;
 			if (i == curLevel)
 			{

@@ -67,8 +67,10 @@ public class UIActionButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
 	public void OnDisable() {
 		// Forces the next SetData to treat the frame step as 1, so re-enabling does not resume
-		// from a stale half-eased state.
+		// from a stale half-eased state. A press held meanwhile gets no pointer-up, so it ends here.
 		fullRefresh = true;
+		pressButton = null;
+		pressEvent = null;
 	}
 
 	public void SetData(float progress) {
@@ -116,7 +118,7 @@ public class UIActionButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 				Number progressOrClamp = progress;
 				if (!DisplayOvercharge)
 					progressOrClamp = Number.Clamp01(progressOrClamp);
-				SetSlider(SLD_Progress, progressOrClamp);
+				SetSlider(SLD_Progress, progressOrClamp, dt < 1f);
 			}
 			if (Background != null)
 				Background.enabled = SLD_Progress.value < 1 || fill.color.a < 1;

@@ -69,7 +69,7 @@ public partial class UIGame : UIPage
 			return this;
 		}
 		public TimeFormat SetVisibility(ItemVis vis) {
-			this.Seconds = this.Minutes = this.Hours = this.Days = this.Days = vis;
+			this.Seconds = this.Minutes = this.Hours = this.Days = this.Years = vis;
 			return this;
 		}
 

@@ -85,7 +85,7 @@ public class UIPrestigeCounter : UnityEngine.EventSystems.UIBehaviour
 
 			if (digit.Light != null)
 			{
-				digit.Light.color = amount > d ? ColOn : ColOff;
+				digit.Light.color = amount >= d ? ColOn : ColOff;
 			}
 
 			if (digit.Reward != null)

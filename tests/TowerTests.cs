@@ -171,7 +171,7 @@ public class TowerTests : GameTest
 		var dlg = UI.TowerUI.DLG_Slimeopedia;
 		Assert.True(dlg.IsActive);
 		Assert.Contains("Slimey", Runner.Print("DLG_Slimeopedia"));
-		Assert.False(dlg.BTN_Previous.gameObject.activeSelf);
+		Assert.True(dlg.BTN_Previous.gameObject.activeSelf);
 		Assert.True(dlg.BTN_Next.gameObject.activeSelf);
 
 		Runner.Press("DLG_Slimeopedia", "Delta", "1");
