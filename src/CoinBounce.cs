@@ -102,6 +102,7 @@ using UnityEngine.Events;
 					// ended.
 					if(valC>=1) {
 						inst.Used--;
+						usedNow--;
 						inst.PartActive.RemoveAt(j--);
 						if(Particle_Void != null) {
 							Particle_Void.transform.position = this.transform.TransformPoint(pos);

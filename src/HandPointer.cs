@@ -197,7 +197,7 @@ public class HandPointer : MonoBehaviour {
 
             float smPct = Easing.StatefulPowerInOut(timeS, Time.deltaTime / 0.3f, 1, 2);
             img.localScale = Vector3.Lerp(img.localScale, Vector3.one, smPct);
-            img.localPosition = Vector3.Lerp(img.localPosition, Vector3.one, smPct);
+            img.localPosition = Vector3.Lerp(img.localPosition, Vector3.zero, smPct);
         }
 
         if (HandSprite != null) {

@@ -157,7 +157,7 @@ public class ResourceItem : MonoBehaviour
         // With the default -1 duration and delay, and for negative amounts, no animation is
         // created.
         if (amount >= 0 && duration + delay >= 0)
-            return CreateDisplayModifier(amount, duration, delay);
+            return CreateDisplayModifier(amount, duration, Mathf.Max(delay, 0f));
         else return null;
     }
     
