@@ -118,7 +118,7 @@ public class CameraManager : MonoBehaviour
 	public void NotifyOverlay(MonoBehaviour item, bool enabled)
 	{
 		// Adding or removing twice does nothing. Only enabling activates the overlay camera;
-		// UpdateCamera turns it off once the list is empty.
+		// UpdateCamera turns it off once this list and the opaque one are empty.
 		if (overlays.Contains(item) != enabled)
 		{
 			if (enabled) overlays.Add(item);
@@ -320,8 +320,9 @@ public class CameraManager : MonoBehaviour
 			}
 		}
 
-		// This runs every frame, so the overlay camera is disabled once no overlays remain.
-		OverlayCamera.gameObject.SetActive(HasOverlays);
+		// This runs every frame, so the overlay camera is disabled once no overlays, opaque or not,
+		// remain.
+		OverlayCamera.gameObject.SetActive(HasOverlays || HasOpaqueOverlays);
 	}
 
 	public void Shake(float intensity, float duration)

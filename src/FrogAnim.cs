@@ -37,7 +37,7 @@ public class FrogAnim : MonoBehaviour
 				// parts stay mirrored.
 				trans.gameObject.SetActive(evolution >= i);
 				// Only the newest level pops in, over the first second after evolving.
-				trans.localScale = Vector3.one * Mathf.Sign(trans.localScale.x) * (evolution == i ? Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 1f, evoTime)) : 1f);
+				trans.localScale = new Vector3(Mathf.Sign(trans.localScale.x), 1, 1) * (evolution == i ? Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 1f, evoTime)) : 1f);
 			}
 		}
 

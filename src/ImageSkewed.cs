@@ -72,8 +72,8 @@ public class ImageSkewed : MaskableGraphic {
       drawingDimensions.x, drawingDimensions.y,
       drawingDimensions.z, drawingDimensions.w);
 
-    Vector4 outerUv = (sprite != null) ?
-      DataUtility.GetOuterUV(sprite) : Vector4.zero;
+    Vector4 outerUv = (overrideSprite != null) ?
+      DataUtility.GetOuterUV(overrideSprite) : Vector4.zero;
 
     var drawingUvs = Rect.MinMaxRect(outerUv.x, outerUv.y, outerUv.z, outerUv.w);
 
@@ -124,8 +124,9 @@ public class ImageSkewed : MaskableGraphic {
 
     var r = GetPixelAdjustedRect();
 
-    var spriteW = Mathf.RoundToInt(size.x);
-    var spriteH = Mathf.RoundToInt(size.y);
+    // At least 1, so with no sprite the fractions are 0 and 1 (the whole rect), not 0 / 0.
+    var spriteW = Mathf.Max(Mathf.RoundToInt(size.x), 1);
+    var spriteH = Mathf.Max(Mathf.RoundToInt(size.y), 1);
     var dataOriginalPadding = new Vector4(
       padding.x / spriteW, padding.y / spriteH,
       (spriteW - padding.z) / spriteW, (spriteH - padding.w) / spriteH);

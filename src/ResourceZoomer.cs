@@ -84,8 +84,8 @@ public class ResourceZoomer : MonoBehaviour
 
             var worldPos = transform.TransformPoint(offset);
 
-            // If no camera's layer matches, sourceCamera stays null and this lookup throws.
-            if (sourceCamera != camera)
+            // If no camera's layer matches, the point is taken as already in the camera's space.
+            if (sourceCamera != null && sourceCamera != camera)
             {
                 var screenPos = sourceCamera.WorldToScreenPoint(worldPos);
                 

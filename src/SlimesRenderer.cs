@@ -52,7 +52,7 @@ public class SlimesRenderer : MaskableGraphic
     {
         get
         {
-            return Meta != null ? Meta.Sprite.texture : null;
+            return Meta != null && Meta.Sprite != null ? Meta.Sprite.texture : null;
         }
     }
 

@@ -138,7 +138,7 @@ public class UIGradient : MaskableGraphic {
 	private bool AnglePasses(float angle) {
 		// Shifts the angle by whole turns to the copy nearest the middle of the range, so for
 		// example 180 is tested as -180 when the range is -200 to -100.
-		angle = angle - Mathf.Round(((BottomAngFrom + BottomAngTo) / 2 - angle) / 360) * 360;
+		angle = angle + Mathf.Round(((BottomAngFrom + BottomAngTo) / 2 - angle) / 360) * 360;
 		return BottomAngFrom <= angle && BottomAngTo >= angle;
 	}
 

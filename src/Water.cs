@@ -118,8 +118,8 @@ public class Water : MaskableGraphic
     {
         var rect = rectTransform.rect;
 
-        // spread is shifted by xMin like a position, so it matches a width only when xMin is zero.
-        spread = (TargetHeightmap.Length - 1) * (spread - rect.xMin) / rect.width;
+        // spread is a width, so it is scaled but not shifted by xMin like a position.
+        spread = (TargetHeightmap.Length - 1) * spread / rect.width;
         pos    = (TargetHeightmap.Length - 1) * (pos    - rect.xMin) / rect.width;
 
         var obstruction = new WaterObstruction
@@ -141,7 +141,8 @@ public class Water : MaskableGraphic
     /// </summary>
     public void RemoveObstruction(ref WaterObstruction obstruction)
     {
-        Register(obstruction, false);
+        if (obstruction.Water != null)
+            Register(obstruction, false);
 
         obstruction = new WaterObstruction();
     }

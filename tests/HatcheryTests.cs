@@ -54,6 +54,37 @@ public class HatcheryTests : GameTest
 	}
 
 	[Fact]
+	public void WalkingHelpersKeepTheirWalkPlaying()
+	{
+		OpenHatchery(1, 0, 0, 0);
+		var prefab = UI.HatcheryUI.WorkerPrefab;
+		int walking = 0;
+		for (int f = 0; f < 60; f++)
+		{
+			Runner.Frame();
+			foreach (var w in prefab.transform.parent.GetComponentsInChildren<UILWorker>())
+			{
+				if (w == prefab || !w.Animator.GetCurrentAnimatorStateInfo(0).IsName("walk"))
+					continue;
+				walking++;
+				Assert.False(w.Animator.GetNextAnimatorStateInfo(0).IsName("walk")); // no crossfade into the walk it plays
+			}
+		}
+		Assert.True(walking > 0);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void MirroredFrogPartStaysUpright()
+	{
+		var part = UI.HatcheryUI.FrogAnim.FrogLevels[0].Transforms[0];
+		part.localScale = new UnityEngine.Vector3(-1, 1, 1);
+		OpenHatchery(1, 0, 0, 0);
+		Runner.Wait(1.5f);
+		Assert.Equal(new UnityEngine.Vector3(-1, 1, 1), part.localScale);
+	}
+
+	[Fact]
 	public void LevellingUpPaysEggsAndUnaffordableLevelWarnsAndChangesNothing()
 	{
 		SkipTutorial();

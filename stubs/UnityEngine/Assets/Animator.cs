@@ -88,6 +88,12 @@ namespace UnityEngine
             return l.next == null ? new AnimatorStateInfo(null, 0f) : new AnimatorStateInfo(l.next, l.nextTime);
         }
 
+        // Whether a crossfade is under way on the layer.
+        public bool IsInTransition(int layerIndex)
+        {
+            return GetLayer(layerIndex).next != null;
+        }
+
         // No clips or blend trees: a parameter changes nothing.
         public void SetFloat(string name, float value) { }
 
