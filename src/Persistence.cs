@@ -129,7 +129,8 @@ public class Persistence : MonoBehaviour
 		for (int s = 0; s < SaveKeeps; s++)
 		{
 			var saveData = TryLoadLocal(s);
-			if (saveData != null)
+			// A slot that fails a dry run gives way to an older one; the last one there loads as it is
+			if (saveData != null && (ValidateSave(saveData) || TryLoadLocal(s + 1) == null))
 			{
 				AttemptReload(saveData, LoadSource.Local);
 				loadSlot = s;
@@ -383,9 +384,9 @@ public class Persistence : MonoBehaviour
 			// Cloud
 			if (EnableCloudSave && saveCloud)
 			{
+				int loadId = NotifyLoadBegin();
 				try
 				{
-					int loadId = NotifyLoadBegin();
 					Server.Instance.SaveGame(data,
 						result =>
 						{
@@ -406,6 +407,7 @@ public class Persistence : MonoBehaviour
 				}
 				catch (Exception e)
 				{
+					NotifyLoadEnd(loadId);
 					Debug.LogError("Unable to save to cloud! " + e);
 				}
 			}
@@ -476,7 +478,8 @@ public class Persistence : MonoBehaviour
 	public void NotifySaveCurrent(bool cloud)
 	{
 		LastSaveTime = DateTime.UtcNow;
-		LastCloudSaveTime = DateTime.UtcNow;
+		if (cloud)
+			LastCloudSaveTime = DateTime.UtcNow;
 		saveFrame = Time.frameCount;
 		ActionsSinceSave = 0;
 	}
@@ -501,7 +504,15 @@ public class Persistence : MonoBehaviour
 		if (PlayerPrefs.HasKey(key))
 		{
 			string saveString = PlayerPrefs.GetString(key);
-			return Convert.FromBase64String(saveString);
+			try
+			{
+				return Convert.FromBase64String(saveString);
+			}
+			catch (FormatException e)
+			{
+				// Not a save at all: the slot counts as empty
+				Debug.LogError("Failed to load save: " + e);
+			}
 		}
 
 		return null;

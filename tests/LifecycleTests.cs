@@ -54,8 +54,20 @@ public class LifecycleTests : GameTest
 		Assert.Equal(100, Coins, 0);
 		Assert.Equal(save, PlayerPrefs.GetString(Persistence.GameSaveKey + "1"));
 
-		// A corrupt save: the message shows and the game runs.
-		PlayerPrefs.SetString(Persistence.GameSaveKey, Convert.ToBase64String(new byte[] { 2, 0, 1, 2, 3 }));
+		// A corrupt save, or one that is not base64 at all, gives way to its backup.
+		var corrupt = Convert.ToBase64String(new byte[] { 2, 0, 1, 2, 3 });
+		PlayerPrefs.SetString(Persistence.GameSaveKey, corrupt);
+		Restart();
+		Assert.Equal(100, Coins, 0);
+		PlayerPrefs.SetString(Persistence.GameSaveKey, "not base64!");
+		Restart();
+		Assert.Equal(100, Coins, 0);
+		Assert.False(Persistence.IsLoading);
+
+		// A corrupt save without a backup: the message shows and the game runs.
+		var backup = PlayerPrefs.GetString(Persistence.GameSaveKey + "1");
+		PlayerPrefs.DeleteKey(Persistence.GameSaveKey + "1");
+		PlayerPrefs.SetString(Persistence.GameSaveKey, corrupt);
 		Restart();
 		Runner.Wait(1);
 		Assert.Contains("save file is corrupt", Runner.Print("DLG_GenericMessage"));
@@ -65,7 +77,7 @@ public class LifecycleTests : GameTest
 		Assert.Empty(Errors);
 
 		// A save from a newer version: not stuck, a fresh game starts.
-		var data = Convert.FromBase64String(PlayerPrefs.GetString(Persistence.GameSaveKey + "1"));
+		var data = Convert.FromBase64String(backup);
 		data[0] = Persistence.SerialVersion + 1;
 		PlayerPrefs.SetString(Persistence.GameSaveKey, Convert.ToBase64String(data));
 		Restart();

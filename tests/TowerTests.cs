@@ -236,10 +236,13 @@ public class TowerTests : GameTest
 		var data = Convert.FromBase64String(PlayerPrefs.GetString(Persistence.GameSaveKey));
 		PlayerPrefs.SetString(Persistence.GameSaveKey, Convert.ToBase64String(data, 0, data.Length / 2));
 		PlayerPrefs.Save();
+		// The truncated save gives way to its backup (the save loaded at the last start).
 		Restart();
 		Runner.Wait(1);
-		Assert.Contains("save file is corrupt", Runner.Print());
+		Assert.InRange(Coins, 1234, 1240);
+		Assert.Equal(rooms, Rooms(1));
+		Assert.DoesNotContain("save file is corrupt", Runner.Print());
 		Assert.NotEmpty(Errors);
-		Assert.All(Errors, e => Assert.StartsWith("Unable to load!", e));
+		Assert.All(Errors, e => Assert.StartsWith("Failed to load save", e));
 	}
 }
