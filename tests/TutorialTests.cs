@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -71,6 +72,32 @@ public class TutorialTests : GameTest
 		Runner.Wait(1);
 		Assert.Equal("", Runner.Print("DialogManager"));
 		Assert.Empty(Errors);
+	}
+
+	/// <summary>A conversation about the scaffolding plays on, and its "delay 0.5" waits half a second in any culture.</summary>
+	[Fact]
+	public void ScaffoldingConversationPlaysAndItsDelayCountsSecondsInAnyCulture()
+	{
+		SkipTutorial();
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			var conv = new GameObject("Delayed").AddComponent<ConversationInstance>();
+			conv.Conversation = new ConversationData { Instances = new[] {
+				new ConversationData.Instance { Character = new DCharacterVariant(Game.Coordinator.References.Internal, -1), Text = "delay 0.5" },
+				new ConversationData.Instance { Character = new DCharacterVariant(Speech.Characters[0], 0), Text = "Later" } } };
+			Game.Coordinator.BeginConversation(conv, UI.TowerUI.Scaffolding);
+			Runner.Wait(0.3f);
+			Assert.Equal("", Runner.Print("DialogManager"));
+			Runner.Wait(1.5f);
+			Assert.Contains("Later", Runner.Print("DialogManager"));
+			Assert.Empty(Errors);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -32,8 +33,8 @@ namespace CoordinatorUtil
         }
 
         /// <summary>
-        /// Records the index of the last item not spoken by the Internal character, so everything
-        /// up to that line is held back from timeouts; -1 means no such line.
+        /// Records the index of the last item not spoken by the Internal character, so a timeout
+        /// never advances past that line and a tap never dismisses it; -1 means no such line.
         /// </summary>
         public void MakeNonSkippable()
         {
@@ -164,12 +165,12 @@ namespace CoordinatorUtil
                     return true;
                 }
 
-                // The text after "delay " must parse as a float; anything else makes float.Parse
-                // throw.
+                // The text after "delay " must parse as a float (with a decimal point, whatever the
+                // culture); anything else makes float.Parse throw.
                 if (item.Text.StartsWith("delay ") && Time.frameCount > 0)
                 {
                     string delayStr = item.Text.Substring("delay ".Length);
-                    if (Time.time - itemBeginTime < float.Parse(delayStr))
+                    if (Time.time - itemBeginTime < float.Parse(delayStr, CultureInfo.InvariantCulture))
                     {
                         return true;
                     }

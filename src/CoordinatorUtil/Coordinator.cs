@@ -365,13 +365,12 @@ public class Coordinator : MonoBehaviour
         {
             bool cancelConv = false;
 
-            // A UIScaffolding-bound conversation is cancelled whenever the newly chosen
-            // conversation differs from it, which with activeConversation null means on the first
-            // frame it is seen here.
+            // A UIScaffolding-bound conversation is cancelled once a conversation found this frame
+            // (the one played below) differs from it.
             if (convActive.Context is UIScaffolding)
             {
                 // Abort any UIScaffolding specific conversation if no longer active
-                cancelConv = convActive.Conversation != activeConversation;
+                cancelConv = _convIds.Count > 0 && convActive.Conversation != loopState.Conditions[_convIds[_convIds.Count - 1]].Conversation;
             }
             else if (convActive.Context == loopState)
             {
