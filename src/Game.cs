@@ -313,7 +313,7 @@ public class Game : MonoBehaviour
         {
             dlgBox = sprite != null ? DialogBoxes.DLG_GenericConfirmImg : DialogBoxes.DLG_GenericConfirm;
         }
-        dlgBox.Initialise(title, msg, null, "OK");
+        dlgBox.Initialise(title, msg, sprite, "OK");
         dlgBox.Show(onResult);
     }
 
@@ -335,6 +335,7 @@ public class Game : MonoBehaviour
             ActiveWorld.NotifyActive(false);
         }
         ActiveWorld = world;
+        activeWorldTime = Time.time;
         if (ActiveWorld != null)
         {
             ActiveWorld.NotifyActive(true);

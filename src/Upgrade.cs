@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -71,7 +72,7 @@ public class Upgrade : MonoBehaviour {
 
     /// <summary>
     /// Splits "Name[item].prop+=value" into its parts; the operator is the first run of + = - * /
-    /// characters, so a negative value after "=" would be absorbed into the operator.
+    /// &gt; characters, so a negative value after "=" would be absorbed into the operator.
     /// </summary>
     static void SplitCommand(string command, out string cmd, out string cmdItm, out string cmdProp, out string op,
         out string value) {
@@ -116,24 +117,23 @@ public class Upgrade : MonoBehaviour {
     static void ApplyModifier(ref float variable, string op, string value, float multiplier = 1f) {
         switch (op) {
             case "=":
-                // float.Parse follows the current culture, so a decimal point may fail to parse on
-                // systems that use a comma.
-                variable = float.Parse(value);
+                // Values are read with a decimal point, whatever the culture.
+                variable = float.Parse(value, CultureInfo.InvariantCulture);
                 break;
             case "+=":
-                variable += float.Parse(value) * multiplier;
+                variable += float.Parse(value, CultureInfo.InvariantCulture) * multiplier;
                 break;
             case "-=":
-                variable -= float.Parse(value) * multiplier;
+                variable -= float.Parse(value, CultureInfo.InvariantCulture) * multiplier;
                 break;
             case "*=":
-                variable *= (float.Parse(value) * multiplier);
+                variable *= (float.Parse(value, CultureInfo.InvariantCulture) * multiplier);
                 break;
             case "/=":
-                variable /= (float.Parse(value) * multiplier);
+                variable /= (float.Parse(value, CultureInfo.InvariantCulture) * multiplier);
                 break;
             case ">=":
-                variable = Mathf.Max(variable, float.Parse(value));
+                variable = Mathf.Max(variable, float.Parse(value, CultureInfo.InvariantCulture));
                 break;
             default:
                 Debug.LogError("Unsupported operation " + op);
@@ -174,7 +174,7 @@ public class Upgrade : MonoBehaviour {
     }
 
     static void ApplyModifier(ref Number variable, string op, string value, float multiplier = 1f) {
-        var nvalue = (Number) float.Parse(value);
+        var nvalue = (Number) float.Parse(value, CultureInfo.InvariantCulture);
         switch (op) {
             case "=":
                 variable = nvalue;
@@ -209,11 +209,10 @@ public class Upgrade : MonoBehaviour {
     }
 
     /// <summary>
-    /// '&lt;' and '&gt;' are not operator characters, so "&gt;=" splits as "&gt;" staying in the
-    /// name plus "=".
+    /// '&gt;' is an operator character, so "&gt;=" splits off whole from the name.
     /// </summary>
     static bool IsOp(char c) {
-        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/';
+        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/' || c == '>';
     }
 
     /// <summary>
@@ -265,12 +264,12 @@ public class Upgrade : MonoBehaviour {
                 break;
 
                 case "CoinBonus2h": {
-                    game.Technology.BeginBonus(Currency.Coins, (Number) float.Parse(value), TimeSpan.FromHours(2));
+                    game.Technology.BeginBonus(Currency.Coins, (Number) float.Parse(value, CultureInfo.InvariantCulture), TimeSpan.FromHours(2));
                 }
                 break;
 
                 case "FoodBonus2h": {
-                    game.Technology.BeginBonus(Currency.Food, (Number) float.Parse(value), TimeSpan.FromHours(2));
+                    game.Technology.BeginBonus(Currency.Food, (Number) float.Parse(value, CultureInfo.InvariantCulture), TimeSpan.FromHours(2));
                 }
                 break;
 

@@ -93,6 +93,22 @@ public class MenuTests : GameTest
 		Assert.Empty(Errors);
 	}
 
+	/// <summary>On a fresh install (no stored volume) the mute override's unmute brings the volume back.</summary>
+	[Fact]
+	public void MuteOverrideOffRestoresTheVolume()
+	{
+		var s = Scene.Settings;
+		float db;
+		s.MuteOverride(true);
+		Assert.True(s.MasterMixer.GetFloat("musicVol", out db));
+		Assert.Equal(-80f, db, 3);
+		s.MuteOverride(false);
+		Assert.True(s.MasterMixer.GetFloat("musicVol", out db));
+		Assert.Equal(0f, db, 3);
+		Assert.True(s.MasterMixer.GetFloat("soundVol", out db));
+		Assert.Equal(0f, db, 3);
+	}
+
 	[Fact]
 	public void RateReviewAfterProgressConfirmOpensMarketAndIsNotAskedAgain()
 	{
@@ -160,6 +176,7 @@ public class MenuTests : GameTest
 		Runner.Press("UIGame", "NavigateToHatchery");
 		Assert.Same(UI.HatcheryUI, UI.SubManager.Active);
 		Assert.Same(Game.Larvae, Game.ActiveWorld);
+		Assert.InRange(Game.TimeSinceActiveWorld, 0f, 0.1f);
 		Runner.Press("UIGame", "NavigateToFood");
 		Assert.Same(Game.Insight, Game.ActiveWorld);
 		Runner.Press("UIGame", "NavigateToEnergy");

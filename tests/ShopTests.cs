@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Technologies, the store (real money, answered unpaid), timed ad offers and social "payments".</summary>
@@ -41,10 +43,12 @@ public class ShopTests : GameTest
 		// Buy shows on the selected row only.
 		Assert.Throws<ArgumentException>(() => Runner.Press("TAB_Tech", "BuySelected"));
 
-		// Unlocked but unaffordable: the offer to get more coins.
+		// Unlocked but unaffordable: the offer to get more coins, with their icon in the image dialog.
+		var icon = Game.DialogBoxes.DLG_GenericConfirmImg.ICO_Icon = new GameObject("Icon").AddComponent<Image>();
 		Runner.Press(row, "Select");
 		Runner.Press("TAB_Tech", "BuySelected");
 		Assert.Contains("You need more Coins", Runner.Print("Dialogs"));
+		Assert.Same(Game.GetResourceIcon(Currency.Coins), icon.sprite);
 		Runner.Press("DLG_GenericConfirmImg", "Cancel");
 		Assert.Equal(0, rent.PurchaseCount);
 
@@ -59,6 +63,34 @@ public class ShopTests : GameTest
 		Assert.Contains("Rent x2 (level 5): ", Runner.Print("TAB_Tech"));
 		Assert.Contains("MAX", Runner.Print("TAB_Tech"));
 		Assert.Empty(Errors);
+	}
+
+	/// <summary>Upgrade commands read decimals the same in any culture, and "at least" (>=) raises a value.</summary>
+	[Fact]
+	public void UpgradeCommandsReadDecimalsInAnyCultureAndAtLeast()
+	{
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			var food = Game.Technology.State.Income_FoodFactor.ValueD;
+			Game.Insight.Food.Amount = (Number)100;
+			Game.Slime.Slime.Amount = (Number)5000;
+			Item("IdleCollect").GetComponent<Upgrade>().Commands = "IdleCollectDuration>=900";
+			Runner.Press("TAB_Tech", "NavigateToSelf");
+			foreach (var name in new[] { "FoodBoost", "IdleCollect" })
+			{
+				Runner.Press(Row("TAB_Tech", name), "Select");
+				Runner.Press("TAB_Tech", "BuySelected");
+			}
+			Assert.Equal(1.5 * food, Game.Technology.State.Income_FoodFactor.ValueD, 3);
+			Assert.Equal(900f, Game.Technology.State.IdleCollectDuration);
+			Assert.Empty(Errors);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	/// <summary>Job 29: the store answers unpaid and nothing is granted; only a processed purchase grants and mirrors the count.</summary>
