@@ -158,7 +158,7 @@ public class DependencySet : IDisposable
 
     public override string ToString()
     {
-        return $"{dependencies.Count} dependencies";
+        return $"{(dependencies != null ? dependencies.Count : 0)} dependencies";
     }
 
     public DependencyWatch Watch() => new DependencyWatch(this);

@@ -181,9 +181,9 @@ public class GPGames : MonoBehaviour
 
 			// Load
 			PlayGamesPlatform.Instance.SavedGame.ReadBinaryData (game, (status2, data) => {
-				// A read that yields no data is passed on as an empty array, not null. Callers
-				// treat null only as a failed open or a thrown exception.
-				callback (data == null ? new byte[0] : data);
+				// A read that yields no data is passed on as an empty array, not null; a failed read
+				// gives null, as a failed open or a thrown exception does.
+				callback (status2 != SavedGameRequestStatus.Success ? null : data == null ? new byte[0] : data);
 			});
 		
 		}

@@ -233,7 +233,11 @@ public class Scene : Singleton<Scene>
 
 			// Disable in app local save. Done on activity pause instead
 			if (!saveCloud && !forceLocal)
+			{
+				// Resume clears the notifications, so each pause schedules them again
+				SetNotifications();
 				return;
+			}
 
 			// Save (cloud and local)
 			Persistence.SaveGame(saveCloud);

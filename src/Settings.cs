@@ -111,12 +111,12 @@ public class Settings : MonoBehaviour
 
 	/// <summary>
 	/// Mutes by forcing -80 dB without touching the stored volumes, so unmuting restores the saved
-	/// levels.
+	/// levels (full volume where none is stored, as the muted mixer no longer holds the level).
 	/// </summary>
 	public void MuteOverride(bool mute)
 	{
-		MasterMixer.SetFloat("musicVol", mute ? -80f : NrmToDB(GetMusicVolume()));
-		MasterMixer.SetFloat("soundVol", mute ? -80f : NrmToDB(GetSoundVolume()));
+		MasterMixer.SetFloat("musicVol", mute ? -80f : NrmToDB(PlayerPrefs.GetFloat(MusicVolumeKey, 1f)));
+		MasterMixer.SetFloat("soundVol", mute ? -80f : NrmToDB(PlayerPrefs.GetFloat(SoundVolumeKey, 1f)));
 	}
 
 	public bool GetNotifications() { return notifications; }

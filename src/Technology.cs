@@ -291,7 +291,7 @@ public class Technology : MonoBehaviour
 
 	public bool HasAbility(int abilityId)
 	{
-		return ((long)State.AbilityMask & (1 << abilityId)) != 0;
+		return ((long)State.AbilityMask & (1L << abilityId)) != 0;
 	}
 
 	public static void Serialize(Serializer serializer, Technology tree)

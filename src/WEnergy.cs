@@ -292,8 +292,8 @@ public class WEnergy : World {
             return AbilityMetaData.None;
 
         // Clone factor counts the existing gatherers as one, so adding an amount equal to the
-        // displayed count doubles every stage.
-        var clones = Number.One + meta.Amount.Amount / Game.Insight.GetGathererCount(true);
+        // gatherer count doubles every stage.
+        var clones = Number.One + meta.Amount.Amount / Game.Insight.GetGathererCount(false);
         for (var i = 0; i < Game.Insight.Stages.Count; i++) {
             var stage = Game.Insight.Stages[i];
             stage.Count.Deliver((Number) stage.Count * (clones - Number.One), 1, 1);
