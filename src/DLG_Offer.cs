@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -137,7 +138,7 @@ public class DLG_Offer : DialogBox
 
                 WEnergy E = Game.Instance.Energy;
                 Number consumable = E.GetCapacity() - E.Energy;
-                EnableBuy &= consumable.ValueD > float.Parse(amntSiFixed);
+                EnableBuy &= consumable.ValueD > float.Parse(amntSiFixed, CultureInfo.InvariantCulture);
             }
         }
 
