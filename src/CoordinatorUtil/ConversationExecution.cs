@@ -10,9 +10,9 @@ namespace CoordinatorUtil
         public readonly Coordinator Coordinator;
         public readonly Conversation Conversation;
         public readonly ConversationData Data;
-        public int NoCancelablId = -1;
+        public int NonSkippableId = -1;
 
-        int convId = -1;
+        int itemId = -1;
         DialogInstance dialog;
         float itemBeginTime;
 
@@ -42,7 +42,7 @@ namespace CoordinatorUtil
             {
                 if (Data.Instances[i].Character.Character != Coordinator.References.Internal)
                 {
-                    NoCancelablId = i;
+                    NonSkippableId = i;
                 }
             }
         }
@@ -64,7 +64,7 @@ namespace CoordinatorUtil
                 {
                     // The hold applies only before the last non-Internal item; a timeout never
                     // auto-advances past it.
-                    if (NoCancelablId == -1 || convId < NoCancelablId)
+                    if (NonSkippableId == -1 || itemId < NonSkippableId)
                     {
                         if (!Next())
                         {
@@ -125,7 +125,7 @@ namespace CoordinatorUtil
         }
 
         /// <summary>
-        /// The first check stops convId from passing Instances.Length, so repeated calls after the
+        /// The first check stops itemId from passing Instances.Length, so repeated calls after the
         /// end keep it equal to the length instead of growing it.
         /// </summary>
         bool Next()
@@ -135,15 +135,15 @@ namespace CoordinatorUtil
                 dialog.Dispose();
                 dialog = default(DialogInstance);
             }
-            if (convId >= Data.Instances.Length)
+            if (itemId >= Data.Instances.Length)
             {
                 return false;
             }
-            convId++;
+            itemId++;
             // Restarting the clock per item is what lets a "delay N" item measure N seconds from
             // when it became current.
             itemBeginTime = Time.time;
-            if (convId >= Data.Instances.Length)
+            if (itemId >= Data.Instances.Length)
             {
                 return false;
             }
@@ -152,11 +152,11 @@ namespace CoordinatorUtil
 
         bool ExecuteWait()
         {
-            if (convId < 0 || convId >= Data.Instances.Length)
+            if (itemId < 0 || itemId >= Data.Instances.Length)
             {
                 return false;
             }
-            var item = Data.Instances[convId];
+            var item = Data.Instances[itemId];
 
             if (item.Character.Character == Coordinator.References.Internal)
             {
@@ -181,11 +181,11 @@ namespace CoordinatorUtil
 
         bool ExecuteCmd()
         {
-            if (convId < 0 || convId >= Data.Instances.Length)
+            if (itemId < 0 || itemId >= Data.Instances.Length)
             {
                 return false;
             }
-            var item = Data.Instances[convId];
+            var item = Data.Instances[itemId];
             if (item.Character.Character == Coordinator.References.Internal)
             {
                 // Any Internal item that is not a pending wait or delay is passed to the
@@ -198,11 +198,11 @@ namespace CoordinatorUtil
 
         bool ExecuteDlg()
         {
-            if (convId < 0 || convId >= Data.Instances.Length)
+            if (itemId < 0 || itemId >= Data.Instances.Length)
             {
                 return false;
             }
-            var item = Data.Instances[convId];
+            var item = Data.Instances[itemId];
             var template = Data.Template;
             if (template == null)
             {
@@ -211,7 +211,7 @@ namespace CoordinatorUtil
 
             dialog = new DialogInstance(Coordinator, 
                 Coordinator.DialogManager.BeginSpeech(item.Character, template, item.Text,
-                    NoCancelablId == convId ? -1 : convId == 0 ? .5f : 0f, true));
+                    NonSkippableId == itemId ? -1 : itemId == 0 ? .5f : 0f, true));
             return true;
         }
 
