@@ -51,8 +51,7 @@ public class BreadCrumbs : MonoBehaviour
 				if (pressAnim.Hand != null)
 					pressAnim.Dispose();
 
-				int i = flashItem;
-				Component item = i >= 0 && flashBreadcrumbs != null ? flashBreadcrumbs[i] : null;
+				Component item = flashItem >= 0 && flashBreadcrumbs != null ? flashBreadcrumbs[flashItem] : null;
 				float rotation = 0f;
 				
 				// Tech items point the hand at their own pointer

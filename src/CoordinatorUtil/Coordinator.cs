@@ -208,8 +208,7 @@ public class Coordinator : MonoBehaviour
     private int GetStateId(string state, string[] states)
     {
         // Returns -1 when the name is not in the list; callers pass that id on without checking.
-        int id = ArrayExt.IndexOf(states, state);
-        return id;
+        return ArrayExt.IndexOf(states, state);
     }
 
     public bool HasState(int stateId)
@@ -827,11 +826,11 @@ public class Coordinator : MonoBehaviour
     public bool InterceptPrestige()
     {
         var loopState = GetLoop();
-        var door = loopState.PrestigeDone;
+        var prestigeDone = loopState.PrestigeDone;
 
-        if (door == null) return false;
+        if (prestigeDone == null) return false;
 
-        Begin(door);
+        Begin(prestigeDone);
         return true;
     }
 
@@ -1133,14 +1132,14 @@ public class Coordinator : MonoBehaviour
                 break;
 
             case Currency.PrestigeActive:
-                var acIdle = Game.GetResource(Currency.PrestigeActive);
+                var prestige = Game.GetResource(Currency.PrestigeActive);
                 if (Game.CanAfford(Game.Prestige.Cost_Prestige()))
                 {
-                    Game.GameUI.InfoBarUI.Show(acIdle.Name + " required", "Prestige now to earn " + acIdle.Name, Currency.PrestigeActive);
+                    Game.GameUI.InfoBarUI.Show(prestige.Name + " required", "Prestige now to earn " + prestige.Name, Currency.PrestigeActive);
                 }
                 else
                 {
-                    Game.GameUI.InfoBarUI.Show(acIdle.Name + " required", "Earn more coins to unlock prestige", Currency.PrestigeActive);
+                    Game.GameUI.InfoBarUI.Show(prestige.Name + " required", "Earn more coins to unlock prestige", Currency.PrestigeActive);
                 }
 
                 break;
