@@ -36,17 +36,17 @@ public class SlimeMeta : MonoBehaviour
 
 	private static Number[] reqLvls = new Number[8]
 	{
-		(Number)200L,
-		(Number)1000L,
-		(Number)5000L,
-		(Number)75000L,
-		(Number)500000L,
-		(Number)2000000L,
-		(Number)10000000L,
-		(Number)100000000L
+		200,
+		1000,
+		5000,
+		75000,
+		500000,
+		2000000,
+		10000000,
+		100000000
 	};
 
-	public static readonly Number UpgradeProduction_Base = (Number)66L;
+	public static readonly Number UpgradeProduction_Base = 66;
 
 	public static readonly float UpgradeProduction_Power = 666f;
 
@@ -54,7 +54,7 @@ public class SlimeMeta : MonoBehaviour
 
 	public static readonly float ReproductionFactor = 2f;
 
-	[MultilineAttribute]
+	[Multiline]
 	public string Description;
 
 	[NonSerialized]
@@ -79,7 +79,7 @@ public class SlimeMeta : MonoBehaviour
 	public ResourceItem SlimeCount;
 
 	[NonSerialized]
-	public Number MaxmimumCount;
+	public Number MaximumCount;
 
 	[NonSerialized]
 	public int HatchLevel;
@@ -117,7 +117,7 @@ public class SlimeMeta : MonoBehaviour
 
 	public BonusFactorData BonusFactor;
 
-	public string Name => base.name;
+	public string Name => name;
 
 	public float TimeSinceHatchLevel => Time.time - hatchLvlTime;
 
@@ -129,10 +129,10 @@ public class SlimeMeta : MonoBehaviour
 	{
 		Tower = tower;
 		FloorId = floorId;
-		income_perSecCount = Number.Pow(5.0, FloorId - 1) / (Number)6L;
-		cost_roombase = (Number)4L;
+		income_perSecCount = Number.Pow(5.0, FloorId - 1) / Number.Six;
+		cost_roombase = 4;
 		cost_roominc = Number.Pow(10.0, FloorId - 1);
-		cost_floor = ((FloorId > 1) ? ((Number)5L + (Number)5L * (Number)(FloorId - 1)) : ((Number)50L));
+		cost_floor = FloorId > 1 ? 5 + 5 * (Number)(FloorId - 1) : Number.Fifty;
 		ComputeBonusFactor();
 	}
 
@@ -325,7 +325,7 @@ public class SlimeMeta : MonoBehaviour
 		if (consumed)
 		{
 			SlimeCount.Deliver(count, -1f, -1f);
-			AudioSourceRandomizerExt.PlayOrNull(AUDIO_BuildRoom);
+			AUDIO_BuildRoom.PlayOrNull();
 			LastActive = new SpawnInfo(count);
 			Singleton<Scene>.Instance.NotifySaveAction();
 		}
@@ -353,7 +353,7 @@ public class SlimeMeta : MonoBehaviour
 
 	public void SimUpdate(ref SimTime dt)
 	{
-		MaxmimumCount = Number.Max(MaxmimumCount, SlimeCount.Amount);
+		MaximumCount = Number.Max(MaximumCount, SlimeCount.Amount);
 	}
 
 	public void Reset()
@@ -389,7 +389,7 @@ public class SlimeMeta : MonoBehaviour
 	{
 		if (SlimeCount == null)
 		{
-			SlimeCount = base.gameObject.AddComponent<ResourceItem>();
+			SlimeCount = gameObject.AddComponent<ResourceItem>();
 		}
 		SlimeCount.Icon = Sprite;
 	}
