@@ -44,7 +44,7 @@ public class PrestigeUpgrade : MonoBehaviour
         int triBase = baseLevel * (1 + baseLevel) / 2;
         // Inverts the triangular cost sum to give fractional levels that can be afforded above
         // baseLevel. With 0 credit and base 0 the result is 0.
-        return (Mathf.Sqrt(8 * CostTriOmega * (float)(prestige.ValueD + CostTriOmega * triBase) + 5 * 5) / (2 * CostTriOmega)) - 0.5f - baseLevel;
+        return (Mathf.Sqrt(8 * CostTriOmega * (float)(prestige.ValueD + CostTriOmega * triBase) + CostTriOmega * CostTriOmega) / (2 * CostTriOmega)) - 0.5f - baseLevel;
     }
 
     public ResourceSet Cost_Upgrade()

@@ -73,7 +73,7 @@ public class TechItem : MonoBehaviour, ISerializedItemChar, ISerializedItemNotab
 			{
 				if (BonusFactor > 1f)
 				{
-					long hours = time.Ticks / 36000000000L;
+					long hours = time.Ticks / TimeSpan.TicksPerHour;
 					long intervals = hours / (BonusIntervalDays * 24);
 					long intervalStart = intervals * BonusIntervalDays * 24;
 					long intervalEnd = intervalStart + BonusActiveDays * 24;

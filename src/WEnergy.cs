@@ -42,7 +42,7 @@ public class WEnergy : World {
         new ResourceSet(Currency.Coins, Number.Pow10(7))
     };
 
-    public ResourceSet LevelCost_Base = new ResourceSet(Currency.Energy, (Number) 100);
+    public ResourceSet LevelCost_Base = new ResourceSet(Currency.Energy, Number.OneHundred);
     public double LevelCost_Pow = 3;
     /// <summary>
     /// Negative means no drill is running.
@@ -219,30 +219,30 @@ public class WEnergy : World {
     public AbilityMetaData Meta_UCapacity() {
         return new AbilityMetaData {
             Cost = GetCost(200, Level_Capacity),
-            CurAmount = Bonus_Capacity() * (Number) 100,
+            CurAmount = Bonus_Capacity() * Number.OneHundred,
             Amount = new ResourceSet(Currency.Special,
                 (Bonus_Capacity(Level_Capacity + 1)
-                 - Bonus_Capacity(Level_Capacity)) * (Number) 100)
+                 - Bonus_Capacity(Level_Capacity)) * Number.OneHundred)
         };
     }
 
     public AbilityMetaData Meta_UGeneration() {
         return new AbilityMetaData {
             Cost = GetCost(200, Level_Generation),
-            CurAmount = Bonus_Generation() * (Number) 100,
+            CurAmount = Bonus_Generation() * Number.OneHundred,
             Amount = new ResourceSet(Currency.Special,
                 (Bonus_Generation(Level_Generation + 1)
-                 - Bonus_Generation(Level_Generation)) * (Number) 100)
+                 - Bonus_Generation(Level_Generation)) * Number.OneHundred)
         };
     }
 
     public AbilityMetaData Meta_UAbilities() {
         return new AbilityMetaData {
             Cost = GetCost(200, Level_Abilities),
-            CurAmount = Bonus_Abilities() * (Number) 100,
+            CurAmount = Bonus_Abilities() * Number.OneHundred,
             Amount = new ResourceSet(Currency.Special,
                 (Bonus_Abilities(Level_Abilities + 1)
-                 - Bonus_Abilities(Level_Abilities)) * (Number) 100)
+                 - Bonus_Abilities(Level_Abilities)) * Number.OneHundred)
         };
     }
 
