@@ -154,9 +154,9 @@ public class UIScaffolding : MonoBehaviour {
 
             UIWSlimeTower2 towerUI = this.TowerUI;
 
-            UITowerFloor firstFloor = towerUI.RequireFloor(floorId);
-            if (firstFloor != null) {
-                firstFloor.CreateAnimation(towerUI.SliceAnimPool.DoorOpen, 0.5f);
+            UITowerFloor builtFloor = towerUI.RequireFloor(floorId);
+            if (builtFloor != null) {
+                builtFloor.CreateAnimation(towerUI.SliceAnimPool.DoorOpen, 0.5f);
             }
 
             // The animation is reset before Deinitialise so that IsBuilding is false on later
