@@ -121,7 +121,7 @@ public class Scene : Singleton<Scene>
 			{
 				// Minimal is 60FPS
 				// Boosted is 20FPS
-				int slowFPS = isSlow ? 30 : BusyId_AchievementBegin;
+				int slowFPS = isSlow ? 30 : 20;
 				if ((1 / Time.smoothDeltaTime) < slowFPS)
 				{
 					// We are dropping minimum frame rate. Start counting
@@ -221,7 +221,7 @@ public class Scene : Singleton<Scene>
 
 				// If saved this frame, no need to save
 				// This clause to guard against pausing on window close etc.
-				if (Persistence.FramesSinceSave < BusyId_Conversation)
+				if (Persistence.FramesSinceSave < 10)
 				{
 					saveCloud = false;
 				}
