@@ -97,7 +97,6 @@ public class AdvertManager : MonoBehaviour
             }
             if (_pagePool.Count > 0)
             {
-                UIGame UI = Game.Instance.GameUI;
                 var activePage = _pagePool[UnityEngine.Random.Range(0, _pagePool.Count)];
                 var tech = activePage.GetOffer();
                 // A page with no offer leaves nextAdItem unchanged, so another random page is

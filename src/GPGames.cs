@@ -199,8 +199,7 @@ public class GPGames : MonoBehaviour
 			if (game != null) {
 				GameMeta meta = new GameMeta ();
 				try {
-					Persistence p = Scene.Instance.Persistence;
-					meta = p.GetGameMeta (data);
+					meta = Scene.Instance.Persistence.GetGameMeta (data);
 				} catch {
 				}
 				// Rounds recorded play time down to whole minutes and adds one, so each save

@@ -896,18 +896,17 @@ public class Game : MonoBehaviour
             }
         }
 
-        var data = requirements;
         // Prestige count wins: an earlier prestige id is met whatever the tower is, and the tower
         // level is only checked when the ids are equal.
-        if (data.PrestiegeId > Stats.PrestigeCount)
+        if (requirements.PrestiegeId > Stats.PrestigeCount)
         {
             return false;
         }
-        if (data.PrestiegeId < Stats.PrestigeCount)
+        if (requirements.PrestiegeId < Stats.PrestigeCount)
         {
             return true;
         }
-        if (data.TowerId > Stats.MaxTowerLevel)
+        if (requirements.TowerId > Stats.MaxTowerLevel)
         {
             return false;
         }
