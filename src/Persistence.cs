@@ -344,9 +344,9 @@ public class Persistence : MonoBehaviour
 			for (int s = SaveKeeps - 1; s >= 1; s--)
 			{
 				string prevSave = GameSaveKey + (s == 1 ? string.Empty : (s - 1).ToString());
-				string roadSave = GameSaveKey + s;
+				string nextSave = GameSaveKey + s;
 				if (PlayerPrefs.HasKey(prevSave))
-					PlayerPrefs.SetString(roadSave, PlayerPrefs.GetString(prevSave));
+					PlayerPrefs.SetString(nextSave, PlayerPrefs.GetString(prevSave));
 			}
 			PlayerPrefs.Save();
 		}

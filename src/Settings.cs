@@ -30,12 +30,12 @@ public class Settings : MonoBehaviour
 	{
 		// Load audio settings
 		float
-			vecMus = GetAudioValue(MusicVolumeKey, "musicVol"),
-			vecSnd = GetAudioValue(SoundVolumeKey, "soundVol");
+			musicVolume = GetAudioValue(MusicVolumeKey, "musicVol"),
+			soundVolume = GetAudioValue(SoundVolumeKey, "soundVol");
 		// Applies the loaded volumes to the mixer without writing them back, so a fallback value
 		// read from the mixer never becomes a stored preference.
-		SetMusicVolume(vecMus, false);
-		SetSoundVolume(vecSnd, false);
+		SetMusicVolume(musicVolume, false);
+		SetSoundVolume(soundVolume, false);
 
 		// Effect Settings
 		screenShake = PlayerPrefs.GetInt(ScreenShakeKey, 1) != 0;
