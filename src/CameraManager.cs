@@ -196,7 +196,6 @@ public class CameraManager : MonoBehaviour
 			{
 				fullRect = bounds.FullRect;
 				currentRect = bounds.CurrentRect;
-				fullRect = bounds.FullRect;
 			}
 			// The height is at least 8 pixels; a zero-height camera rect is avoided.
 			currentRect.height = Mathf.Max(currentRect.height, 8.0f / Screen.height); // max camera size issue fix
@@ -344,9 +343,9 @@ public class CameraManager : MonoBehaviour
 		return MainCamera.ScreenPointToRay(screenPos).AtDistance(depth);
 	}
 
-	public Vector3 MainToUI(Vector3 uipos, float depth=10)
+	public Vector3 MainToUI(Vector3 mainPos, float depth=10)
 	{
-		var screenPos = MainCamera.WorldToScreenPoint(uipos);
+		var screenPos = MainCamera.WorldToScreenPoint(mainPos);
 		return UICamera.ScreenPointToRay(screenPos).AtDistance(depth);
 	}
 }
