@@ -419,14 +419,13 @@ public class ResourceZoomer : MonoBehaviour
                 }
                 else
                 {
-                    // The flight toward the pivot starts once the bounce ends; endTime is the
-                    // length of that flight.
-                    var lateTime = instance.StartTime + instance.BounceDuration;
-                    var endTime  = instance.EndTime - lateTime;
+                    // The flight toward the pivot starts once the bounce ends.
+                    var flightStart    = instance.StartTime + instance.BounceDuration;
+                    var flightDuration = instance.EndTime - flightStart;
 
-                    instance.Visuals.position -= GetSwingAt((prevTime - lateTime) / endTime, instance);
+                    instance.Visuals.position -= GetSwingAt((prevTime - flightStart) / flightDuration, instance);
 
-                    var factor = Easing.StatefulPowerIn(Time.time - lateTime, Time.deltaTime, endTime, 5.0f);
+                    var factor = Easing.StatefulPowerIn(Time.time - flightStart, Time.deltaTime, flightDuration, 5.0f);
 
                     if (factor > 0.0f && pivot != null)
                     {
@@ -434,7 +433,7 @@ public class ResourceZoomer : MonoBehaviour
                         // pivot mapped into main camera space at depth 10.
                         if (referenceCamera != uiCamera)
                         {
-                            var gt  = Easing.PowerInOut(0.0f, 1.0f, 5.0f, Mathf.InverseLerp(0.0f, endTime, Time.time - lateTime));
+                            var gt  = Easing.PowerInOut(0.0f, 1.0f, 5.0f, Mathf.InverseLerp(0.0f, flightDuration, Time.time - flightStart));
                             var uis = instance.StartPosition + instance.BounceOffset;
                             var uie = cameraManager.UIToMain(pivot.transform.position, 10.0f);
                             instance.Visuals.position = Vector3.Lerp(uis, uie, gt);
@@ -463,7 +462,7 @@ public class ResourceZoomer : MonoBehaviour
                         instance.Visuals.localRotation = Quaternion.Lerp(Quaternion.identity, instance.BounceRotation, Easing.PowerOut(0.0f, 1.0f, 2.0f, Mathf.InverseLerp(0.0f, instance.BounceDuration, currentTime - instance.StartTime)));
                     }
 
-                    instance.Visuals.position += GetSwingAt((currentTime - lateTime) / endTime, instance);
+                    instance.Visuals.position += GetSwingAt((currentTime - flightStart) / flightDuration, instance);
                 }
             }
 
@@ -496,9 +495,8 @@ public class ResourceZoomer : MonoBehaviour
         var swingInAt  = SwingIn * (timeN * (1.0f - timeN) * (1.0f - timeN) / 0.2f);
         var swingAt    = instance.Swing * timeN * (1.0f - timeN) / 0.25f;
         var swingOutAt = SwingOut * (timeN * timeN * (1.0f - timeN) / 0.2f);
-        var bounceAt   = Vector3.zero;
 
-        return swingInAt + swingAt + swingOutAt + bounceAt;
+        return swingInAt + swingAt + swingOutAt;
     }
 
     private Vector3 GetBounceXAt(float timeN, Instance instance)
@@ -509,8 +507,6 @@ public class ResourceZoomer : MonoBehaviour
     private Vector3 GetBounceAt(float timeN)
     {
         // The start of the lerp is offset to -4/11 before the bounce curve is applied.
-        var stretch = new Vector3(0.0f, 0.5f, 0.0f) * Easing.Bounce(1.0f, 0.0f, Mathf.Lerp(-4.0f / 11.0f, 1.0f, timeN));
-
-        return stretch;
+        return new Vector3(0.0f, 0.5f, 0.0f) * Easing.Bounce(1.0f, 0.0f, Mathf.Lerp(-4.0f / 11.0f, 1.0f, timeN));
     }
 }
