@@ -51,7 +51,6 @@ using System.Linq;
 			for (int i = 0; i < 2; i++) {
 				for (int j = 0; j < 3; j++) {
 					float l = j/2f;
-					int vind = vertices.Count;
 					vertices.Add(rect.Lerp(i, l).Z());
 					uvs.Add(new Vector2(i, l));
 					}

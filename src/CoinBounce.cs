@@ -65,7 +65,6 @@ using UnityEngine.Events;
 
 		protected override void OnPopulateMesh(VertexHelper vh) {
 			var rt = rectTransform;
-			var pv = rt.pivot;
 			var rect = rt.rect;
 			var uvs = sprite != null ? UnityEngine.Sprites.DataUtility.GetOuterUV(sprite) : Vector4.zero;
 			var uvRect = Rect.MinMaxRect(uvs.x, uvs.y, uvs.z, uvs.w);

@@ -13,8 +13,7 @@ public class ImageAspectClamp : Image {
   private List<int> indices = new List<int>();
 
   protected override void OnPopulateMesh(VertexHelper toFill) {
-    RectTransform recTransform = rectTransform;
-    Rect rect = recTransform.rect;
+    Rect rect = rectTransform.rect;
     Vector4 outerUv = sprite != null
       ? DataUtility.GetOuterUV(sprite) : Vector4.zero;
     Rect drawingUvs = Rect.MinMaxRect(

@@ -64,8 +64,7 @@ public class ImageSkewed : MaskableGraphic {
   }
 
   protected override void OnPopulateMesh(VertexHelper vh) {
-    var rect = rectTransform;
-    var pivot = rect.pivot;
+    var pivot = rectTransform.pivot;
 
     var drawingDimensions = GetDrawingDimensions(preserveAspect);
     var drawingRect = Rect.MinMaxRect(

@@ -18,9 +18,6 @@ public class Line : MaskableGraphic
     
     protected override void OnPopulateMesh(VertexHelper vh)
     {
-        var rt = rectTransform;
-        var r = rt.rect;
-        
         vh.Clear();
 
         if (From != null && To != null)

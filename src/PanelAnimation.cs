@@ -80,16 +80,13 @@ using System.Collections.Generic;
 					};
 				}
 
-			float timerNorm = 1;
-
 			// Group i animates while the timer runs from i to i+1.
 			timer = Mathf.MoveTowards(timer, targetTimer, Time.deltaTime * Speed);
-			timerNorm = timer;
 			int pCount = 0;
 			for (int i = 0; i < MeshPanelStart.Length; i++) {
 				// Each entry is a group's first panel. The last group ends at Panels.Length.
 				int pstart = MeshPanelStart[i], pend = (i+1 < MeshPanelStart.Length ? MeshPanelStart[i+1] : Panels.Length);
-				pCount += UpdatePanels(pstart, pend,  timerNorm - i);
+				pCount += UpdatePanels(pstart, pend,  timer - i);
 				}
 
 

@@ -19,10 +19,6 @@ public class Water : MaskableGraphic
 
         public void UpdateMesh(Water water)
         {
-            var rectTransform = water.rectTransform;
-            var rect          = rectTransform.rect;
-            var color         = water.color;
-
             // Body darkened 20% under a trim in the base colour, both keeping the graphic's alpha.
             AddStrip(water, false, Color.Lerp(water.color, Color.black, 0.2f).SetA(water.color.a));
             AddStrip(water, true, Color.Lerp(water.color, Color.white, 0.00f).SetA(water.color.a));
