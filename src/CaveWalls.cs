@@ -108,14 +108,14 @@ using System.Linq;
 
 					if(ie0i==-1 && ie1i==-1) break;
 
-					bool aa = ie0i==-1 ? false : ie1i==-1 ? true : vertices[ie0i].y < vertices[ie1i].y ;
+					bool takeAnchor = ie0i==-1 ? false : ie1i==-1 ? true : vertices[ie0i].y < vertices[ie1i].y ;
 
 					if(i==0) {
 						indices2.Add(ie1); indices2.Add(GetEdgeVertex(i, ie0));
 						} else {
 						indices2.Add(GetEdgeVertex(i, ie0)); indices2.Add(ie1);
 						}
-					if(aa) {
+					if(takeAnchor) {
 						indices2.Add(ie0i);
 						ie0++;
 						} else {

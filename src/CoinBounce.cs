@@ -147,10 +147,10 @@ using UnityEngine.Events;
 
 			return Mathf.InverseLerp(t, tT, time);
 			}
-		private void GetPosScale(Rect rect, float timeC, float cLerp, float rnd2, float rnd, out Vector2 pos, out float size) {
+		private void GetPosScale(Rect rect, float timeC, float cLerp, float rnd, float rnd2, out Vector2 pos, out float size) {
 			float y = Mathf.Pow(Mathf.Sin(timeC*3.14f), 0.5f)*Mathf.Lerp(0.3f, 1, cLerp);
-			// rnd*(1-rnd)/0.25 peaks at 1 when rnd is 0.5.
-			size = Size * Mathf.Lerp(0.9f, 1, rnd * (1-rnd)/0.25f) * Mathf.Lerp(0.8f, 1, rnd2);
+			// rnd2*(1-rnd2)/0.25 peaks at 1 when rnd2 is 0.5.
+			size = Size * Mathf.Lerp(0.9f, 1, rnd2 * (1-rnd2)/0.25f) * Mathf.Lerp(0.8f, 1, rnd);
 
 			// With a particle effect set, the coin eases upward and shrinks to zero over the last
 			// 40% instead of following the sine arc.
@@ -159,6 +159,6 @@ using UnityEngine.Events;
 				size *= Easing.PowerIn(1, 0, 2, Mathf.InverseLerp(0.6f, 1, timeC) );
 				}
 
-			pos = rect.Lerp(rnd,y);
+			pos = rect.Lerp(rnd2,y);
 			}
 		}
