@@ -434,9 +434,9 @@ public class ResourceZoomer : MonoBehaviour
                         if (referenceCamera != uiCamera)
                         {
                             var gt  = Easing.PowerInOut(0.0f, 1.0f, 5.0f, Mathf.InverseLerp(0.0f, flightDuration, Time.time - flightStart));
-                            var uis = instance.StartPosition + instance.BounceOffset;
-                            var uie = cameraManager.UIToMain(pivot.transform.position, 10.0f);
-                            instance.Visuals.position = Vector3.Lerp(uis, uie, gt);
+                            var startPos = instance.StartPosition + instance.BounceOffset;
+                            var pivotPos = cameraManager.UIToMain(pivot.transform.position, 10.0f);
+                            instance.Visuals.position = Vector3.Lerp(startPos, pivotPos, gt);
                         }
                         else
                         {
