@@ -51,7 +51,6 @@ using System.Linq;
 			for (int i = 0; i < 2; i++) {
 				for (int j = 0; j < 3; j++) {
 					float l = j/2f;
-					int vind = vertices.Count;
 					vertices.Add(rect.Lerp(i, l).Z());
 					uvs.Add(new Vector2(i, l));
 					}
@@ -109,14 +108,14 @@ using System.Linq;
 
 					if(ie0i==-1 && ie1i==-1) break;
 
-					bool aa = ie0i==-1 ? false : ie1i==-1 ? true : vertices[ie0i].y < vertices[ie1i].y ;
+					bool takeAnchor = ie0i==-1 ? false : ie1i==-1 ? true : vertices[ie0i].y < vertices[ie1i].y ;
 
 					if(i==0) {
 						indices2.Add(ie1); indices2.Add(GetEdgeVertex(i, ie0));
 						} else {
 						indices2.Add(GetEdgeVertex(i, ie0)); indices2.Add(ie1);
 						}
-					if(aa) {
+					if(takeAnchor) {
 						indices2.Add(ie0i);
 						ie0++;
 						} else {
