@@ -24,9 +24,6 @@ public class DLG_ActionBox : DLG_MessageBox
 
 	public static void ShowAction(MonoBehaviour Target)
 	{
-		var game = Singleton<Scene>.Instance.Game;
-		var gameUI = game.GameUI;
-
 		// Opens every UIPage from the outermost parent down to Target, so the target page is
 		// reachable.
 		if (Target is UIPage)

@@ -17,8 +17,8 @@ public class DLG_CloudConflict : DialogBox
 
 	public void Initialise(GameMeta local, GameMeta cloud)
 	{
-		LocalStats.text = StritifyStats(local);
-		CloudStats.text = StritifyStats(cloud);
+		LocalStats.text = StringifyStats(local);
+		CloudStats.text = StringifyStats(cloud);
 		Show();
 	}
 
@@ -30,7 +30,7 @@ public class DLG_CloudConflict : DialogBox
 		OnResult = onResult;
 	}
 
-	string StritifyStats(GameMeta game)
+	string StringifyStats(GameMeta game)
 	{
 		return $"{UIGame.StringifyValue(game.Resource_Premium, false, 4)} Cores\n{UIGame.StringifyValue(game.Resource_Standard, false, 4)} Melons";
 	}

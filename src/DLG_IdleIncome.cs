@@ -99,7 +99,7 @@ public class DLG_IdleIncome : DialogBox
 
 	public void Double()
 	{
-		Singleton<Scene>.Instance.AdvertManager.ShowRewardedAd((Action<bool>)((bool result) =>
+		Singleton<Scene>.Instance.AdvertManager.ShowRewardedAd((bool result) =>
 		{
 			// Coins are added only when the advert reports success; the coin animation and closing
 			// happen either way.
@@ -108,7 +108,7 @@ public class DLG_IdleIncome : DialogBox
 			AnimateCoins(RT_Double);
 
 			Hide();
-		}));
+		});
 	}
 
 	public void AnimateCoins(RectTransform from)

@@ -35,8 +35,8 @@ public class DialogBox : UIPage
 
 	public void DlgAnim(bool active, float time)
 	{
-		var dlan = Content != null ? Content : transform;
-		dlan.localScale = Vector3.one * (active ?
+		var target = Content != null ? Content : transform;
+		target.localScale = Vector3.one * (active ?
 			Easing.PowerInOut(Easing.PowerOut(0f, 1f, 12f, Mathf2.Unlerp(0f, 0.4f, time)) + Easing.PowerOut(0f, 0.05f, 2f, Mathf2.Unlerp(0f, 0.4f, time)), 1f, 2f, Mathf2.Unlerp(0.3f, 0.65f, time)) :
 			Easing.PowerIn(1f, 0f, 3, Mathf2.Unlerp(0f, 0.25f, time)));
 	}
