@@ -240,14 +240,14 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 				UpdateInstanceVisuals(templateActInst[i]);
 		}
 
-		int mostVisibProp = -1;
+		int mostVisibleTemplate = -1;
 		// The template with the highest visibility decides the active instance, which owns the
 		// typed text and the beeps.
 		for (int i = 0; i < _tmpTemplateActive.Length; i++)
-			if (mostVisibProp == -1 || _tmpTemplateActive[i].Amount > _tmpTemplateActive[mostVisibProp].Amount)
-				mostVisibProp = i;
+			if (mostVisibleTemplate == -1 || _tmpTemplateActive[i].Amount > _tmpTemplateActive[mostVisibleTemplate].Amount)
+				mostVisibleTemplate = i;
 
-		int nextActive = _tmpTemplateActive[mostVisibProp].Id;
+		int nextActive = _tmpTemplateActive[mostVisibleTemplate].Id;
 		bool switched = activeInstance != nextActive;
 
 		if (activeInstance != nextActive)
@@ -261,8 +261,8 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 				// Snaps to the pivot on a switch and otherwise eases towards it after the pivot
 				// changes.
 				var apThresh = switched ? 1f : Easing.StatefulPowerInOut(Time.time - pivotChangeTime, Time.deltaTime, 0.2f, 2f);
-				var bb = Templates[instance.TemplateId].transform;
-				bb.position = Vector3.Lerp(bb.position, pivot.position, apThresh);
+				var templateTransform = Templates[instance.TemplateId].transform;
+				templateTransform.position = Vector3.Lerp(templateTransform.position, pivot.position, apThresh);
 			}
 		}
 
@@ -410,8 +410,8 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 			{
 				at.localRotation = character.Character.transform.localRotation;
 
-				var xx = at.anchorMin;
-				at.anchorMax = at.anchorMin = xx.OX((int)character.Character.Position == 0 ? 0 : 1);
+				var anchor = at.anchorMin;
+				at.anchorMax = at.anchorMin = anchor.OX(character.Character.Position == DCharacter.Positions.Left ? 0 : 1);
 			}
 
 			// Vector3.zero means no world anchor; the avatar then uses its template layout.
@@ -466,7 +466,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 
 					at.localScale = scale * ((isActiveTemp) ? Easing.BackOut(0.5f, 1f, 0.2f, Mathf2.Unlerp(0f, 0.35f, instTimeA)) : Easing.PowerIn(1f, 0f, 3f, Mathf2.Unlerp(0.05f, 0.3f, instTimeA)));
 					// Slides in from its screen side and slides out further on the way out.
-					at.localPosition += ((int)character.Character.Position == 0 ? Vector3.left : Vector3.right) * ((isActiveTemp) ? Easing.PowerOut(100f, 0f, 3f, Mathf2.Unlerp(0f, 0.35f, instTimeA)) : Easing.PowerIn(0f, 200f, 3f, Mathf2.Unlerp(0.05f, 0.2f, instTimeA)));
+					at.localPosition += (character.Character.Position == DCharacter.Positions.Left ? Vector3.left : Vector3.right) * ((isActiveTemp) ? Easing.PowerOut(100f, 0f, 3f, Mathf2.Unlerp(0f, 0.35f, instTimeA)) : Easing.PowerIn(0f, 200f, 3f, Mathf2.Unlerp(0.05f, 0.2f, instTimeA)));
 				}
 			}
 		}
@@ -583,7 +583,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 	{
 		var p = avatar.rectTransform.pivot;
 		// Left is 0 and Right is 1; any other position centres the pivot.
-		p.x = (int)character.Character.Position == 0 ? 0f : (character.Character.Position == DCharacter.Positions.Right ? 1f : 0.5f);
+		p.x = character.Character.Position == DCharacter.Positions.Left ? 0f : (character.Character.Position == DCharacter.Positions.Right ? 1f : 0.5f);
 		return p;
 	}
 
