@@ -124,7 +124,7 @@ public class UIResourceZoomer : MonoBehaviour
 		{
 			var insta = Instances[i];
 			var data  = insta.Data;
-			var done  = false;
+			var alive = false;
 			var enter  = GetTimeN(time, data.StartTime, data.StartDuration);
 			var leave  = GetTimeN(time, data.EndTime, data.EndDuration);
 
@@ -132,9 +132,9 @@ public class UIResourceZoomer : MonoBehaviour
 			// 2 arrived, so 1 icon is live.
 			var active = Mathf.CeilToInt(data.Count * enter);
 			// Only require another icon after EndTime
-			var needed = Mathf.FloorToInt(data.Count * leave);
+			var arrived = Mathf.FloorToInt(data.Count * leave);
 
-			var count = active - needed;
+			var count = active - arrived;
 
 			// Remove required
 			while (insta.Icons.Count > count)
@@ -146,20 +146,20 @@ public class UIResourceZoomer : MonoBehaviour
 			// Create required
 			while (insta.Icons.Count < count)
 			{
-				var prefab = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
-				prefab.transform.SetParent(transform, false);
-				prefab.sprite         = data.Sprite;
-				prefab.preserveAspect = true;
-				var rectTransform = prefab.rectTransform;
+				var icon = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+				icon.transform.SetParent(transform, false);
+				icon.sprite         = data.Sprite;
+				icon.preserveAspect = true;
+				var rectTransform = icon.rectTransform;
 				rectTransform.sizeDelta = Vector2.one * Random.Range(data.SizeMin, data.SizeMax);
-				insta.Icons.Add(prefab);
+				insta.Icons.Add(icon);
 			}
 
 			// Set while icons remain or the glow is visible, and it keeps the instance alive after
 			// leave reaches 1.
 			if (count > 0)
 			{
-				done = true;
+				alive = true;
 			}
 
 			var glowPrefab = data.ToGlowPrefab;
@@ -169,9 +169,9 @@ public class UIResourceZoomer : MonoBehaviour
 
 			if (glowPrefab != null)
 			{
-				// This is the time since the latest icon arrived, when EndTime + needed *
+				// This is the time since the latest icon arrived, when EndTime + arrived *
 				// EndDuration / Count has passed.
-				var time2 = time - (data.EndTime + (needed * data.EndDuration / data.Count));
+				var time2 = time - (data.EndTime + (arrived * data.EndDuration / data.Count));
 
 				if (time2 > 0.0f)
 				{
@@ -187,16 +187,16 @@ public class UIResourceZoomer : MonoBehaviour
 
 					// Peak alpha is 0.8 × sqrt(arrived / Count), full until 0.2 s and gone by 0.6
 					// s after the arrival.
-					color.a = Mathf.Max(color.a, 0.8f * Mathf.Pow((float)needed / data.Count, 0.5f) * Mathf.InverseLerp(0.6f, 0.2f, time2));
+					color.a = Mathf.Max(color.a, 0.8f * Mathf.Pow((float)arrived / data.Count, 0.5f) * Mathf.InverseLerp(0.6f, 0.2f, time2));
 
 					insta.EndGlow.Color = color;
 
-					done |= insta.EndGlow.Color.a > 0.0f;
+					alive |= insta.EndGlow.Color.a > 0.0f;
 				}
 			}
 
 			// Is this instance done?
-			if (leave >= 1.0f && done == false)
+			if (leave >= 1.0f && alive == false)
 			{
 				if (insta.EndGlow != null)
 				{
@@ -224,7 +224,7 @@ public class UIResourceZoomer : MonoBehaviour
 				for (var j = 0; j < insta.Icons.Count; j++)
 				{
 					var icon     = insta.Icons[j];
-					var iN       = needed + j;
+					var iN       = arrived + j;
 					// The offset depends only on Seed and the icon's index, so each icon keeps the
 					// same offset across frames.
 					var iHash    = ((1.3f + data.Seed) * (4096 + iN * 3005));
