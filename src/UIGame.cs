@@ -201,10 +201,10 @@ public partial class UIGame : UIPage
 			var texts = sc.DynamicText.GetTextItems();
 			var f = sc.Resource.GetNegativeL();
 			for (int j = 0; j < texts.Count; j++)
-				((Graphic)texts[j]).color = Color.Lerp(Color.white, PenaltyColor, f);
+				texts[j].color = Color.Lerp(Color.white, PenaltyColor, f);
 		}
 
-		DynamicText.SetDynamic("EggL", (double)game.Larvae.Level);
+		DynamicText.SetDynamic("EggL", game.Larvae.Level);
 		DynamicText.SetDynamic("EggE", (double)game.Larvae.Evolution+1);
 		var perc = UIGame.StringifyValue((double)(game.Energy.EnergyPercent * 100));
 		DynamicText.SetDynamic("EnergyP", perc);
@@ -234,8 +234,8 @@ public partial class UIGame : UIPage
 		UIWorld wrld = this.WorldUI;
 		bool change = false;
 		for (int i = 0; i < Resources.Length; i++) {
-			// With no active world every slot wants currency 0.
-			var curr = (Currency)(wrld == null ? 0 : (int)wrld.GetDesiredResource(i));
+			// With no active world every slot wants Currency.None.
+			var curr = wrld == null ? Currency.None : wrld.GetDesiredResource(i);
 			if (Resources[i].DesiredCurrency != curr)
 				change = true;
 		}
@@ -244,7 +244,7 @@ public partial class UIGame : UIPage
 			float mult = SubManager.GetSlideDirection();
 			for (int i = 0; i < Resources.Length; i++) {
 				UIResource res = Resources[i];
-				var curr = (Currency)(wrld == null ? 0 : (int)wrld.GetDesiredResource(i));
+				var curr = wrld == null ? Currency.None : wrld.GetDesiredResource(i);
 				if (res.DesiredCurrency != curr) {
 					// Slots slide opposite to the tab transition, using its duration, so the
 					// counters move with the page.
@@ -359,7 +359,7 @@ public partial class UIGame : UIPage
 				  amnt >= 1e3f ? MinifyMagnitude(amnt, 1e3, "k", 1) :
 				  MinifyMagnitude(amnt, 1, string.Empty, (fraction ? 1 : 0)));
 		if (val == dest) return false;
-		dest = (float)val;
+		dest = val;
 		return true;
 	}
 	

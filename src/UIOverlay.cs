@@ -90,7 +90,7 @@ public class UIOverlay : UIPage
 	/// </summary>
 	protected float GetTN(float time, float fromT, float toT, float zoomDurN, int id, int count)
 	{
-		float amtN = (float) id / (float) (count - 1);
+		float amtN = (float) id / (count - 1);
 		
 		return ((time - fromT) / (toT - fromT) - Mathf.Lerp(0f, 1f - zoomDurN, amtN)) / zoomDurN;
 	}

@@ -132,12 +132,12 @@ public class UITabGather : UITab
 
     public override int GetNotificationCount()
     {
-        int countt = base.GetNotificationCount();
+        int count = base.GetNotificationCount();
 
         if (Game.Instance.CanAfford(Mission.Cost) && !HasBegun)
-            countt++;
+            count++;
 
-        return countt;
+        return count;
     }
 
     private void SetColours()
@@ -167,7 +167,7 @@ public class UITabGather : UITab
             beginTime = Time.time;
         else
         {
-            UIWInsightPen insightUI = (UIWInsightPen)Game.Instance.GameUI.FoodUI;
+            UIWInsightPen insightUI = Game.Instance.GameUI.FoodUI;
             if (insightUI.PANEL_Offer.IsAvailable)
                 insightUI.PANEL_Offer.Toggle();
         }

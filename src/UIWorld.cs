@@ -16,8 +16,8 @@ public class UIWorld : UITab
 
     public virtual Currency GetDesiredResource(int resourceId) 
 	{
-		// Default slots: 0 is frogs, 1 is coins, any other id gives 0.
-		return resourceId == 0 ? Currency.Frogs : (resourceId == 1 ? Currency.Coins : (Currency)0);
+		// Default slots: 0 is frogs, 1 is coins, any other id gives None.
+		return resourceId == 0 ? Currency.Frogs : (resourceId == 1 ? Currency.Coins : Currency.None);
 	}
 
 	public void NotifyClearColour(Color color)
