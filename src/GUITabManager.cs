@@ -235,11 +235,11 @@ public class GUITabManager : GUISubManager
             if (button != null)
             {
                 var pos = button.transform.position;
-                var otherB = lastTab != null ? lastTab.Button : null;
+                var lastButton = lastTab != null ? lastTab.Button : null;
 
-                if (otherB != null)
+                if (lastButton != null)
                 {
-                    var dir = button.transform.position - otherB.transform.position;
+                    var dir = button.transform.position - lastButton.transform.position;
                     // The marker starts 30 units back toward the old button and eases onto the new
                     // one over 0.2 s.
                     pos += dir.normalized * Easing.PowerOut(-30, 0, 3, Mathf.InverseLerp(0, 0.2f, timer));
@@ -282,7 +282,7 @@ public class GUITabManager : GUISubManager
     /// Shifts anchors from the tab's recorded anchors, or full stretch without RTInfo. A tab taller
     /// than this panel moves proportionally further: 1500 against 500 gives a scalar of 3.
     /// </summary>
-    private void SetTabAOffset(UIPage tab, Vector2 delta)
+    private void SetTabAnchorOffset(UIPage tab, Vector2 delta)
     {
         var rt  = tab.rectTransform;
         var par = (RectTransform) transform;
@@ -314,7 +314,7 @@ public class GUITabManager : GUISubManager
         if (tab.gameObject.activeSelf == false)
             return;
         
-        SetTabAOffset(tab, activation * slide);
+        SetTabAnchorOffset(tab, activation * slide);
 
         var tu = tab as UITab;
         if (tu != null && tu.Title != null)
@@ -346,8 +346,7 @@ public class GUITabManager : GUISubManager
         var outTimer = LastActive == null ? 0 : Mathf.InverseLerp(outDur, 0, LastActive.TimeSinceDeactivation - outDelay);
         var inTimer  = Active     == null ? 0 : Mathf.InverseLerp(0, inDur, Active.TimeSinceActivation       - inDelay);
 
-        var result = Mathf.Clamp01(inTimer + outTimer);
-        return result;
+        return Mathf.Clamp01(inTimer + outTimer);
     }
 
     public override void NotifyTransitionBegin(UIPage oldPage, UIPage newPage)
@@ -373,7 +372,7 @@ public class GUITabManager : GUISubManager
                 Siblings[i].RevertToEntry();
         }
 
-        // Captured once, before the page is moved, so SetTabAOffset always offsets from the
+        // Captured once, before the page is moved, so SetTabAnchorOffset always offsets from the
         // original anchors.
         if (newTab != null && newTab.RTInfo == null)
             newTab.RTInfo = new RectTransformInfo(newTab.rectTransform);
