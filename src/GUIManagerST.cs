@@ -35,7 +35,7 @@ public class GUIManagerST : GUIManager {
 
         float dpi = Screen.dpi;
         if (Scaler != null && dpi > 0) {
-            Vector2 mult = scalerRes;
+            Vector2 resolution = scalerRes;
 
             if (EnableDPIScaling) {
                 float inches = Screen.width / dpi;
@@ -44,11 +44,11 @@ public class GUIManagerST : GUIManager {
                 float target = Mathf.Lerp(inches * 240, scalerRes.x, 0.7f);
                 // Only widths more than 100 over the design width replace it; smaller ones keep
                 // the design width.
-                if (target > mult.x + 100)
-                    mult.x = target;
+                if (target > resolution.x + 100)
+                    resolution.x = target;
             }
 
-            Scaler.referenceResolution = mult;
+            Scaler.referenceResolution = resolution;
         }
     }
 
