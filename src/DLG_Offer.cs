@@ -133,8 +133,8 @@ public class DLG_Offer : DialogBox
             // fill, so buying is disabled.
             if (Upgr != null && (Upgr.ImpulseCommands.StartsWith("Energy+=")) && string.IsNullOrEmpty(Upgr.Commands))
             {
-                string str, amntSiFixed;
-                Upgr.GuessAmount(out str, out amntSiFixed);
+                string currencyName, amntSiFixed;
+                Upgr.GuessAmount(out currencyName, out amntSiFixed);
 
                 WEnergy E = Game.Instance.Energy;
                 Number consumable = E.GetCapacity() - E.Energy;
@@ -160,18 +160,18 @@ public class DLG_Offer : DialogBox
         DynamicText.SetDynamic("CostStr", LD.IAP.IsPurchasable ? LD.CostStr : "Purchase");
 
         Upgrade Upgr = LD.Upgrade;
-        string str = null, amntSiFixed = null;
+        string currencyName = null, amntSiFixed = null;
         if (Upgr != null)
-            Upgr.GuessAmount(out str, out amntSiFixed);
+            Upgr.GuessAmount(out currencyName, out amntSiFixed);
         // PrestigeA is shown to the player as Insight.
-        if (str == "PrestigeA")
-            str = "Insight";
+        if (currencyName == "PrestigeA")
+            currencyName = "Insight";
 
         if (RT_Amount != null)
         {
-            RT_Amount.gameObject.SetActive(!string.IsNullOrEmpty(str));
+            RT_Amount.gameObject.SetActive(!string.IsNullOrEmpty(currencyName));
             DynamicText.SetDynamic("Amnt", amntSiFixed);
-            DynamicText.SetDynamic("AmntT", str);
+            DynamicText.SetDynamic("AmntT", currencyName);
         }
 
         if (BTN_BuyBg != null)
@@ -260,10 +260,8 @@ public class DLG_Offer : DialogBox
         DlgAnim(act, actTime - optDelay);
 
 
-        RectTransform RT_I = RT_Icon;
-
         if (iconRTI == null)
-            iconRTI = new RectTransformInfo(RT_I);
+            iconRTI = new RectTransformInfo(RT_Icon);
         // Restores the icon's stored layout before blending, so each frame starts from the resting
         // rect rather than last frame's result.
         iconRTI.Apply(null);
@@ -278,17 +276,17 @@ public class DLG_Offer : DialogBox
 
             float anim = Easing.PowerInOut(0f, 1f, 2f, moveAnim);
 
-            Vector3 prevPos = RT_I.position;
+            Vector3 prevPos = RT_Icon.position;
 
             // Moves 60 % of the way from the content scale to 1, so the icon is less affected by
             // the dialog's zoom.
             float targetScale = Mathf.Lerp(Content.localScale.x, 1f, 0.6f);
 
-            RT_I.offsetMin = Vector2.Lerp(RT_S.offsetMin, RT_I.offsetMin * targetScale, anim);
-            RT_I.offsetMax = Vector2.Lerp(RT_S.offsetMax, RT_I.offsetMax * targetScale, anim);
-            RT_I.position = Vector2.Lerp(RT_S.position, prevPos, anim);
+            RT_Icon.offsetMin = Vector2.Lerp(RT_S.offsetMin, RT_Icon.offsetMin * targetScale, anim);
+            RT_Icon.offsetMax = Vector2.Lerp(RT_S.offsetMax, RT_Icon.offsetMax * targetScale, anim);
+            RT_Icon.position = Vector2.Lerp(RT_S.position, prevPos, anim);
         }
-        else RT_I.localScale = Vector3.one * Mathf.Lerp(Content.localScale.x, 1f, 0.6f) * Easing.PowerInOut(0f, 1f, 2f, moveAnim);
+        else RT_Icon.localScale = Vector3.one * Mathf.Lerp(Content.localScale.x, 1f, 0.6f) * Easing.PowerInOut(0f, 1f, 2f, moveAnim);
 
 
 
