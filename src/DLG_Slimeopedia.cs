@@ -57,7 +57,7 @@ public class DLG_Slimeopedia : DLG_MessageBox
         {
             // Converts the per-second rate to a rate per minute.
             Number production = meta.GetIncomePerSecond() * Number.Sixty;
-            WSlimeTower towerWallet = Game.Instance.Slime;
+            WSlimeTower tower = Game.Instance.Slime;
             DynamicText.SetDynamic("Name", meta.Name);
             DynamicText.SetDynamic("Description", meta.Description);
             DynamicText.SetDynamic("Count", UIGame.StringifyValue(meta.SlimeCount, false, 3));
@@ -66,10 +66,10 @@ public class DLG_Slimeopedia : DLG_MessageBox
             SliceCost cost = meta.Cost_SpawnSlime();
             // Floor 0 shows no cost text, since its lines refer to floor FloorId - 1.
             string text = FloorId <= 0 ? string.Empty : $"Cost 1 egg + {cost.ToString(4, true)} (x{UIGame.StringifyValue(meta.GetHatchingFactor(), false, 4)} twins)"+
-            $"\nProduces {UIGame.StringifyValue(meta.GetProductionFactor() * Number.Sixty, false, 4)} {towerWallet.GetSlimeMeta(FloorId - 1).Name} per minute" +
+            $"\nProduces {UIGame.StringifyValue(meta.GetProductionFactor() * Number.Sixty, false, 4)} {tower.GetSlimeMeta(FloorId - 1).Name} per minute" +
                 $"\nHatch level: {meta.HatchLevel} Production Level: {meta.ReproLevel}"+
 
-                $"\n\nIn total they produce {UIGame.StringifyValue(production, false, 4)} {towerWallet.GetSlimeMeta(FloorId - 1).Name} per minute\n\n";
+                $"\n\nIn total they produce {UIGame.StringifyValue(production, false, 4)} {tower.GetSlimeMeta(FloorId - 1).Name} per minute\n\n";
             DynamicText.SetDynamic("Text", text);
 
             if (Icon != null)

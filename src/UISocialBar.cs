@@ -70,13 +70,13 @@ public class UISocialBar : MonoBehaviour
                 // The tower's full stars, shifted by -1..1, select a group and are clamped to the
                 // valid groups. With 3 stars and ri = 0, group 2 is used and it shows 3 filled
                 // stars.
-                int sourceCount = Mathf.Clamp(Game.Instance.GameUI.TowerUI.Stars.FullStarCount + ri - 1, 0, reviews.Length - 1);
-                string rev = reviews[sourceCount].SelectRandom();
+                int group = Mathf.Clamp(Game.Instance.GameUI.TowerUI.Stars.FullStarCount + ri - 1, 0, reviews.Length - 1);
+                string rev = reviews[group].SelectRandom();
                 rev += "  ";
 
                 for (int ii = 0; ii < 5; ++ii)
                 {
-                    rev += ii <= sourceCount ? '★' : '☆';
+                    rev += ii <= group ? '★' : '☆';
                 }
 
                 item.text = rev;
