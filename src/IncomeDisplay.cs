@@ -87,9 +87,9 @@ public class IncomeDisplay : MonoBehaviour {
 	/// Called on a template. The clone gets the amount; the template is left unchanged.
 	/// </summary>
 	public void Create(Transform parent, Vector3 pos, Number amount) {
-		var ic = UnityExt.Instantiate(this, parent, true, true);
+		var clone = UnityExt.Instantiate(this, parent, true, true);
 
-		ic.transform.position = pos;
-		ic.AddAmount(amount);
+		clone.transform.position = pos;
+		clone.AddAmount(amount);
 		}
 	}

@@ -231,11 +231,11 @@ public partial class UIGame : UIPage
 					item.Items[j].enabled = !match;
 			}
 		}
-		UIWorld wrld = this.WorldUI;
+		UIWorld world = this.WorldUI;
 		bool change = false;
 		for (int i = 0; i < Resources.Length; i++) {
 			// With no active world every slot wants Currency.None.
-			var curr = wrld == null ? Currency.None : wrld.GetDesiredResource(i);
+			var curr = world == null ? Currency.None : world.GetDesiredResource(i);
 			if (Resources[i].DesiredCurrency != curr)
 				change = true;
 		}
@@ -244,7 +244,7 @@ public partial class UIGame : UIPage
 			float mult = SubManager.GetSlideDirection();
 			for (int i = 0; i < Resources.Length; i++) {
 				UIResource res = Resources[i];
-				var curr = wrld == null ? Currency.None : wrld.GetDesiredResource(i);
+				var curr = world == null ? Currency.None : world.GetDesiredResource(i);
 				if (res.DesiredCurrency != curr) {
 					// Slots slide opposite to the tab transition, using its duration, so the
 					// counters move with the page.

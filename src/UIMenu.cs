@@ -263,10 +263,9 @@ public class UIMenu : UIPage
         string url = Game.GetPaymentURL(task);
         Game.InvokeURL(url);
 
-        string name = "url";
         var details = new Dictionary<string, object>();
         details.Add("type", task.ToString());
         details.Add("source", "menu");
-        UnityEngine.Analytics.Analytics.CustomEvent(name, details);
+        UnityEngine.Analytics.Analytics.CustomEvent("url", details);
     }
 }
