@@ -395,7 +395,7 @@ using Random = UnityEngine.Random;
 
         public override Currency GetDesiredResource(int resourceId)
         {
-            return (Currency)(resourceId == 0 ? 130 : 0);
+            return resourceId == 0 ? Currency.Energy : Currency.None;
         }
 
         public override void GetSlideOverride(ref SlideParameters slide)

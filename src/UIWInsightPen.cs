@@ -146,7 +146,7 @@ using UnityEngine;
 
 		public override Currency GetDesiredResource(int resourceId)
 		{
-			return (Currency)(resourceId == 0 ? 120 : resourceId == 1 ? 200 : 0);
+			return resourceId == 0 ? Currency.Food : resourceId == 1 ? Currency.PrestigeActive : Currency.None;
 		}
 
 		public override void BGUpdate()
