@@ -107,7 +107,7 @@ public class UIAchieveBar : MonoBehaviour
 		var pvt = trans.pivot;
 		// Slides in with an overshoot over the first 0.3 s, then slides out during the last 0.5 s
 		// before the 5 s duration.
-		pvt.y = Easing.PowerIn(Easing.BackOut(0f, 1f, 0.2f, Mathf.InverseLerp(0, 0.3f, time)), 0f, 4f, Mathf.InverseLerp(-0.5f, 0f, time - 5f));
+		pvt.y = Easing.PowerIn(Easing.BackOut(0f, 1f, 0.2f, Mathf.InverseLerp(0, 0.3f, time)), 0f, 4f, Mathf.InverseLerp(-0.5f, 0f, time - Duration));
 		trans.pivot = pvt;
 
 		// Create star list

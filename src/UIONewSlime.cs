@@ -117,7 +117,7 @@ public class UIONewSlime : UIOverlay
         var skew = SlimesRenderer.GetSquishScale(Meta, Time.time);
         // The new creature pops in from 0.5s after SplodeTime and shrinks over the last 0.5s
         // before 4s.
-        NewSlime.transform.localScale = skew.Z(1f) * Easing.BubbleEase2(0f, 1f, 1f, 5f, Mathf.InverseLerp(0.5f, 2f, time - SplodeTime)) * Easing.PowerIn(1f, 0f, 2f, Mathf.InverseLerp(-0.5f, 0f, time - 4f));
+        NewSlime.transform.localScale = skew.Z(1f) * Easing.BubbleEase2(0f, 1f, 1f, 5f, Mathf.InverseLerp(0.5f, 2f, time - SplodeTime)) * Easing.PowerIn(1f, 0f, 2f, Mathf.InverseLerp(-0.5f, 0f, time - Duration));
         
         // Until 3.5s the creature moves from the centre to its place; the tint is set throughout.
         if (time < ZoomTime + 2.4f)
@@ -131,7 +131,7 @@ public class UIONewSlime : UIOverlay
         // near SplodeTime, then to the darkened new colour around ZoomTime, fading out between
         // 3.5s and 4s.
         var color = Color.Lerp(Color.Lerp(Color.Lerp(OldMeta != null ? OldMeta.Color : Meta.Color, Color.black, 0.2f), Color.white, w_time).SetA(Mathf.InverseLerp(0f, 0.05f, time)),
-            sliceColor.SetA(Mathf.InverseLerp(4f, 3.5f, time)), Mathf.InverseLerp(-0.5f, 0.5f, time - ZoomTime));
+            sliceColor.SetA(Mathf.InverseLerp(Duration, Duration - 0.5f, time)), Mathf.InverseLerp(-0.5f, 0.5f, time - ZoomTime));
 
         SetColour(OverlayColour, ref overlayColour, color);
         
@@ -144,7 +144,7 @@ public class UIONewSlime : UIOverlay
         
 	        // Text lines pop in one after another from 1.8s and shrink away during the last 0.5s.
 	        float t_local = GetTN(text_time, 0f, 1f, 0.5f, i, TextTransforms.Length);
-	        float t_local_end = GetTN(time, 4f - 0.5f, 4f, 0.5f, i, TextTransforms.Length);
+	        float t_local_end = GetTN(time, Duration - 0.5f, Duration, 0.5f, i, TextTransforms.Length);
 	        
 	        rt.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 3f, Mathf.Clamp01(t_local)) * Easing.PowerIn(1f, 0f, 2f, Mathf.Clamp01(t_local_end));
         }
