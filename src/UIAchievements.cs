@@ -62,8 +62,8 @@ public class UIAchievements : UIWorld
 			SLD_AchieveStars.value = (float)pts / ptsAll;
 		
 		// Update dynamic text
-		DynamicText.SetDynamic("AchieveCount", (double)pts);
-		DynamicText.SetDynamic("AchieveTotal", (double)ptsAll);
+		DynamicText.SetDynamic("AchieveCount", pts);
+		DynamicText.SetDynamic("AchieveTotal", ptsAll);
 		DynamicText.SetDynamic("LevelCost", UIGame.StringifyValue(cost.Amount));
 		DynamicText.SetDynamic("LevelCostCur", cost.ResourceName);
 

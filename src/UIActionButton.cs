@@ -94,7 +94,7 @@ public class UIActionButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 			Border.gameObject.SetActive(mult);
 			// Sine of TimeSince times pi repeats every 2 seconds; the signed square root flattens
 			// the wave so alpha stays near 0.7 plus or minus 0.2 longer.
-			float cosLerp = (float)Mathf.Sin(mult.TimeSince * Mathf.PI);
+			float cosLerp = Mathf.Sin(mult.TimeSince * Mathf.PI);
 			cosLerp = Mathf.Sign(cosLerp) * Mathf.Pow(Mathf.Abs(cosLerp), 0.5f);
 			// Alpha fades in over the first 0.5 s after the border turns on, e.g. at 0.25 s it is
 			// half of the pulse value.

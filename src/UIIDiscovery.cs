@@ -72,16 +72,16 @@ public class UIIDiscovery : MonoBehaviour
 		}
 		this.NotificationIcon.gameObject.SetActive(TimeSinceBegin < 1);
 		if (TimeSinceBegin < 1) {
-			this.NotificationIcon.transform.localScale = Vector3.one * ((float)Easing.BubbleEase2(0, 1, 0.5f, 5, Mathf.InverseLerp(0, 1, TimeSinceBegin)));
+			this.NotificationIcon.transform.localScale = Vector3.one * Easing.BubbleEase2(0, 1, 0.5f, 5, Mathf.InverseLerp(0, 1, TimeSinceBegin));
 		}
 		this.ResourceIcon.gameObject.SetActive(TimeSinceBegin > 1.7f);
 		if (TimeSinceBegin > 1.7f) {
-			this.ResourceIcon.transform.localPosition = resourcePos + Vector3.up * (float)Easing.BubbleEase2(-50, 0, 1, 3, Mathf.InverseLerp(1.7f, 3, TimeSinceBegin));
-			this.ResourceIcon.transform.localScale = Vector3.one * (float)Easing.PowerOut(0, 1, 3, Mathf.InverseLerp(1.7f, 2f, TimeSinceBegin));
+			this.ResourceIcon.transform.localPosition = resourcePos + Vector3.up * Easing.BubbleEase2(-50, 0, 1, 3, Mathf.InverseLerp(1.7f, 3, TimeSinceBegin));
+			this.ResourceIcon.transform.localScale = Vector3.one * Easing.PowerOut(0, 1, 3, Mathf.InverseLerp(1.7f, 2f, TimeSinceBegin));
 			float f = Mathf.InverseLerp(2.6f, 3.2f, TimeSinceBegin);
 			// The f*(1-f) term adds an arc peaking at 25 units at f = 0.5 and vanishing at both
 			// ends.
-			this.ResourceIcon.transform.position = Vector3.Lerp(ResourceIcon.transform.position, this.stage.Panel_Production.position, (float)Easing.PowerInOut(0, 1, 3, f)) + 100 * new Vector3(1, Mathf.Lerp(1, -1, f), 0) * (f * (1 - f));
+			this.ResourceIcon.transform.position = Vector3.Lerp(ResourceIcon.transform.position, this.stage.Panel_Production.position, Easing.PowerInOut(0, 1, 3, f)) + 100 * new Vector3(1, Mathf.Lerp(1, -1, f), 0) * (f * (1 - f));
 		}
 		if (this.worker != null && this.worker.Animator != null && this.worker.Animator.isActiveAndEnabled) {
 			var info = worker.Animator.GetCurrentAnimatorStateInfo(0);

@@ -147,8 +147,8 @@ public class UIONewSlime2 : UIOverlay
 	        var anchorGoesRight = (((py % 2) == 0) == blinkDirection);
 
 	        Vector2 anchor = new Vector2(
-			    (1f / 4f) * ((float)px + (anchorGoesRight ? 0.25f : 0.75f)), 
-			    (1f / 5f) * ((float)(i / 4)) + ((1f / 5f) - localTime));
+			    (1f / 4f) * (px + (anchorGoesRight ? 0.25f : 0.75f)), 
+			    (1f / 5f) * py + ((1f / 5f) - localTime));
 		    
 	        rt.anchorMin = anchor;
 	        rt.anchorMax = anchor;
@@ -238,7 +238,7 @@ public class UIONewSlime2 : UIOverlay
 	        
 	        rt.localScale = scale;
 
-	        rt.localRotation = Quaternion.AngleAxis(10f * time + 3f * Mathf.Sin(time * 2f + (float) i * 2) - i * 360 / GlowRays.Length, Vector3.forward);
+	        rt.localRotation = Quaternion.AngleAxis(10f * time + 3f * Mathf.Sin(time * 2f + i * 2) - i * 360 / GlowRays.Length, Vector3.forward);
         }
 
         Glow.transform.localScale = Vector3.one * (Easing.PowerOut(0f, 1f, 2f, Mathf.InverseLerp(GlowTime - 0.03f, GlowTime + 0.1f, time)) * glowRateN);

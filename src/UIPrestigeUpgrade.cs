@@ -22,7 +22,7 @@ public class UIPrestigeUpgrade : MonoBehaviour, IUIItem<UIPrestigeUpgrade, Prest
         ResourceSet cost = Upgrade.Cost_Upgrade();
 
         Number stat_oldValue = Upgrade.GetBonusAmount();
-        Number stat_newValue = Upgrade.GetBonusAmount((float) (Upgrade.Level + 1));
+        Number stat_newValue = Upgrade.GetBonusAmount(Upgrade.Level + 1);
         // The stat is treated as a multiplier around one: 1.25 reads "Increased by 25%" and 0.9
         // reads "Decreased by 10%".
         Number stat_diff = stat_oldValue - Number.One;

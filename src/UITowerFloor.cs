@@ -50,7 +50,7 @@ public class UITowerFloor : UIBehaviour {
         Meta = meta;
 
         DynamicText.Require();
-        DynamicText.SetDynamic("FloorId", (double)FloorId);
+        DynamicText.SetDynamic("FloorId", FloorId);
         DynamicText.SetDynamic("Name", meta.name);
 
         if (Water != null) { Water.Initialise(Meta); }
