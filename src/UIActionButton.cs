@@ -100,7 +100,6 @@ public class UIActionButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 			// half of the pulse value.
 			Border.color = Border.color.SetA((0.7f + 0.2f * cosLerp) * Mathf.InverseLerp(0f, 0.5f, mult.TimeSince));
 		}
-		float timeSince = ready ? Mathf.InverseLerp(0f, 0.3f, ready.TimeSince) : Mathf.InverseLerp(0.1f, 0f, ready.TimeSince);
 		if (SLD_Progress != null) {
 			UnityEngine.UI.Graphic fill = SLD_Progress.fillRect.GetComponent<UnityEngine.UI.Graphic>();
 			if (fill != null) {

@@ -245,9 +245,7 @@ public class UIInsightStage : MonoBehaviour {
     private UIIWorker SpawnWorkerVisuals(Vector2 pos) {
         UIIWorker worker = UnityExt.Instantiate(WorkerPrefab, Panel_Workers, true, true);
         RectTransform wT = (RectTransform) worker.transform;
-        Vector2 anchor = wT.anchorMin;
-        anchor = pos;
-        wT.anchorMin = wT.anchorMax = anchor;
+        wT.anchorMin = wT.anchorMax = pos;
         worker.transform.localPosition = worker.transform.localPosition.XY().Z(UnityEngine.Random.Range(-100, 0));
         workers.Add(worker);
         return worker;

@@ -89,7 +89,6 @@ public class UITFloorBonuses : MonoBehaviour
         // Content is turned off only once it is fully closed, so the closing slide stays visible.
         Content.gameObject.SetActive(pivot.x > 0f);
 
-        float visibility = pivot.x;
         for(int i = 0; i < Floor.Bonuses.Length; ++i)
         {
             var bonus = Floor.Bonuses[i];

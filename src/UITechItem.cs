@@ -387,7 +387,6 @@ public class UITechItem : MonoBehaviour, IUIItem<UITechItem, TechItem>
 
   public UITechItem Create()
   {
-    var Upg                = UnityExt.Instantiate(this, transform.parent, true, true);
-    return Upg;
+    return UnityExt.Instantiate(this, transform.parent, true, true);
   }
 }
