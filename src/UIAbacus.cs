@@ -66,9 +66,9 @@ public class UIAbacus : UIBehaviour, IDragHandler, IBeginDragHandler, IEndDragHa
 
             // Rotation uses the unclamped x, so each bead's wobble phase depends on where it sits
             // along the rail.
-            float wordOffset = (x / 100f) + Time.time;
-            float zm = Time.time + Mathf.Sin(wordOffset) * 0.7f;
-            float t1 = (Mathf.Cos(wordOffset) * 0.5f) + 0.5f;
+            float wobblePhase = (x / 100f) + Time.time;
+            float zm = Time.time + Mathf.Sin(wobblePhase) * 0.7f;
+            float t1 = (Mathf.Cos(wobblePhase) * 0.5f) + 0.5f;
             t.localRotation = 
             Quaternion.AngleAxis(Mathf.Sin(zm * 1.5f + x / 200) * 6f, Vector3.right) *
             Quaternion.AngleAxis(t1 * 6f + Mathf.Pow(Mathf.Abs(Mathf.Sin(zm * 3.2f + x / 20f)),3f) * 3f , Vector3.forward) *

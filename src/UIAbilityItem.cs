@@ -119,16 +119,16 @@ public class UIAbilityItem : MonoBehaviour {
 		Meta.Amount = meta.Amount.Amount;
 
 		//set up icon for it
-		var amacq = Game.Instance.GetResource(meta.Amount.ResourceId);
-		var aumrc = Game.Instance.GetResource(meta.Cost.ResourceId);
-		var ven = Game.Instance.Energy.Energy;
+		var amountResource = Game.Instance.GetResource(meta.Amount.ResourceId);
+		var costResource = Game.Instance.GetResource(meta.Cost.ResourceId);
+		var energy = Game.Instance.Energy.Energy;
 
 		if (Icon != null) {
 			// Falls back to the general energy icon when the gained resource isn't found.
-			Icon.sprite = amacq != null ? amacq.Icon : ven != null ? ven.Icon : null; //resource acq or general energy icon
+			Icon.sprite = amountResource != null ? amountResource.Icon : energy != null ? energy.Icon : null; //resource acq or general energy icon
 		}
-		if (CostIcon != null && aumrc != null) {
-			CostIcon.sprite = aumrc.Icon;
+		if (CostIcon != null && costResource != null) {
+			CostIcon.sprite = costResource.Icon;
 		}
 	}
 

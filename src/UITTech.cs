@@ -27,7 +27,7 @@ public class UITTech : UITab
   /// <summary>
   /// Set on first use so fixed items are collected only once.
   /// </summary>
-  private bool requird;
+  private bool required;
 
   public void Awake()
   {
@@ -45,8 +45,8 @@ public class UITTech : UITab
 
   private void Require()
   {
-    if (requird) return;
-    requird              = true;
+    if (required) return;
+    required             = true;
     // Find fixed items
     foreach(var Item in GetComponentsInChildren<UITechItem>(true))
     {

@@ -111,9 +111,9 @@ public class UIWLarvae : UIWorld
 			{
 				cache_Level = cacheLevel;
 
-				var percent = cost.Amount;
+				var costAmount = cost.Amount;
 				var textCost = DynamicText.GetDynamic("LevelCost");
-				textCost.SetValue(UIGame.StringifyValue(percent, false, 4));
+				textCost.SetValue(UIGame.StringifyValue(costAmount, false, 4));
 				textCost.SetEnabledGO(!rollback);
 				DynamicText.SetDynamic("LevelCur", cost.ResourceName);
 				DynamicText.SetDynamic("EvoId", evoId + 1);
@@ -495,14 +495,14 @@ public class UIWLarvae : UIWorld
 	{
 		// The argument passes whether the offer panel is unavailable; when no level-up happens and
 		// the offer is available, the offer opens instead of an evolve.
-		var need = Game.Larvae.LevelUp(!PANEL_Offer.IsAvailable);
+		var levelledUp = Game.Larvae.LevelUp(!PANEL_Offer.IsAvailable);
 
 		if (BTN_Level != null)
 		{
-			BTN_Level.NotifyUse(need);
+			BTN_Level.NotifyUse(levelledUp);
 		}
 
-		if(need == false && PANEL_Offer.IsAvailable && !UIOverlay.IsAnyActive)
+		if(levelledUp == false && PANEL_Offer.IsAvailable && !UIOverlay.IsAnyActive)
 		{
 			PANEL_Offer.Toggle();
 		}
@@ -548,11 +548,11 @@ public class UIWLarvae : UIWorld
 			catch { }
 
 			// animate someshit
-			var bg = Game.GameUI.Overlay_EvoFrog;
-			bg.Initialise(FrogAnim);
-			bg.NavigateToSelf();
+			var overlay = Game.GameUI.Overlay_EvoFrog;
+			overlay.Initialise(FrogAnim);
+			overlay.NavigateToSelf();
 			// The overlay waits 1.3 s before it starts.
-			bg.Delay(1.3f);
+			overlay.Delay(1.3f);
 			did = true;
 		}
 
