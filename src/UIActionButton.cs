@@ -94,13 +94,12 @@ public class UIActionButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 			Border.gameObject.SetActive(mult);
 			// Sine of TimeSince times pi repeats every 2 seconds; the signed square root flattens
 			// the wave so alpha stays near 0.7 plus or minus 0.2 longer.
-			float cosLerp = (float)Mathf.Sin(mult.TimeSince * Mathf.PI);
+			float cosLerp = Mathf.Sin(mult.TimeSince * Mathf.PI);
 			cosLerp = Mathf.Sign(cosLerp) * Mathf.Pow(Mathf.Abs(cosLerp), 0.5f);
 			// Alpha fades in over the first 0.5 s after the border turns on, e.g. at 0.25 s it is
 			// half of the pulse value.
 			Border.color = Border.color.SetA((0.7f + 0.2f * cosLerp) * Mathf.InverseLerp(0f, 0.5f, mult.TimeSince));
 		}
-		float timeSince = ready ? Mathf.InverseLerp(0f, 0.3f, ready.TimeSince) : Mathf.InverseLerp(0.1f, 0f, ready.TimeSince);
 		if (SLD_Progress != null) {
 			UnityEngine.UI.Graphic fill = SLD_Progress.fillRect.GetComponent<UnityEngine.UI.Graphic>();
 			if (fill != null) {
