@@ -6,7 +6,7 @@ using Xunit;
 /// <summary>Achievements (progress, the pop-up bar, the page and its rent bonus), the Play screens and the stats dialog.</summary>
 public class AchievementTests : GameTest
 {
-	/// <summary>Job 33: a tier crossed shows the bar, progress is reported in 5% steps, the bar opens the page.</summary>
+	/// <summary>A tier crossed shows the bar, progress is reported in 5% steps, the bar opens the page.</summary>
 	[Fact]
 	public void AchievementTierShowsBarAndReportsProgress()
 	{
@@ -27,7 +27,7 @@ public class AchievementTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 34: the rent bonus costs 1000 x 2^level energy and adds 1% rent a point a level; unaffordable is refused; the cap is 4 + prestiges, 10 at most.</summary>
+	/// <summary>The rent bonus costs 1000 x 2^level energy and adds 1% rent a point a level; unaffordable is refused; the cap is 4 + prestiges, 10 at most.</summary>
 	[Fact]
 	public void AchievementRentBonusLevelsUpUntilCapped()
 	{
@@ -67,7 +67,7 @@ public class AchievementTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 35: the Play achievements and leaderboards screens open when signed in, and not when signed out.</summary>
+	/// <summary>The Play achievements and leaderboards screens open when signed in, and not when signed out.</summary>
 	[Fact]
 	public void PlayScreensOpenOnlyWhenSignedIn()
 	{
@@ -85,7 +85,7 @@ public class AchievementTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 36: the stats dialog shows the run, the tower, the taps and the play time.</summary>
+	/// <summary>The stats dialog shows the run, the tower, the taps and the play time.</summary>
 	[Fact]
 	public void StatsDialogShowsRunTapsAndPlayTime()
 	{

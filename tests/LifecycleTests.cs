@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Section A: start and load, idle income, saves, notifications, cloud save, sign-in, reset.</summary>
+/// <summary>The app's lifecycle: start and load, idle income, saves, notifications, cloud save, sign-in, reset.</summary>
 public class LifecycleTests : GameTest
 {
 	Persistence Persistence { get { return Scene.Persistence; } }

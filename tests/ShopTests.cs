@@ -24,7 +24,7 @@ public class ShopTests : GameTest
 		return Game.Technology.GetItem(name);
 	}
 
-	/// <summary>Job 28: locked is silent, unaffordable asks to get more, a purchase applies its factor, maxed is refused.</summary>
+	/// <summary>Locked is silent, unaffordable asks to get more, a purchase applies its factor, maxed is refused.</summary>
 	[Fact]
 	public void TechnologyUpgradeBuysAppliesAndRefuses()
 	{
@@ -93,7 +93,7 @@ public class ShopTests : GameTest
 		}
 	}
 
-	/// <summary>Job 29: the store answers unpaid and nothing is granted; only a processed purchase grants and mirrors the count.</summary>
+	/// <summary>The store answers unpaid and nothing is granted; only a processed purchase grants and mirrors the count.</summary>
 	[Fact]
 	public void ShopItemIsGrantedOnlyByAProcessedPurchase()
 	{
@@ -129,7 +129,7 @@ public class ShopTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 29's checks: a product the store did not load can't be bought, from the shop or from the store tab.</summary>
+	/// <summary>A product the store did not load can't be bought, from the shop or from the store tab.</summary>
 	[Fact]
 	public void ShopItemWithoutLoadedProductCannotBeBought()
 	{
@@ -151,7 +151,7 @@ public class ShopTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 30: after the tutorial, with an ad ready, an offer appears; a skipped ad grants nothing, a watched one grants the item.</summary>
+	/// <summary>After the tutorial, with an ad ready, an offer appears; a skipped ad grants nothing, a watched one grants the item.</summary>
 	[Fact]
 	public void TimedAdOfferGrantsItsItemOnlyWhenTheAdIsWatched()
 	{
@@ -184,7 +184,7 @@ public class ShopTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	/// <summary>Job 32: Like / Follow / Rate open their page and grant the item once; a second tap is refused.</summary>
+	/// <summary>Like / Follow / Rate open their page and grant the item once; a second tap is refused.</summary>
 	[Fact]
 	public void SocialPaymentsOpenTheLinkAndGrantOnce()
 	{
