@@ -161,7 +161,7 @@ public class ShopTests : GameTest
 		Runner.Wait(1);
 		Assert.Empty(ads.AdItems);
 
-		SetTutorialStep(100);
+		SetTutorialStep(Coordinator.Id_TutDone);
 		Runner.Wait(3);
 		var offer = Assert.Single(ads.AdItems);
 		Assert.Same(UI.EnergyUI, offer.Page);
