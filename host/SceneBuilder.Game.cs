@@ -227,8 +227,7 @@ public static partial class SceneBuilder
 		Tech(t, "FastDrill", 'f', "Faster drill", "The drill takes a fifth less time", new ResourceSet(Currency.Energy, 500), "", "DrillDuration*=0.8", 3, 1);
 
 		// Store (in-app purchases)
-		var dbl = Tech(t, "DoubleRent", 'A', "Double rent forever", "All rent doubled, for good", ResourceSet.None, "", "SlimeFactor*=2", 1, 2);
-		Iap(dbl, "rent_double", false);
+		Iap(Tech(t, "DoubleRent", 'A', "Double rent forever", "All rent doubled, for good", ResourceSet.None, "", "SlimeFactor*=2", 1, 2), "rent_double", false);
 		Iap(Tech(t, "RentRush", 'B', "Rent rush", "Triple rent for two hours", ResourceSet.None, "CoinBonus2h=3", "", 0, 2), "rent_rush", true);
 		Iap(Tech(t, "EnergySmall", 'C', "Energy refill", "Fills your energy", ResourceSet.None, "FillEnergy", "", 0, 2), "energy_small", true);
 		Iap(Tech(t, "EnergyLarge", 'D', "Energy tank", "Fills your energy and adds 5000 capacity", ResourceSet.None, "FillEnergy", "EnergyCapacity+=5000", 0, 2), "energy_large", true);

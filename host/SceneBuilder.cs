@@ -149,8 +149,7 @@ public static partial class SceneBuilder
 	/// </summary>
 	static void CompleteHierarchy(GameObject root)
 	{
-		var comps = root.GetComponents<Component>();
-		foreach (var c in comps)
+		foreach (var c in root.GetComponents<Component>())
 		{
 			if (c == null || c.GetType().Assembly != gameAssembly)
 				continue;
