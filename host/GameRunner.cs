@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// Runs the game as the phone's player would: builds the scene, runs frames at a fixed step, and

@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 /// <summary>The start: the scene builds, a fresh game begins with the tutorial, frames run cleanly, a quit's save loads at the next start.</summary>

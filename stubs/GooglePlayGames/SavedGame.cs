@@ -2,7 +2,6 @@
 // ISavedGameClient, ISavedGameMetadata, SavedGameMetadataUpdate and its Builder, and the
 // ConflictResolutionStrategy and SavedGameRequestStatus enums.
 using System;
-using GooglePlayGames.BasicApi;
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {

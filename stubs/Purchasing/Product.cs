@@ -1,7 +1,5 @@
 // Stand-in for Unity IAP's products (Product, ProductDefinition, ProductMetadata, ProductType,
 // ProductCollection): what the store sells, as the store controller lists it.
-using System.Collections.Generic;
-
 namespace UnityEngine.Purchasing
 {
 	public enum ProductType

@@ -1,7 +1,6 @@
 // Part of the stand-in for the Unity engine: Component, Behaviour, MonoBehaviour and coroutines.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine

@@ -1,6 +1,5 @@
 // Part of the stand-in for the Unity engine: PlayerPrefs, kept in "playerprefs.txt" under
 // Application.persistentDataPath (one "type<TAB>key<TAB>value" line each; key and value escaped).
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
