@@ -38,7 +38,7 @@ public class ImageSkewed : MaskableGraphic {
 
   public Sprite overrideSprite {
     get {
-      return !(m_OverrideSprite == null) ? m_OverrideSprite : sprite;
+      return m_OverrideSprite != null ? m_OverrideSprite : sprite;
     }
     set {
       m_OverrideSprite = value;

@@ -103,7 +103,7 @@ public class Technology : MonoBehaviour
 
 	public void Add(Upgrade upgrade, bool isNewPurchase = false, IUpgradeIntercept intercept = null)
 	{
-		if (!(upgrade == null))
+		if (upgrade != null)
 		{
 			Require();
 			if (isNewPurchase)
@@ -118,7 +118,7 @@ public class Technology : MonoBehaviour
 
 	public void Remove(Upgrade upgrade)
 	{
-		if (!(upgrade == null))
+		if (upgrade != null)
 		{
 			activeUpgrades.Remove(upgrade);
 			NotifyUpgradesChanged();
@@ -331,8 +331,8 @@ public class Technology : MonoBehaviour
 		}
 		for (int j = newpcount; j < oldpcount; j++)
 		{
-			Upgrade upgrade2 = item.GetLevelData(j).Upgrade;
-			Remove(upgrade2);
+			Upgrade upgrade = item.GetLevelData(j).Upgrade;
+			Remove(upgrade);
 		}
 	}
 }

@@ -777,8 +777,8 @@ public class Coordinator : MonoBehaviour
         var loopState = GetLoop();
 
         // An out-of-range star id gives null, and Begin ignores null.
-        var mon = starId < loopState.Stars.Length ? loopState.Stars[starId] : null;
-        Begin(mon);
+        var starConversation = starId < loopState.Stars.Length ? loopState.Stars[starId] : null;
+        Begin(starConversation);
     }
 
     public void NotifyPrestige()
